@@ -55,9 +55,8 @@ namespace App {
 
         public const int Pd32DefaultLength = 101;
 
-        public int Count
+        public int Count()
         {
-            get
             {
                 var result = 0;
                 switch (this.protocol)
@@ -79,33 +78,29 @@ namespace App {
             }
         }
 
-        public bool IsLoaded
+        public bool IsLoaded()
         {
-            get
             {
                 return this.isLoaded;
             }
         }
 
-        public int DeclaredLength
+        public int DeclaredLength()
         {
-            get
             {
                 return this.declaredLength;
             }
         }
 
-        public string DeclaredName
+        public string DeclaredName()
         {
-            get
             {
                 return this.declaredName;
             }
         }
 
-        public string DecodedText
+        public string DecodedText()
         {
-            get
             {
                 return this.decodedText;
             }
@@ -735,9 +730,8 @@ namespace App {
 
     internal sealed class AppLogger
     {
-        public static AppLogger Instance
+        public static AppLogger Instance()
         {
-            get
             {
                 // Lazy singleton, not thread-safe. The first access configures the global Serilog
                 // logger.

@@ -228,7 +228,7 @@ namespace App
                     lines.Add(StringTable.StringSlot1739() + pcb.fwRev);
                     lines.Add(StringTable.StringSlot1740() + pcb.lastUser);
                     lines.Add(StringTable.StringSlot1741() + pcb.timeStamp);
-                    if (pcb.usedMacs != pcb.macs.Count)
+                    if (pcb.usedMacs != (ulong)pcb.macs.Count)
                         lines.Add(StringTable.StringSlot1742());
                 }
                 else

@@ -30,7 +30,7 @@ namespace App {
 
             using (Mutex mutex = new System.Threading.Mutex(true, appName + Localization.StringTable.MutexNameSuffix(), out createdNew)) {
                 if (createdNew) {
-                    NamedPipeServerStream server = new NamedPipeServerStream(appName + Localization.StringTable.PipeNameSuffix(), PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+                    NamedPipeServerStream server = new NamedPipeServerStream(appName + Localization.StringTable.PipeNameSuffix(), PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                     server.BeginWaitForConnection(new AsyncCallback(OnPipeConnection), server);
 
                     CYBERA.Settings.Create(new Customize(appName));
@@ -92,7 +92,7 @@ namespace App {
             }
             server.Close();
 
-            server = new NamedPipeServerStream(appName + Localization.StringTable.PipeNameSuffix(), PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+            server = new NamedPipeServerStream(appName + Localization.StringTable.PipeNameSuffix(), PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
             server.BeginWaitForConnection(new AsyncCallback(OnPipeConnection), server);
         }
 

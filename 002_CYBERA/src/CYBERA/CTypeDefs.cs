@@ -74,6 +74,7 @@ namespace CYBERA
 
     public enum FCT_MODE { 
         NUL,
+        NON = NUL,
         TGL_PARA_BTL, 
         PARAMETER,
         PARAMETER_IMPORT,
@@ -86,7 +87,9 @@ namespace CYBERA
         RECORDER,
         OP_UNIT,
         MODBUS_DIAG,
-        ALL_CTRLS }
+        ALL_CTRLS,
+        MEASURE,
+        PHASE }
 
     public enum UserLevel2
     {
@@ -103,7 +106,37 @@ namespace CYBERA
         UL_5,
         UL_P,
         UL_D,
+        UL_C = UL_E,
+        UL_EXPERT = UL_P,
+        UL_G = UL_P,
     };
+
+    /// <summary>
+    /// Names of user levels that the forms gate by; each is one of the UserLevel2 levels.
+    /// </summary>
+    public static class UserLevel
+    {
+        public const UserLevel2 USER_LEVEL_DEFAULT = UserLevel2.UL_R;
+        public const UserLevel2 Service = UserLevel2.UL_P;
+        public const UserLevel2 Maintainance = UserLevel2.UL_P;
+        public const UserLevel2 Expert = UserLevel2.UL_P;
+    }
+
+    public static class UserLevels
+    {
+        public const UserLevel2 Prof = UserLevel2.UL_E;
+        public const UserLevel2 Admin = UserLevel2.UL_P;
+    }
+
+    public static class eUSER_LEVEL
+    {
+        public const UserLevel2 DEBUGGER = UserLevel2.UL_D;
+    }
+
+    public static class WB_Level
+    {
+        public const UserLevel2 WB_Dev = UserLevel2.UL_D;
+    }
 
     public enum ACCESS_RIGHTS
     {
@@ -151,6 +184,11 @@ namespace CYBERA
         UNDEFINED = 99
     }
 
+    public static class CtrlElem
+    {
+        public const CElement None = CElement.UNDEFINED;
+    }
+
     public enum DeviceState
     {
         NONE,
@@ -174,7 +212,9 @@ namespace CYBERA
         Time,
         Var,
         Hex32,
-        Bin32
+        Bin32,
+        Hidden,
+        Undefined = UNDEFINED
     }
 
     /// <summary>

@@ -120,10 +120,10 @@ namespace CYBERA
             List<String> ports = new List<String>();
             ports = SerialPort.GetPortNames().ToList(); // local COM ports 
             string interfaceName;
-            // The fixed network address is offered as a port only when a local network interface
-            // matches it.
-            if ( IPInfo.DetectMatchingNetworkInterface( IPAddress.Parse( StringTable.StringSlot343() ) , out interfaceName ) != IPAddress.None ) {
-                ports.Add( StringTable.StringSlot343() );
+            // The TCP address of the settings is offered as a port only when a local network
+            // interface matches it.
+            if ( IPInfo.DetectMatchingNetworkInterface( IPAddress.Parse( Settings.IpAddress( PROTOCOL.TALMERO_TCP ) ) , out interfaceName ) != IPAddress.None ) {
+                ports.Add( Settings.IpAddress( PROTOCOL.TALMERO_TCP ) );
             }
             return ports;
         }
@@ -674,6 +674,15 @@ namespace CYBERA
                 {
                     this.ReceiveTcp(talmeroTcpClient.Name());
                 }
+                // Mono never raises SerialPort.DataReceived, so the bytes waiting on a port that has
+                // receive handlers are read here.
+                List<ComPortEntry> serialPorts;
+                lock (portLock) { serialPorts = comPorts.Values.Where(p => (p.serialPort != null) && (p.rxHandlers.Count > 0)).ToList(); }
+                foreach (ComPortEntry entry in serialPorts)
+                {
+                    try { if (entry.serialPort.IsOpen && (entry.serialPort.BytesToRead > 0)) { this.SerialDataReceived(entry.serialPort, null); } }
+                    catch (Exception ex) { Logger2.Debug(ex.Message); }
+                }
             } //< TO THREAD LOOP
         }
 
@@ -825,6 +834,37 @@ namespace CYBERA
                 }
             }
             return frameFound;
+        }
+    }
+
+    /// <summary>
+    /// Tells whether a port name is an IP address, and which local network interface holds one.
+    /// </summary>
+    public static class IPInfo
+    {
+        /// <summary>
+        /// The address when a local network interface holds it, else IPAddress.None.
+        /// </summary>
+        public static IPAddress DetectMatchingNetworkInterface(IPAddress address, out string interfaceName)
+        {
+            foreach (var nic in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
+            {
+                foreach (var unicast in nic.GetIPProperties().UnicastAddresses)
+                {
+                    if (unicast.Address.Equals(address))
+                    {
+                        interfaceName = nic.Name;
+                        return address;
+                    }
+                }
+            }
+            interfaceName = string.Empty;
+            return IPAddress.None;
+        }
+
+        public static bool IsIpAddress(string portName)
+        {
+            return IPAddress.TryParse(portName, out IPAddress address) && (portName.Split('.').Length == 4);
         }
     }
 }

@@ -141,6 +141,54 @@ namespace CYBERA
             get { return applInfos[appName].extraEntries; }
         }
 
+        // Texts of the TALMERO parameter import; where the PD16/PD32 import forms hold the same
+        // text, key or format in the string table, these return that member.
+        public static string ButtonDefaultSelection => StringTable.StringSlot1546();
+        public static string ButtonMarkAll => StringTable.StringSlot1542();
+        public static string ButtonSelectFile => StringTable.StringSlot1469();
+        public static string ButtonStartImport => StringTable.StringSlot1465();
+        public static string ButtonUnmarkAll => StringTable.StringSlot1544();
+        public static string CaptionApplName => nameof(CaptionApplName);
+        public static string DecFormat => StringTable.StringSlot1603();
+        public static string DeviceFormatError => nameof(DeviceFormatError);
+        public static string DifferentDataType => nameof(DifferentDataType);
+        public static string ErrPleaseReadDeviceWarn => nameof(ErrPleaseReadDeviceWarn);
+        public static string ErrorDifferentDeviceType => nameof(ErrorDifferentDeviceType);
+        public static string ErrorFileReading => nameof(ErrorFileReading);
+        public static string ErrorFileWrongFormat => nameof(ErrorFileWrongFormat);
+        public static string ErrorTitle => nameof(ErrorTitle);
+        public static string ImportParametersClosed => nameof(ImportParametersClosed);
+        public static string ImportParametersFilter => StringTable.StringSlot1424();
+        public static string ImportParametersMarkAll => nameof(ImportParametersMarkAll);
+        public static string ImportParametersMarkNone => nameof(ImportParametersMarkNone);
+        public static string ImportParametersRevert => nameof(ImportParametersRevert);
+        public static string ImportParametersSelectAll => nameof(ImportParametersSelectAll);
+        public static string ImportParametersStarted => nameof(ImportParametersStarted);
+        public static string ImportParametersTitle => StringTable.StringSlot1425();
+        public static string IniImportCryptKey => StringTable.StringSlot1181();
+        public static string IniKeyGeneral => StringTable.StringSlot1167();
+        public static string NA => "";
+        public static string NoAnswerFromDevice => nameof(NoAnswerFromDevice);
+        public static string NoFileSelected => StringTable.StringSlot1467();
+        public static string Noauthorization => nameof(Noauthorization);
+        public static string ParameterAdrError => nameof(ParameterAdrError);
+        public static string ParameterError => nameof(ParameterError);
+        public static string ParameterIdentical => nameof(ParameterIdentical);
+        public static string ParameterImpCompNOly => StringTable.StringSlot1578();
+        public static string ParameterImpCompToro => StringTable.StringSlot1580();
+        public static string ParameterImpCompoOn => StringTable.StringSlot1579();
+        public static string ParameterImpMismatch => StringTable.StringSlot1581();
+        public static string ParameterImportDone => nameof(ParameterImportDone);
+        public static string ParameterOK => nameof(ParameterOK);
+        public static string ParameterSent => nameof(ParameterSent);
+        public static string ParameterSuccessfullySent => nameof(ParameterSuccessfullySent);
+        public static string ParameterUnchanged => nameof(ParameterUnchanged);
+        public static string ParameterWriteErr => nameof(ParameterWriteErr);
+        public static string ParameterWriteErrUnknown => nameof(ParameterWriteErrUnknown);
+        public static string RememberFile => StringTable.StringSlot1594();
+        public static string RemovedGroupHeader => nameof(RemovedGroupHeader);
+        public static string RemovedParameter => nameof(RemovedParameter);
+
         public class CustomizeData
         {
             public Icon icon;

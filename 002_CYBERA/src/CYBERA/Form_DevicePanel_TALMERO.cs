@@ -1967,4 +1967,28 @@ namespace CYBERA
 
         #endregion FormHandler
     }
+
+    /// <summary>
+    /// The TALMERO panel's texts by key; no resource table holds them, so each is its key.
+    /// </summary>
+    public static class RM
+    {
+        public static string GetString(string key)
+        {
+            return key;
+        }
+    }
+
+    public static class RES_MIR
+    {
+        public const string err_1 = "err_1";
+        public const string err_2 = "err_2";
+        public const string err_3 = "err_3";
+        public const string err_4 = "err_4";
+        public const string err_5 = "err_5";
+        public const string err_6 = "err_6";
+        public const string err_7 = "err_7";
+        public const string err_12 = "err_12";
+        public const string err_15 = "err_15";
+    }
 }

@@ -195,7 +195,7 @@ namespace CYBERA
                             break;
 
                         case 0:
-                            if (timeout.TimeOver(bEnbValue: true))
+                            if (timeout.TimeOver(true))
                             {
                                 lbRXData.Items.Add(StringTable.StringSlot1201());
                                 state = DiagnosticState.Idle;

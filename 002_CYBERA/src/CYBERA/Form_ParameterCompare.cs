@@ -810,4 +810,88 @@ namespace CYBERA
 
         #endregion
     }
+
+    /// <summary>
+    /// Texts of the parameter compare; the file descriptors are the extensions the parameter files use.
+    /// </summary>
+    public static class SettingsParameter
+    {
+        public static string CompareStateOK => nameof(CompareStateOK);
+        public static string CompareStateOnlyLeft => nameof(CompareStateOnlyLeft);
+        public static string CompareStateOnlyRight => nameof(CompareStateOnlyRight);
+        public static string CompareStateNok => nameof(CompareStateNok);
+        public static string CompareStateDiffName => nameof(CompareStateDiffName);
+        public static string CompareStateDiffValue => nameof(CompareStateDiffValue);
+        public static string CompareStateNoComp => nameof(CompareStateNoComp);
+        public static string ParameterCompareCaption => nameof(ParameterCompareCaption);
+        public static string ParameterCompareHeader1 => nameof(ParameterCompareHeader1);
+        public static string ParameterCompareHeader2 => nameof(ParameterCompareHeader2);
+        public static string ParameterCompareHeader3 => nameof(ParameterCompareHeader3);
+        public static string ParameterCompareHeader4 => nameof(ParameterCompareHeader4);
+        public static string ParameterCompareHeader5 => nameof(ParameterCompareHeader5);
+        public static string ParameterCompareHeader6 => nameof(ParameterCompareHeader6);
+        public static string ParameterImportDialog => nameof(ParameterImportDialog);
+        public static string ParameterImportTypeAll => nameof(ParameterImportTypeAll) + "|*.*";
+        public static string ParameterImportTypeXML => nameof(ParameterImportTypeXML) + "|*.*";
+        public static string ParameterImportTypeAKF => nameof(ParameterImportTypeAKF) + "|*.*";
+        public static string ParameterImportTypeConfigured => nameof(ParameterImportTypeConfigured) + "|*.*";
+        public static string ParameterImportTypeMCG => nameof(ParameterImportTypeMCG) + "|*.*";
+        public static string ParIdFileDescriptorXML => StringTable.StringSlot208();
+        public static string ParIdFileDescriptorAKF => StringTable.StringSlot207();
+        public static string ParIdFileDescriptorCFG => StringTable.Fo();
+        public static string ParIdFileDescriptorMCG => StringTable.StringSlot209();
+        public static string ParameterCompareErrAKFLoad => nameof(ParameterCompareErrAKFLoad);
+        public static string ParameterCompareErrAKFOpen => nameof(ParameterCompareErrAKFOpen);
+        public static string ParameterCompareErrMCGLoad => nameof(ParameterCompareErrMCGLoad);
+        public static string ParameterCompareErrDevice => nameof(ParameterCompareErrDevice);
+        public static string ParameterCompareErrDeviceAnd => nameof(ParameterCompareErrDeviceAnd);
+        public static string FNGs => nameof(FNGs);
+    }
+
+    public static class SettingsFunction
+    {
+        public static string Password => StringTable.StringSlot1167();
+        public static string PasswordDES => StringTable.StringSlot1181();
+    }
+
+    public static class SettingsExec
+    {
+        public static string SubPath => nameof(SubPath);
+    }
+
+    public static class SettingsPD16
+    {
+        public static string FileHint => nameof(FileHint);
+    }
+
+    public static class SettingsPD32
+    {
+        public static string GroupIdxFormat => nameof(GroupIdxFormat);
+    }
+
+    public static class SettingsTextProcessing
+    {
+        public static string CmdFormat => nameof(CmdFormat);
+    }
+
+    public static class SettingsNumber
+    {
+        public static string NA => "";
+    }
+
+    public static class LogMsg
+    {
+        public static string ParameterCompareCreateCompList => nameof(ParameterCompareCreateCompList);
+        public static string ParameterCompareNotFound => nameof(ParameterCompareNotFound);
+        public static string ParameterCompareImoprtData => nameof(ParameterCompareImoprtData);
+        public static string ParameterCompareCompTable => nameof(ParameterCompareCompTable);
+        public static string ParameterCompareResetWidth => nameof(ParameterCompareResetWidth);
+        public static string ParameterComparActCheckItem => nameof(ParameterComparActCheckItem);
+        public static string ParameterCompareUnload => nameof(ParameterCompareUnload);
+    }
+
+    public static class Wndn
+    {
+        public static string Load => nameof(Load);
+    }
 }

@@ -25,7 +25,8 @@ namespace CYBERA
         {
             NO_VIEW,
             READ,
-            WRITE
+            WRITE,
+            NONE = NO_VIEW
         }
 
         public class MCG_FLAG

@@ -275,6 +275,7 @@ namespace CYBERA
         public enum DigitalTypePlateField
         {
             DTPF_Field_All = 0,
+            DTPF_All = DTPF_Field_All,
             DTPF_ComponentType,
             DTPF_ComponentSerial,
             DTPF_HardwareVersion,

@@ -930,6 +930,99 @@ namespace CYBERA
         {
             settingParameter.devSim = dv;
         }
+
+        // Names, sections, formats and texts of the MCG description files (McgFileReader); the
+        // section names are switch labels, so they are constants.
+        public const string ActiveMCG = "ActiveMCG";
+        public const string AddMCG = "AddMCG";
+        public const string AddMCGFile = "AddMCGFile";
+        public const string ApplicationNameDash = "ApplicationNameDash";
+        public const string B = "B";
+        public const string BCS = "BCS";
+        public const string BCS1 = "BCS1";
+        public const string BCS2 = "BCS2";
+        public const string BCS3 = "BCS3";
+        public const string BitCrypt = "BitCrypt";
+        public const string CCCC_ = "CCCC_";
+        public const string CRCError = "CRCError";
+        public const string CommParams = "CommParams";
+        public const string CopyCrypt = "CopyCrypt";
+        public const string CopyTo = "CopyTo";
+        public const string CrcString = "CrcString";
+        public const string CryptByte = "CryptByte";
+        public const string D5 = "D5";
+        public const string DebugPars = "DebugPars";
+        public const string Device = "Device";
+        public const string DeviceID = "DeviceID";
+        public const string EditorFolder = "EditorFolder";
+        public const string ErrorAddPath = "ErrorAddPath";
+        public const string FileCrc = "FileCrc";
+        public const string FileList = "FileList";
+        public const string FileNotRead = "FileNotRead";
+        public const string FirmwareID = "FirmwareID";
+        public const string InitialBlock = "InitialBlock";
+        public const string Langs = "Langs";
+        public const string ListAllMCG = "ListAllMCG";
+        public const string MCGFile = "MCGFile";
+        public const string MCG_gen2_deviceID_firmID = "MCG_gen2_deviceID_firmID";
+        public const string McgCode = "McgCode";
+        public const string McgFolder = "McgFolder";
+        public const string McgKey = "00";
+        public const string McgPathListAsString = "McgPathListAsString";
+        public const string ModAdr = "ModAdr";
+        public const string ModuleName = "ModuleName";
+        public const string NoMCG = "NoMCG";
+        public const string NoOfFail = "NoOfFail";
+        public const string NoOfMence = "NoOfMence";
+        public const string NoOfPars = "NoOfPars";
+        public const string NoParFound = "NoParFound";
+        public const string NoParSetFound = "NoParSetFound";
+        public const string NoParsFound = "NoParsFound";
+        public const string NoValidMCG = "NoValidMCG";
+        public const string O4Enum = "O4Enum";
+        public const string O4FailValue = "O4FailValue";
+        public const string O4KeepValue = "O4KeepValue";
+        public const string O4MesValue = "O4MesValue";
+        public const string O4RecipValue = "O4RecipValue";
+        public const string O4SignedValue = "O4SignedValue";
+        public const string O4Value = "O4Value";
+        public const string OutOfmemory = "OutOfmemory";
+        public const string OutOfmemory3 = "OutOfmemory3";
+        public const string ParsName = "ParsName";
+        public const string ParseCulture = "";
+        public const string PropertyText = "PropertyText";
+        public const string ReciprocText = "ReciprocText";
+        public const string ResourceMCG = "ResourceMCG";
+        public const string ResourcePath = "ResourcePath";
+        public const string SignedText = "SignedText";
+        public const string Texts = "Texts";
+        public const string UnitQuote = "UnitQuote";
+        public const string UnknEnumValue = "UnknEnumValue";
+        public const string V = "V";
+        public const string V_X_X_ = "V_X_X_";
+        public const string WesternEuropeanLatin = "iso-8859-1";
+        public const string X2 = "X2";
+        public const string X4 = "X4";
+        public const string X8 = "X8";
+        public const string XCS = "X";
+        public const string XCS1 = "XCS1";
+        public const string XCS2 = "XCS2";
+        public const string XCS3 = "XCS3";
+        public const string _H = "_H";
+        public const string empty = "";
+        public const string hArgument = "hArgument";
+
+        public static class LogLevels
+        {
+            public const LOGLEVEL Information = LOGLEVEL.INFORMATION;
+            public const LOGLEVEL Debug = LOGLEVEL.DEBUG;
+            public const LOGLEVEL Verbose = LOGLEVEL.VERBOSE;
+        }
+
+        public static class UserLevels
+        {
+            public const UserLevel2 High = UserLevel2.UL_P;
+        }
     }
 
     public class BTN_TXT
@@ -944,5 +1037,117 @@ namespace CYBERA
         public const string RECORDER = "Recorder";
         public const string OP_UNIT = "Operation Unit";
         public const string MBUS_DIAG = "Diagnostic";
+    }
+
+    /// <summary>
+    /// The settings file's content (DES-encrypted XML). The lists start empty, since XmlSerializer
+    /// adds to a list that exists, and ProtocolPreset() adds its defaults itself.
+    /// </summary>
+    public class SettingParameter
+    {
+        public int UL;
+        public int loglevel;
+        public bool logfile;
+        public bool pd32Visible;
+        public int talmeroVersion;
+        public string mfwPath = string.Empty;
+        public string parameterPath = string.Empty;
+        public string scopePngPath = string.Empty;
+        public string scopeCsvPath = string.Empty;
+        public string ipAddress;
+        public DevSim devSim;
+        public List<string> akfPath = new List<string>();
+        public List<string> mcgPath = new List<string>();
+        public List<bool> unlockedUser = new List<bool>();
+        public List<ProtPreset> protocolPreset = new List<ProtPreset>();
+        public List<WndPreset> wndPreset = new List<WndPreset>();
+        public List<WatchPreset> watchPreset = new List<WatchPreset>();
+        public List<WatchPresetPages> watchPresetPages = new List<WatchPresetPages>();
+        public List<ScopePreset> scopePreset = new List<ScopePreset>();
+    }
+
+    public class ProtPreset
+    {
+        public PROTOCOL type;
+        public bool active;
+        public int adrMin;
+        public int adrMax;
+        public int baudrate;
+        public int parity;
+        public bool scan;
+    }
+
+    public class ProtocolSettings
+    {
+        public ProtPreset preset;
+        public bool visible;
+    }
+
+    public class WndPreset
+    {
+        public WndType type;
+        public string Name;
+        public int X;
+        public int Y;
+        public int Width;
+        public int Height;
+        public FormWindowState WndState;
+        public bool reopen;
+        public int akfLngIdx;
+        public int parGroup;
+        public string parameterFile;
+        public bool parameterImportRemember;
+    }
+
+    public class WatchPreset
+    {
+        public string windowName;
+        public List<int> parameterList = new List<int>();
+    }
+
+    public class WatchPresetPages
+    {
+        public string windowName;
+        public List<int> watchPage1 = new List<int>();
+        public List<int> watchPage2 = new List<int>();
+        public List<int> watchPage3 = new List<int>();
+    }
+
+    public class WatchTabPages
+    {
+        public string windowName;
+        public List<int>[] watchPage = { new List<int>(), new List<int>(), new List<int>() };
+    }
+
+    /// <summary>
+    /// A scope window's settings; a null device marks a new preset.
+    /// </summary>
+    public class ScopePreset
+    {
+        public string wndName;
+        public string device;
+        public int sampleRate;
+        public int hDiv;
+        public int triggerSlope;
+        public int triggerPos;
+        public int triggerSource;
+        public float triggerLevel;
+        public byte mode;
+        public int[] vDiv = new int[8];
+        public int[] vOfs = new int[0];
+        public bool[] channelEnable = new bool[0];
+        public int[] channelSelection = new int[0];
+    }
+
+    public class DevSim
+    {
+    }
+
+    /// <summary>
+    /// The plain developer file CYBERA_DEV.xml.
+    /// </summary>
+    public class DevSettings
+    {
+        public string CYBERA_DEV = string.Empty;
     }
 }

@@ -1816,4 +1816,12 @@ namespace CYBERA
             return bt;
         }
     }
+
+    public static class Global
+    {
+        /// <summary>
+        /// A decoded frame starts with dst, src and ftype ahead of its payload.
+        /// </summary>
+        public const int TALMERO_MSG_HEADER_LEN = 3;
+    }
 }

@@ -790,4 +790,22 @@ namespace CYBERA
 
         private void Form_DevicePanel_Header_FormClosing(object sender, FormClosingEventArgs e) => Logger2.Info("Toggle panel closed");
     }
+
+    /// <summary>
+    /// Texts of the header's buttons by number; each is the key its caller names.
+    /// </summary>
+    public static class Lng
+    {
+        private static readonly Dictionary<int, string> keys = new Dictionary<int, string>
+        {
+            { 66, "Uebergang_Para" },
+            { 67, "Uebergang_Btl" },
+            { 69, "Laden" }
+        };
+
+        public static string Get(int id)
+        {
+            return keys.TryGetValue(id, out string key) ? key : id.ToString();
+        }
+    }
 }
