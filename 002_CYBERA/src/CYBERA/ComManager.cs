@@ -793,8 +793,6 @@ namespace CYBERA
             {
                 PROTOCOL protocolType;
                 protocolType = comPorts[portName].protocolBaseType;
-                // PD16_232 and PD16_485 have no case here; a port opened under those names decodes
-                // nothing and removes no bytes.
                 switch (protocolType)
                 {
                     case PROTOCOL.TALMERO:
@@ -804,6 +802,8 @@ namespace CYBERA
                         if ((frameFound) && (maxRxLength < rxData.Length)) { maxRxLength = rxData.Length; }
                         break;
                     case PROTOCOL.PD16:
+                    case PROTOCOL.PD16_232:
+                    case PROTOCOL.PD16_485:
                         frameFound = pd16Protocol.RxDecode(rxData, ref msgData, ref consumed, comPorts[portName].protocolPD16Type);
                         break;
                     case PROTOCOL.PD32:
