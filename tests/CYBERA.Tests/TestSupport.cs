@@ -4,6 +4,9 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using CYBERA;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CYBERA.Tests
 {
