@@ -1439,6 +1439,10 @@ namespace CYBERA
                             case CFG_CMD.CFG_DETECT_REPLY:
                             case CFG_CMD.CFG_ADR_ACK:
                                 {
+                                    if (newMsg.pd32.length < CONFIG_RESPONSE_LEN)
+                                    {
+                                        return -1;
+                                    }
                                     pd32CfgData.comPort      = comPort;
                                     pd32CfgData.busAdr       = (byte)(newMsg.pd32.data[2]);
                                     pd32CfgData.deviceType   = (DEVICE_TYPE)newMsg.pd32.data[3];
@@ -2371,15 +2375,17 @@ namespace CYBERA
         public bool RxDecode(byte[] inData, ref MsgData msgData, ref int decodedLength)
         {
             decodedLength = 0;
-            if (inData.Length > (OVERHEAD_SIZE))
+            if (inData.Length >= (OVERHEAD_SIZE))
             {
+                int skipped = 0;
                 if ((inData[0] == 0) && ((inData[1] & SERVICE_REPLY) == SERVICE_REPLY))
                 {
-                    inData = inData.Skip(1).ToArray();
+                    inData = inData.Skip(skipped = 1).ToArray();
                 }
 
                 byte chkSum = 0;
-                for (int i = HEADER_SIZE; i < inData.Length; i++)
+                int frameLength = HEADER_SIZE + BitConverter.ToUInt16(inData, 2) + TAIL_SIZE;
+                for (int i = HEADER_SIZE; i < Math.Min(frameLength, inData.Length); i++)
                 {
                     chkSum += inData[i];
                 }
@@ -2389,12 +2395,12 @@ namespace CYBERA
                     msgData.pd32.service = inData[0];
                     msgData.pd32.busAdr = inData[1];
                     msgData.pd32.length = BitConverter.ToUInt16(inData, 2);
-                    if ((inData.Length - HEADER_SIZE) >= msgData.pd32.length)
+                    if (inData.Length >= frameLength)
                     {
                         msgData.pd32.data = new byte[msgData.pd32.length];
                         Buffer.BlockCopy(inData, HEADER_SIZE, msgData.pd32.data, 0, msgData.pd32.length);
                         msgData.protocolType = PROTOCOL.PD32;
-                        decodedLength = inData.Length;
+                        decodedLength = frameLength + skipped;
                         return true;
                     }
                 }

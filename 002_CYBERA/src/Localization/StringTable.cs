@@ -305,7 +305,7 @@ namespace Localization
         public static string StringSlot174() => nameof(StringSlot174);
         public static string StringSlot175() => nameof(StringSlot175);
         public static string StringSlot185() => nameof(StringSlot185);
-        public static string StringSlot186() => nameof(StringSlot186);
+        public static string StringSlot186() => nameof(StringSlot186) + "]";
         public static string StringSlot188() => nameof(StringSlot188);
         public static string StringSlot204() => nameof(StringSlot204);
         public static string StringSlot207() => nameof(StringSlot207);

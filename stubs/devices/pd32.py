@@ -1,0 +1,163 @@
+# PD32 device stand-in (a stand-in for a field device, not a device): a SONIXS-type device on a
+# serial line that answers PD32 frames [svc][adr][len u16 LE][data][chk] on stdin/stdout: detection
+# (config service), single and block parameter reads, writes (stored), the operation-unit service and
+# the recorder service, computed from its own tables. Bytes of other protocols are ignored.
+# Usage: pd32.py [bus address, default 30]
+import math
+import os
+import select
+import struct
+import sys
+
+ADR = int(sys.argv[1]) if len(sys.argv) > 1 and sys.argv[1] else 30   # socat may pass an empty argument
+SERVICES = 0x0004 | 0x0080 | 0x0400           # parameters, recorder, operation unit
+DEV_TYPE_SONIXS = 2
+OU_ECOB = 0x82
+
+# (module, address) -> [value, description]; 0.000 and 0.001 give the MCG id 156, firmware 1
+params = {
+    (0, 0): [156, "Device ID"],
+    (0, 1): [1, "Firmware ID"],
+    (1, 0): [1500, "Speed"],
+    (1, 1): [25, "Gain"],
+    (1, 2): [1, "Mode"],
+    (2, 0): [235, "Temperature"],
+}
+
+# operation unit state: keys pressed, light switch mode, key LED mode, LCD lines, power-on data
+ou = {"keys": 0x01, "light": 0x00, "led": 0x00, "lcd": b"", "poweron": b""}
+type_plate = [OU_ECOB, 4711, 3, 105, 12, 20240101, 1200]
+
+# recorder: two recorded channels of 16 bits each, samples computed (a ramp and a sine)
+REC_SAMPLES = 50
+REC_PER_FRAME = 20
+REC_CHANNELS = [  # number, name, unit, signed, exponent
+    (0, "Ramp", "mm", 0, 0),
+    (1, "Sine", "V", 1, -2),
+]
+
+
+def sample(channel, i):
+    if channel == 0:
+        return i * 10
+    return int(round(1000 * math.sin(2 * math.pi * i / 25)))
+
+
+def frame(service, data):
+    return bytes([0x00, service | 0x80, ADR]) + struct.pack("<H", len(data)) + bytes(data) + bytes([(-sum(data)) & 0xFF])
+
+
+def config(data):
+    if len(data) == 0:
+        return bytes([2, 7, 10])
+    if data[0] == 1:                           # detect device
+        return bytes([2, 0, ADR, DEV_TYPE_SONIXS, 0, 0]) + struct.pack("<IHHII", 12345, 0x0100, SERVICES, 0, 0)
+    return None
+
+
+def paradesk(data):
+    if len(data) == 2 and (data[1] & 0xC0) == 0xC0:   # block read, 16 entries per block
+        block = data[1] & 0x3F
+        keys = sorted(params)[block * 16:block * 16 + 16]
+        out = bytes([0, data[1]])
+        for n, key in enumerate(keys):
+            out += struct.pack("<HHHI", block * 16 + n, key[0], key[1], params[key][0])
+            out += params[key][1].encode("ascii")[:24].ljust(24, b"\0")
+        return out
+    if len(data) >= 8:
+        mod, adr = struct.unpack_from("<HH", data, 4)
+        if len(data) >= 12 and data[0] == 0x00 and (mod, adr) in params:    # write
+            params[(mod, adr)][0] = struct.unpack_from("<I", data, 8)[0]
+        error = 0 if (mod, adr) in params else 2
+        value = params[(mod, adr)][0] if (mod, adr) in params else 0
+        return bytes([data[0] | error, 0, 0, 0]) + struct.pack("<HHI", mod, adr, value)
+    return None
+
+
+def operation_unit(data):
+    req = data[0]
+    if req == 1:                               # cyclic: keys, light state (bits 4-5), LED on (bit 6)
+        mode = ou["light"] & 0x38
+        lights = 0x00 if mode == 0 else (0x20 if mode == 0x08 else 0x10)
+        leds = 0x40 if (ou["led"] & 0x70) else 0x00
+        return bytes([1, OU_ECOB]) + struct.pack("<I", ou["keys"] | lights | leds)[:3]
+    if req == 2:
+        ou["light"] = data[1]
+    elif req == 3:
+        ou["led"] = data[1]
+    elif req == 4:
+        ou["lcd"] = bytes(data[2:])
+    elif req == 6:
+        field = data[1]
+        values = type_plate if field == 0 else [type_plate[field - 1]]
+        return bytes([6, OU_ECOB, field]) + b"".join(struct.pack("<I", v) for v in values)
+    elif req == 7:
+        ou["poweron"] = bytes(data[1:])
+        return bytes([7, 1])
+    elif req not in (0, 5):
+        return None
+    return bytes([req, OU_ECOB])
+
+
+def recorder(data):
+    cmd, block = data[0], (data[1] if len(data) > 1 else 0)
+    if cmd == 4:                               # info: features, number of channels, base period
+        return bytes([4, 0, 1, len(REC_CHANNELS)]) + struct.pack("<H", 10)
+    if cmd == 5:                               # channel descriptions
+        out = bytes([5, block]) + struct.pack("<H", len(REC_CHANNELS))
+        for number, name, unit, signed, exponent in REC_CHANNELS:
+            out += bytes([number, 0, 0, 0, 1, 0, 0, 16]) + struct.pack("<IHh", 0, 1, exponent)
+            out += bytes([0, signed]) + name.encode("ascii").ljust(24, b"\0") + unit.encode("ascii").ljust(10, b"\0")
+        return out
+    if cmd == 7:                               # setup
+        return bytes([7, 0, 0, 7]) + struct.pack("<H", 0) + bytes([0, 7]) + struct.pack("<HII", 0, 0, 1) + bytes([0, 1]) + struct.pack("<I", 3)
+    if cmd == 6:                               # data blocks, REC_PER_FRAME samples per frame
+        first = block * REC_PER_FRAME
+        count = max(0, min(REC_PER_FRAME, REC_SAMPLES - first))
+        out = bytes([6, block]) + struct.pack("<HHIIH", REC_SAMPLES, count, 1, 0, 4)
+        for i in range(first, first + count):
+            out += struct.pack("<Hh", sample(0, i), sample(1, i))
+        return out
+    if cmd in (1, 2, 3, 8):
+        return bytes([cmd, 0])
+    return None
+
+
+HANDLERS = {0x00: config, 0x02: paradesk, 0x07: recorder, 0x0A: operation_unit}
+
+
+def handle(buf):
+    """Cuts the frames for this address out of buf; returns what is left."""
+    while len(buf) >= 5:
+        service, adr, length = buf[0], buf[1], buf[2] | (buf[3] << 8)
+        if (service & 0x80) or adr != ADR or (service & 0x0F) not in HANDLERS or length > 600:
+            buf = buf[1:]
+            continue
+        if len(buf) < 5 + length:
+            break
+        data = buf[4:4 + length]
+        if (sum(data) + buf[4 + length]) & 0xFF:
+            buf = buf[1:]
+            continue
+        buf = buf[5 + length:]
+        reply = HANDLERS[service & 0x0F](data) if (length > 0 or service == 0) else None
+        if reply is not None:
+            os.write(1, frame(service & 0x0F, reply))
+    return buf
+
+
+def main():
+    buf = b""
+    while True:
+        ready, _, _ = select.select([0], [], [], 0.05)
+        if not ready:
+            buf = b""                          # silence ends an unfinished frame
+            continue
+        chunk = os.read(0, 4096)
+        if not chunk:
+            return
+        buf = handle(buf + chunk)
+
+
+if __name__ == "__main__":
+    main()

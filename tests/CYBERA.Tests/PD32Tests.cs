@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using CYBERA;
+using Xunit;
+
+namespace CYBERA.Tests
+{
+    public class PD32Tests
+    {
+        private const int TTY = 30;
+        private static readonly List<string> Messages = new List<string>();
+
+        private static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+        }
+
+        private static void Call(object o, string name, params object[] args)
+        {
+            o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
+        }
+
+        /// <summary>
+        /// The program started as a user with PD32 made visible and active (the settings dialog's
+        /// PD32 code and protocol box) at the PLC user level; other protocols are not scanned.
+        /// Message boxes that open are closed and their text kept in Messages.
+        /// </summary>
+        private static void Start()
+        {
+            TestEnvironment.Init();
+            Settings.UserLevel = UserLevel2.UL_P;
+            Settings.PD32Visible = true;
+            foreach (KeyValuePair<PROTOCOL, ProtocolSettings> p in Settings.ProtocolPreset())
+                p.Value.preset.active = (p.Key == PROTOCOL.PD32);
+            Messages.Clear();
+            Timer closer = new Timer { Interval = 50 };
+            closer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    Messages.Add(f.Controls.Cast<Control>().Aggregate(f.Text, (t, c) => t + " " + c.Text));
+                    f.Close();
+                }
+            };
+            closer.Start();
+        }
+
+        /// <summary>
+        /// Scans from the main window, opens the stand-in's panel and waits until its table is
+        /// built and the cyclic update runs.
+        /// </summary>
+        private static Form_DevicePanel_PD32 OpenPanel(Form_Main main, string port)
+        {
+            List<DeviceData> devices = Field<List<DeviceData>>(main, "devices");
+            DeviceData dd = null;
+            Assert.True(TestEnvironment.RunUntil(() => (dd = devices.FirstOrDefault(d => d.comPort == port)) != null, 30000));
+            Assert.Equal(PROTOCOL.PD32, dd.protocolType);
+            Assert.Equal(0x0484, dd.state);
+            dd.btnDevice.PerformClick();
+            Form_DevicePanel_PD32 panel = (Form_DevicePanel_PD32)dd.deviceForm.fctForm;
+            Assert.True(TestEnvironment.RunUntil(() => Field<object>(panel, "pd32State").ToString() == "CyclicLoop", 15000));
+            return panel;
+        }
+
+        private static TextBox ValueBox(Form_DevicePanel_PD32 panel, string name)
+        {
+            Parameter p = Field<Parameter[]>(panel, "parPD16").First(x => (x != null) && (x.parData.Name == name));
+            return Field<TextBox[]>(panel, "edtPara")[p.parData.ParIdx];
+        }
+        private static byte[] Frame(byte service, byte adr, params byte[] data)
+        {
+            List<byte> f = new List<byte> { service, adr, (byte)data.Length, (byte)(data.Length >> 8) };
+            f.AddRange(data);
+            f.Add((byte)(-data.Sum(b => b) & 0xFF));
+            return f.ToArray();
+        }
+
+        private static MsgData Decode(byte[] buf, out bool found, out int consumed)
+        {
+            MsgData msg = new MsgData();
+            consumed = 0;
+            found = new PD32Protocol().RxDecode(buf, ref msg, ref consumed);
+            return msg;
+        }
+
+        [Fact]
+        public void RxDecodeCutsOneFrameAtATimeWithItsLeadingZeroAndChecksum()
+        {
+            byte[] first = Frame(0x82, 30, 1, 2, 3);
+            byte[] second = Frame(0x87, 30);
+            byte[] buf = new byte[] { 0 }.Concat(first).Concat(second).ToArray();
+
+            MsgData msg = Decode(buf, out bool found, out int consumed);
+            Assert.True(found);
+            Assert.Equal(1 + first.Length, consumed);
+            Assert.Equal(new byte[] { 1, 2, 3 }, msg.pd32.data);
+
+            msg = Decode(buf.Skip(consumed).ToArray(), out found, out consumed);
+            Assert.True(found);
+            Assert.Equal(second.Length, consumed);
+            Assert.Empty(msg.pd32.data);
+            Assert.Equal(0x87, msg.pd32.service);
+        }
+
+        [Fact]
+        public void RxDecodeKeepsAnUnfinishedFrameAndRefusesABadChecksum()
+        {
+            byte[] frame = Frame(0x82, 30, 1, 2, 3);
+            Decode(frame.Take(frame.Length - 1).ToArray(), out bool found, out int consumed);
+            Assert.False(found);
+            Assert.Equal(0, consumed);
+
+            frame[frame.Length - 1]++;
+            Decode(frame, out found, out consumed);
+            Assert.False(found);
+            Assert.Equal(0, consumed);
+        }
+
+        [Fact]
+        public void ShortDetectReplyIsRefused()
+        {
+            TestEnvironment.Init();
+            PD32Protocol pd32 = new PD32Protocol();
+            pd32.SendDetectDevice("no port", 30);
+            Queue<MsgData> rx = new Queue<MsgData>();
+            rx.Enqueue(Decode(Frame(0x80, 30, 2, 0), out _, out _));
+            PD32Protocol.P32DeviceData data = new PD32Protocol.P32DeviceData();
+            Assert.Equal(-1, pd32.ParseConfigResponse("no port", 30, ref data, p => rx.Count > 0 ? rx.Dequeue() : null));
+        }
+
+        [Fact]
+        public void BuiltInMcgOpensWithItsCrcAndIsListed()
+        {
+            TestEnvironment.Init();
+            McgFileReader mcg = new McgFileReader(156000100);
+            Assert.True(mcg.Open(0, out string error));
+            Assert.Equal(string.Empty, error);
+            Assert.Equal(6, mcg.ParameterCount());
+            Assert.Equal("Speed", mcg.GetParameter(1000).name);
+            Assert.Equal(DType.F32, mcg.GetParameter(1001).dataType);
+            Assert.Equal(3, mcg.GetGroupList().Count);
+
+            using (Form_McgInfo info = new Form_McgInfo())
+            {
+                ListBox list = info.Controls.OfType<ListBox>().Single();
+                Assert.Contains(list.Items.Cast<string>(), s => s.Contains("1560001_01V.mcg") && s.Contains("SP00055"));
+            }
+        }
+    
+        [Fact]
+        public void ScanListsTheDeviceAndItsPanelShowsWritesAndRereadsTheMcgParameters()
+        {
+            Start();
+            using (StandIn dev = StandIn.Serial("pd32.py", TTY))
+            using (Form_Main main = new Form_Main(new string[0]))
+            {
+                main.Show();
+                Form_DevicePanel_PD32 panel = OpenPanel(main, dev.Port);
+                Assert.Equal("1500", ValueBox(panel, "Speed").Text);
+                Assert.Equal("2.5", ValueBox(panel, "Gain").Text);
+
+                TextBox speed = ValueBox(panel, "Speed");
+                speed.Text = "1600";
+                Call(panel, "NEWevtTXT_PARA_KeyDown", speed, new KeyEventArgs(Keys.Enter));
+                Assert.True(TestEnvironment.RunUntil(() => !Field<PD32Protocol.PD32Data>(panel, "SET_pd32").request && !Field<TimeoutClass>(panel, "setParaValueTimeout").IsRunning(), 5000));
+
+                Call(main, "CloseTab", main.Controls.OfType<TabControl>().Single().SelectedTab);
+                panel = OpenPanel(main, dev.Port);
+                Assert.Equal("1600", ValueBox(panel, "Speed").Text);
+                Assert.Empty(Messages);
+                main.Close();
+            }
+        }
+    }
+}
