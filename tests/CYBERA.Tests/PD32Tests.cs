@@ -9,7 +9,7 @@ using Xunit;
 
 namespace CYBERA.Tests
 {
-    public class PD32Tests
+    public class PD32Tests : IDisposable
     {
         private const int TTY = 30;
         private static readonly List<string> Messages = new List<string>();
@@ -64,6 +64,26 @@ namespace CYBERA.Tests
             Form_DevicePanel_PD32 panel = (Form_DevicePanel_PD32)dd.deviceForm.fctForm;
             Assert.True(TestEnvironment.RunUntil(() => Field<object>(panel, "pd32State").ToString() == "CyclicLoop", 15000));
             return panel;
+        }
+
+        /// <summary>
+        /// The stand-in on /dev/ttyUSB30; a link left by an earlier run is removed first.
+        /// </summary>
+        private static StandIn Device()
+        {
+            File.Delete("/dev/ttyUSB" + TTY);
+            return StandIn.Serial("pd32.py", TTY);
+        }
+
+        public void Dispose()
+        {
+            if (!File.Exists("/dev/ttyUSB" + TTY))
+                File.Delete("/dev/ttyUSB" + TTY);
+        }
+
+        private static Control HeaderButton(Form_DevicePanel_PD32 panel, FCT_MODE mode)
+        {
+            return Field<Dictionary<FCT_MODE, Control>>(Field<Form_DevicePanel_Header>(panel, "hooper"), "btnDictionary")[mode];
         }
 
         private static TextBox ValueBox(Form_DevicePanel_PD32 panel, string name)
@@ -155,7 +175,7 @@ namespace CYBERA.Tests
         public void ScanListsTheDeviceAndItsPanelShowsWritesAndRereadsTheMcgParameters()
         {
             Start();
-            using (StandIn dev = StandIn.Serial("pd32.py", TTY))
+            using (StandIn dev = Device())
             using (Form_Main main = new Form_Main(new string[0]))
             {
                 main.Show();
@@ -173,6 +193,80 @@ namespace CYBERA.Tests
                 Assert.Equal("1600", ValueBox(panel, "Speed").Text);
                 Assert.Empty(Messages);
                 main.Close();
+            }
+        }
+    
+        [Fact]
+        public void OperationUnitKeyLedAndLightSwitchReachTheDeviceAndItsRepliesShow()
+        {
+            Start();
+            using (StandIn dev = Device())
+            using (Form_Main main = new Form_Main(new string[0]))
+            {
+                main.Show();
+                Form_DevicePanel_PD32 panel = OpenPanel(main, dev.Port);
+                ((Button)HeaderButton(panel, FCT_MODE.OP_UNIT)).PerformClick();
+                Form_OperationUnit_PD32 ou = Application.OpenForms.OfType<Form_OperationUnit_PD32>().Single();
+                Label type = Field<Label>(ou, "Label_OpUnitType");
+                Assert.True(TestEnvironment.RunUntil(() => type.Text == new PD32Protocol().OpUnitType2String[PD32Protocol.OperationUnitType.OUT_ECOB], 5000));
+                Assert.True(TestEnvironment.RunUntil(() => Field<Button>(ou, "Btn_OnOff").BackColor == System.Drawing.Color.LimeGreen, 3000));
+                Assert.NotEqual(System.Drawing.Color.LimeGreen, Field<Button>(ou, "Btn_Lights").BackColor);
+
+                Field<ComboBox>(ou, "comboBox_ECOB_LsMode").SelectedIndex = 1;
+                Field<ComboBox>(ou, "comboBox_LSM_LED6").SelectedIndex = 1;
+                Assert.True(TestEnvironment.RunUntil(() => Field<Button>(ou, "Btn_Lights").BackColor == System.Drawing.Color.LimeGreen, 3000));
+                Assert.True(TestEnvironment.RunUntil(() => Field<Button>(ou, "Btn_DiaLock").BackColor == System.Drawing.Color.LimeGreen, 3000));
+                ou.Close();
+                Assert.Empty(Messages);
+                main.Close();
+            }
+        }
+
+        [Fact]
+        public void RecorderReadoutWritesTheRecordedSamplesToCsv()
+        {
+            Start();
+            string dir = Path.Combine(Path.GetTempPath(), "pd32rec");
+            if (Directory.Exists(dir))
+                Directory.Delete(dir, true);
+            Directory.CreateDirectory(dir);
+            Settings.ScopeCsvPath = dir;
+            using (StandIn dev = Device())
+            using (Form_Main main = new Form_Main(new string[0]))
+            {
+                main.Show();
+                Form_DevicePanel_PD32 panel = OpenPanel(main, dev.Port);
+                bool clicked = false;
+                Timer drive = new Timer { Interval = 50 };
+                drive.Tick += (s, e) =>
+                {
+                    Form_SonixsRecorder rec = Application.OpenForms.OfType<Form_SonixsRecorder>().SingleOrDefault();
+                    if ((rec == null) || !rec.Visible)
+                        return;
+                    Button read = rec.Controls.OfType<Button>().Single();
+                    if (!clicked)
+                    {
+                        clicked = true;
+                        read.PerformClick();
+                    }
+                    else if (read.Enabled)
+                        rec.Close();
+                };
+                drive.Start();
+                ((Button)HeaderButton(panel, FCT_MODE.RECORDER)).PerformClick();
+                drive.Stop();
+                main.Close();
+            }
+            string[] lines = File.ReadAllLines(Directory.GetFiles(dir, "Recorder_Data_*").Single());
+            Assert.Equal(3 + 50, lines.Length);
+            string[] header = lines[0].Split(new[] { Localization.StringTable.StringSlot133() }, StringSplitOptions.None);
+            Assert.Equal(new[] { "Ramp", "Sine" }, header.Skip(1));
+            for (int i = 0; i < 50; i++)
+            {
+                string[] row = lines[3 + i].Split(new[] { Localization.StringTable.StringSlot133() }, StringSplitOptions.None);
+                Assert.Equal(i * 10, int.Parse(row[1].Split(',')[0]));
+                double sine = Math.Round(1000 * Math.Sin(2 * Math.PI * i / 25)) / 100;
+                Assert.Equal(Math.Truncate(sine), double.Parse(row[2].Split(',')[0]));
             }
         }
     }

@@ -435,7 +435,7 @@ namespace Localization
         public static string StringSlot703() => nameof(StringSlot703);
         public static string StringSlot709() => nameof(StringSlot709);
         public static string StringSlot711() => nameof(StringSlot711);
-        public static string StringSlot712() => nameof(StringSlot712);
+        public static string StringSlot712() => "Value";
         public static string StringSlot731() => nameof(StringSlot731);
         public static string StringSlot736() => nameof(StringSlot736);
         public static string StringSlot738() => nameof(StringSlot738);
@@ -985,7 +985,7 @@ namespace Localization
         public static string StringSlot1324() => nameof(StringSlot1324);
         public static string StringSlot1325() => nameof(StringSlot1325);
         public static string StringSlot1326() => nameof(StringSlot1326);
-        public static string StringSlot1327() => nameof(StringSlot1327);
+        public static string StringSlot1327() => "6";
         public static string StringSlot1328() => nameof(StringSlot1328);
         public static string StringSlot1329() => nameof(StringSlot1329);
         public static string StringSlot1330() => nameof(StringSlot1330);
