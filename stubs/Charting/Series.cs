@@ -1,0 +1,100 @@
+// Stand-in for System.Windows.Forms.DataVisualization.Charting, whose Mono build throws NotImplementedException: only the members Form_DataRec calls, drawing the series as lines.
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Drawing;
+
+namespace System.Windows.Forms.DataVisualization.Charting
+{
+    /// <summary>
+    /// A list of (x, y) points drawn in the area named by ChartArea (an empty name: the first
+    /// area), in Color with lines BorderWidth wide.
+    /// </summary>
+    public class Series
+    {
+        internal Chart chart;
+
+        public Series()
+        {
+            Points = new DataPointCollection(this);
+        }
+
+        public string Name { get; set; } = "";
+        public string ChartArea { get; set; } = "";
+        public SeriesChartType ChartType { get; set; } = SeriesChartType.FastLine;
+        /// <summary>Empty: a colour of the chart's own, by the series' index.</summary>
+        public Color Color { get; set; } = Color.Empty;
+        public int BorderWidth { get; set; } = 1;
+        /// <summary>Kept only: FastLine and FastPoint draw no border.</summary>
+        public Color BorderColor { get; set; } = Color.Empty;
+        /// <summary>Kept only: no background image is drawn.</summary>
+        public Color BackImageTransparentColor { get; set; } = Color.Empty;
+        /// <summary>When true each point's y value is written beside it in LabelForeColor.</summary>
+        public bool IsValueShownAsLabel { get; set; }
+        public Color LabelForeColor { get; set; } = Color.Black;
+        public DataPointCollection Points { get; }
+
+        internal void Changed() => chart?.Changed();
+    }
+
+    public class SeriesCollection : Collection<Series>
+    {
+        private readonly Chart chart;
+
+        internal SeriesCollection(Chart chart) { this.chart = chart; }
+
+        protected override void InsertItem(int index, Series item)
+        {
+            item.chart = chart;
+            base.InsertItem(index, item);
+            chart.Changed();
+        }
+
+        protected override void SetItem(int index, Series item)
+        {
+            this[index].chart = null;
+            item.chart = chart;
+            base.SetItem(index, item);
+            chart.Changed();
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            this[index].chart = null;
+            base.RemoveItem(index);
+            chart.Changed();
+        }
+
+        protected override void ClearItems()
+        {
+            foreach (Series series in this) series.chart = null;
+            base.ClearItems();
+            chart.Changed();
+        }
+    }
+
+    /// <summary>The points of a series. A NaN y value is a gap: the line stops there.</summary>
+    public class DataPointCollection
+    {
+        private readonly Series series;
+        internal readonly List<double> xValues = new List<double>();
+        internal readonly List<double> yValues = new List<double>();
+
+        internal DataPointCollection(Series series) { this.series = series; }
+
+        /// <summary>Appends a point and returns its index.</summary>
+        public int AddXY(double xValue, double yValue)
+        {
+            xValues.Add(xValue);
+            yValues.Add(yValue);
+            series.Changed();
+            return xValues.Count - 1;
+        }
+
+        public void Clear()
+        {
+            xValues.Clear();
+            yValues.Clear();
+            series.Changed();
+        }
+    }
+}
