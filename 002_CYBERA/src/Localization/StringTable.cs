@@ -39,7 +39,7 @@ namespace Localization
         public static string DiagIO_12() => nameof(DiagIO_12);
         public static string ECHO_correct() => nameof(ECHO_correct);
         public static string Ek() => nameof(Ek);
-        public static string ExportExtensionCsv() => nameof(ExportExtensionCsv);
+        public static string ExportExtensionCsv() => ".ExportExtensionCsv";
         public static string FJ() => nameof(FJ);
         public static string FK() => nameof(FK);
         public static string FL() => nameof(FL);
@@ -59,7 +59,7 @@ namespace Localization
         public static string Fl() => nameof(Fl);
         public static string Fm() => nameof(Fm);
         public static string Fn() => nameof(Fn);
-        public static string Fo() => nameof(Fo);
+        public static string Fo() => ".Fo";
         public static string Fs() => nameof(Fs);
         public static string GA() => nameof(GA);
         public static string GB() => nameof(GB);
@@ -308,9 +308,9 @@ namespace Localization
         public static string StringSlot186() => nameof(StringSlot186);
         public static string StringSlot188() => nameof(StringSlot188);
         public static string StringSlot204() => nameof(StringSlot204);
-        public static string StringSlot207() => nameof(StringSlot207);
-        public static string StringSlot208() => nameof(StringSlot208);
-        public static string StringSlot209() => nameof(StringSlot209);
+        public static string StringSlot207() => ".StringSlot207";
+        public static string StringSlot208() => ".StringSlot208";
+        public static string StringSlot209() => ".StringSlot209";
         public static string StringSlot215() => nameof(StringSlot215);
         public static string StringSlot216() => nameof(StringSlot216);
         public static string StringSlot228() => nameof(StringSlot228);
@@ -1082,7 +1082,7 @@ namespace Localization
         public static string StringSlot1421() => nameof(StringSlot1421);
         public static string StringSlot1422() => nameof(StringSlot1422);
         public static string StringSlot1423() => nameof(StringSlot1423);
-        public static string StringSlot1424() => nameof(StringSlot1424);
+        public static string StringSlot1424() => "StringSlot1424|*.*";
         public static string StringSlot1425() => nameof(StringSlot1425);
         public static string StringSlot1426() => nameof(StringSlot1426);
         public static string StringSlot1427() => nameof(StringSlot1427);
