@@ -739,6 +739,15 @@ namespace App {
             }
         }
 
+        /// <summary>
+        /// Configures the logger again, so that a changed Settings.LogFile takes effect at once.
+        /// </summary>
+        public static void Restart()
+        {
+            Log.CloseAndFlush();
+            AppLogger.instance = new AppLogger();
+        }
+
         private AppLogger()
         {
             LoggerConfiguration loggerConfiguration = new LoggerConfiguration();

@@ -38,6 +38,7 @@ namespace App {
                     AppLogger.Instance();
                     Logger2.Instance();
 
+                    Application.ThreadException += Logger2.OnThreadException;
                     Application.EnableVisualStyles();
                     Application.SetCompatibleTextRenderingDefault(false);
                     Application.Run(MainForm = new Form_Main(args));
@@ -241,6 +242,16 @@ namespace App {
                     Log.Verbose(message);
                 }
             }
+        }
+
+        /// <summary>
+        /// Application.ThreadException: an exception in an event handler is logged and shown. Without
+        /// a handler Mono ends the message loop, and so the program (the .NET Framework shows its
+        /// exception dialog instead).
+        /// </summary>
+        public static void OnThreadException(object sender, ThreadExceptionEventArgs e) {
+            Error(e.Exception.GetType().Name + ": " + e.Exception.Message);
+            TalmeroMessageBox.Show(e.Exception.Message, e.Exception.GetType().Name, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         public static void SetDevMode(bool enabled) {

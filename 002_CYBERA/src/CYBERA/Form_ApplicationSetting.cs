@@ -254,7 +254,7 @@ namespace CYBERA {
 		private void ClearScopeListButton_Click(object v,EventArgs e) {
 			Settings.ClearScopeEntries();
 		} // ClearScopeListButton_Click
-		private void LogFile_Click(object v,EventArgs e) { Settings.LogFile = ((CheckBox)v).Checked?true:false; } // LogFile_Click
+		private void LogFile_Click(object v,EventArgs e) { Settings.LogFile = ((CheckBox)v).Checked?true:false; AppLogger.Restart(); } // LogFile_Click
 		private void ComboBox1_SelectedIndexChanged(object v,EventArgs e) {
 			Settings.LogLevel = (LOGLEVEL)((ComboBox)v).SelectedValue;
 			Logger2.Debug(String.Format("Set LogLevel = {0}",Settings.LogLevel));

@@ -12,7 +12,9 @@ namespace CYBERA
 
         public void ElfSet(string path)
         {
-            fileText = File.ReadAllText(path);
+            // FileShare.ReadWrite, since the logger keeps the current log file open for writing.
+            using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                fileText = reader.ReadToEnd();
         }
 
         public void ElfShowWindow(string title, string text)
