@@ -79,49 +79,72 @@ namespace CYBERA.Tests
         public void SettingsChangedInTheDialogTakeEffectInTheRunningProgram()
         {
             TestEnvironment.Init();
+            Settings.ProtocolPreset();
+            ProtPreset talmero = Settings.ProtocolPreset(PROTOCOL.TALMERO).preset;
+            ProtPreset pd16 = Settings.ProtocolPreset(PROTOCOL.PD16).preset;
+            int adrMax = talmero.adrMax;
+            bool pd16Active = pd16.active;
+            string ipAddress = Settings.IpAddress(PROTOCOL.TALMERO_TCP);
+            List<string> akfPaths = Settings.AkfPathList();
             Settings.AkfPathList(new List<string> { "/akf/one", "/akf/two" });
             Settings.ScopePresets("scope", new ScopePreset { wndName = "scope", device = "dev" });
-            using (MessageBoxes boxes = new MessageBoxes())
-            using (Form_ApplicationSetting form = new Form_ApplicationSetting())
+            try
             {
-                form.Show();
-                Get<NumericUpDown>(form, "TalmeroAdrMax").Value = 3;
-                Get<CheckBox>(form, "checkbox_PD16").Checked = !Settings.IsProtocolActive(PROTOCOL.PD16);
-                bool pd16 = Get<CheckBox>(form, "checkbox_PD16").Checked;
-                Get<ComboBox>(form, "comboBox1").SelectedIndex = 3;
-                Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "tabPage2");
-                Get<ListBox>(form, "listBox1").SelectedIndex = 0;
-                Get<Button>(form, "DeleteFolderButton").PerformClick();
-                Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "tabPage5");
-                Get<Button>(form, "ClearScopeListButton").PerformClick();
+                using (MessageBoxes boxes = new MessageBoxes())
+                using (Form_ApplicationSetting form = new Form_ApplicationSetting())
+                {
+                    form.Show();
+                    Get<NumericUpDown>(form, "TalmeroAdrMax").Value = 3;
+                    Get<CheckBox>(form, "checkbox_PD16").Checked = !pd16Active;
+                    Get<ComboBox>(form, "comboBox1").SelectedIndex = 3;
+                    Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "tabPage2");
+                    Get<ListBox>(form, "listBox1").SelectedIndex = 0;
+                    Get<Button>(form, "DeleteFolderButton").PerformClick();
+                    Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "tabPage5");
+                    Get<Button>(form, "ClearScopeListButton").PerformClick();
 
-                TextBox ip = Get<TextBox>(form, "Settings_IpAdr");
-                ip.Text = "127.0.0.2";
-                Press(ip, Keys.Return);
-                ip.Text = "127.0.0.256";
-                Press(ip, Keys.Return);
+                    TextBox ip = Get<TextBox>(form, "Settings_IpAdr");
+                    ip.Text = "127.0.0.2";
+                    Press(ip, Keys.Return);
+                    ip.Text = "127.0.0.256";
+                    Press(ip, Keys.Return);
 
-                Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "tabPage7");
-                TextBox password = Get<TextBox>(form, "textBox5");
-                password.Text = "wrong";
-                Press(password, Keys.Return);
-                password.Text = Form_ApplicationSetting.userDesc[UserLevel2.UL_E].Password;
-                Press(password, Keys.Return);
-                Get<Button>(form, "button1").PerformClick();
-                TestEnvironment.RunUntil(() => boxes.Captions.Count >= 2, 3000);
-                form.Close();
+                    Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "tabPage7");
+                    TextBox password = Get<TextBox>(form, "textBox5");
+                    password.Text = "wrong";
+                    Press(password, Keys.Return);
+                    password.Text = Form_ApplicationSetting.userDesc[UserLevel2.UL_E].Password;
+                    Press(password, Keys.Return);
+                    Get<Button>(form, "button1").PerformClick();
+                    TestEnvironment.RunUntil(() => boxes.Captions.Count >= 2, 3000);
+                    form.Close();
 
-                Assert.Equal(3, Settings.ProtocolPreset(PROTOCOL.TALMERO).preset.adrMax);
-                Assert.Equal(pd16, Settings.IsProtocolActive(PROTOCOL.PD16));
-                Assert.Equal(LOGLEVEL.VERBOSE, Settings.LogLevel);
-                Assert.Equal(new[] { "/akf/two" }, Settings.AkfPathList());
-                Assert.Null(Settings.ScopePresets("scope").device);
-                Assert.Equal("127.0.0.2", Settings.IpAddress(PROTOCOL.TALMERO_TCP));
-                Assert.Equal(UserLevel2.UL_E, Settings.UserLevel);
-                Assert.Equal(new[] { "Error: Bad IP", "Error : Logon" }, boxes.Captions);
+                    Assert.Equal(3, Settings.ProtocolPreset(PROTOCOL.TALMERO).preset.adrMax);
+                    Assert.Equal(!pd16Active, Settings.IsProtocolActive(PROTOCOL.PD16));
+                    Assert.Equal(LOGLEVEL.VERBOSE, Settings.LogLevel);
+                    Assert.Equal(new[] { "/akf/two" }, Settings.AkfPathList());
+                    Assert.Null(Settings.ScopePresets("scope").device);
+                    Assert.Equal("127.0.0.2", Settings.IpAddress(PROTOCOL.TALMERO_TCP));
+                    Assert.Equal(UserLevel2.UL_E, Settings.UserLevel);
+                    Assert.Equal(new[] { "Error: Bad IP", "Error : Logon" }, boxes.Captions);
+                }
+                using (Form_ApplicationSetting form = new Form_ApplicationSetting())
+                {
+                    form.Show();
+                    Get<RadioButton>(form, "radioButton5").Checked = true;
+                    form.Close();
+                    Assert.Equal(UserLevel2.UL_R, Settings.UserLevel);
+                }
             }
-            Settings.TmpUserLevel = UserLevel2.UL_NUL;
-            Settings.LogLevel = LOGLEVEL.WARNING;
+            finally
+            {
+                talmero.adrMax = adrMax;
+                pd16.active = pd16Active;
+                Settings.IpAddress(PROTOCOL.TALMERO_TCP, ipAddress);
+                Settings.AkfPathList(akfPaths);
+                Settings.TmpUserLevel = UserLevel2.UL_NUL;
+                Settings.LogLevel = LOGLEVEL.WARNING;
+            }
         }
 
         /// <summary>
