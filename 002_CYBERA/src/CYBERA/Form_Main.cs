@@ -136,7 +136,7 @@ namespace CYBERA
             {
                 Logger2.Info("Menu: " + name);
                 try { open(); }
-                catch (Exception ex) { Logger2.Error(name + ": " + ex); }
+                catch (Exception ex) { Logger2.Error(name + ": " + ex.GetType().Name + ": " + ex.Message); }
             };
             return item;
         }
