@@ -471,18 +471,33 @@ namespace CYBERA
             for (int adr = preset.adrMin; adr <= preset.adrMax; adr++)
             {
                 PD16Data data = null;
+                // ComManager frees the port before the receive handlers have queued the reply, so
+                // Await can end just before it is there: it is looked for once more a moment later.
+                Func<int> reply = () =>
+                {
+                    int result = Await(port, () => pd16.ParsePD16Response(port, (byte)adr, out data, GetScanMsg));
+                    if (result == 0)
+                    {
+                        Thread.Sleep(20);
+                        result = pd16.ParsePD16Response(port, (byte)adr, out data, GetScanMsg);
+                    }
+                    return result;
+                };
                 pd16.SendReadParaValue(port, (byte)adr, PD16Protocol.PD16.MODE_16BIT, 1, SCAN_TIMEOUT_MS);
-                if (Await(port, () => pd16.ParsePD16Response(port, (byte)adr, out data, GetScanMsg)) != 1)
+                if (reply() != 1)
                     continue;
                 int devId = (int)data.parValue;
                 if ((Customize.PD16DeviceIds.Count > 0) && !Customize.PD16DeviceIds.Contains(devId))
                     continue;
                 pd16.SendReadParaValue(port, (byte)adr, PD16Protocol.PD16.MODE_16BIT, 2, SCAN_TIMEOUT_MS);
-                uint fwId = (Await(port, () => pd16.ParsePD16Response(port, (byte)adr, out data, GetScanMsg)) == 1) ? data.parValue : 0;
+                uint fwId = (reply() == 1) ? data.parValue : 0;
                 uint akf = (uint)devId * 1000000 + fwId * 100;
                 AkfReader akfReader = new AkfReader(akf);
                 string name = akfReader.Open(0) ? Customize.DeviceSubstitution(akfReader.DeviceName) : "PD16 " + devId;
-                AddDevice(found, port, (byte)adr, PROTOCOL.PD16_485, name, 0, name, true, true, new BtlDeviceProperties().GetBtlMode(devId), akf);
+                // The panel, the import and the recorder open the port with Device.protocolType and
+                // join only a port of base type PD16; the header picks the PD16 panel by the variant.
+                AddDevice(found, port, (byte)adr, PROTOCOL.PD16, name, 0, name, true, true, new BtlDeviceProperties().GetBtlMode(devId), akf);
+                found[found.Count - 1].protocolType = PROTOCOL.PD16_485;
             }
         }
 
