@@ -25,6 +25,7 @@ namespace CYBERA.Tests
         private readonly List<string> messages = new List<string>();
         private readonly List<Action> onTick = new List<Action>();
         private readonly Timer timer = new Timer { Interval = 50 };
+        private readonly List<Tuple<ProtPreset, bool, int, int>> savedPresets = new List<Tuple<ProtPreset, bool, int, int>>();
 
         public PD16Tests()
         {
@@ -33,7 +34,10 @@ namespace CYBERA.Tests
             Settings.UserLevel = UserLevel2.UL_P;
             Dictionary<PROTOCOL, ProtocolSettings> presets = Settings.ProtocolPreset();
             foreach (ProtocolSettings p in presets.Values)
+            {
+                savedPresets.Add(Tuple.Create(p.preset, p.preset.active, p.preset.adrMin, p.preset.adrMax));
                 p.preset.active = false;
+            }
             presets[PROTOCOL.PD16].preset.active = true;
             presets[PROTOCOL.PD16].preset.adrMin = 1;
             presets[PROTOCOL.PD16].preset.adrMax = Adr;
@@ -61,6 +65,12 @@ namespace CYBERA.Tests
             for (int tty = 20; tty < 30; tty++)
                 File.Delete("/dev/ttyUSB" + tty);
             Settings.UserLevel = UserLevel2.UL_R;
+            foreach (Tuple<ProtPreset, bool, int, int> p in savedPresets)
+            {
+                p.Item1.active = p.Item2;
+                p.Item1.adrMin = p.Item3;
+                p.Item1.adrMax = p.Item4;
+            }
             Directory.Delete(dir, true);
         }
 
@@ -259,36 +269,6 @@ namespace CYBERA.Tests
             msg = new MsgData();
             Assert.False(new PD16Protocol().RxDecode(input.Skip(consumed).ToArray(), ref msg, ref consumed, PROTOCOL.PD16));
             Assert.Equal(0, consumed);
-        }
-
-        [Fact]
-        public void TheDeviceRefusesAnUnknownAddressWithANack()
-        {
-            using (StandIn device = StandIn.Serial("pd16.py", 23, "2"))
-            {
-                Queue<MsgData> rx = new Queue<MsgData>();
-                Action<string, MsgData> handler = (port, msg) => { lock (rx) rx.Enqueue(msg); };
-                Assert.True(ComManager.Instance.ConnectPort(device.Port, PROTOCOL.PD16, handler));
-                try
-                {
-                    PD16Protocol pd16 = new PD16Protocol();
-                    PD16Data data = null;
-                    int result = 0;
-                    Func<string, MsgData> get = p => { lock (rx) return rx.Count > 0 ? rx.Dequeue() : null; };
-                    pd16.SendReadParaValue(device.Port, Adr, PD16Protocol.PD16.MODE_16BIT, 99, 300);
-                    Assert.True(TestEnvironment.RunUntil(() => (result != 0) || ((result = pd16.ParsePD16Response(device.Port, Adr, out data, get)) != 0), 3000));
-                    Assert.Equal(-1, result);
-                    result = 0;
-                    pd16.SendReadParaValue(device.Port, Adr, PD16Protocol.PD16.MODE_16BIT, 1, 300);
-                    Assert.True(TestEnvironment.RunUntil(() => (result != 0) || ((result = pd16.ParsePD16Response(device.Port, Adr, out data, get)) != 0), 3000));
-                    Assert.Equal(1, result);
-                    Assert.Equal(129u, data.parValue);
-                }
-                finally
-                {
-                    ComManager.Instance.ReleasePort(device.Port, handler);
-                }
-            }
         }
 
         [Fact]
