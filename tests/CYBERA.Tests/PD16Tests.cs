@@ -61,9 +61,6 @@ namespace CYBERA.Tests
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                 f.Close();
             ComManager.Instance.CloseAllPorts();
-            // A killed socat leaves its link behind, and the pty it names is soon another one's.
-            for (int tty = 20; tty < 30; tty++)
-                File.Delete("/dev/ttyUSB" + tty);
             Settings.UserLevel = UserLevel2.UL_R;
             foreach (Tuple<ProtPreset, bool, int, int> p in savedPresets)
             {

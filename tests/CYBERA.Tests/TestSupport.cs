@@ -92,6 +92,9 @@ namespace CYBERA.Tests
         public void Dispose()
         {
             try { process.Kill(); process.WaitForExit(2000); } catch { }
+            // socat killed leaves its link behind.
+            if (Port.StartsWith("/dev/"))
+                File.Delete(Port);
         }
     }
 }

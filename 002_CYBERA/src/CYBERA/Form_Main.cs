@@ -358,7 +358,11 @@ namespace CYBERA
                 if (result != 0)
                     return result;
                 if ((watch.ElapsedMilliseconds > 20) && ComManager.Instance.IsTxQueueEmpty(port) && scanQueue.IsEmpty)
+                {
+                    // ComManager frees the port before its receive handlers have queued the reply.
+                    Thread.Sleep(30);
                     return receive();
+                }
                 Thread.Sleep(5);
             }
             return 0;
@@ -471,18 +475,7 @@ namespace CYBERA
             for (int adr = preset.adrMin; adr <= preset.adrMax; adr++)
             {
                 PD16Data data = null;
-                // ComManager frees the port before the receive handlers have queued the reply, so
-                // Await can end just before it is there: it is looked for once more a moment later.
-                Func<int> reply = () =>
-                {
-                    int result = Await(port, () => pd16.ParsePD16Response(port, (byte)adr, out data, GetScanMsg));
-                    if (result == 0)
-                    {
-                        Thread.Sleep(20);
-                        result = pd16.ParsePD16Response(port, (byte)adr, out data, GetScanMsg);
-                    }
-                    return result;
-                };
+                Func<int> reply = () => Await(port, () => pd16.ParsePD16Response(port, (byte)adr, out data, GetScanMsg));
                 pd16.SendReadParaValue(port, (byte)adr, PD16Protocol.PD16.MODE_16BIT, 1, SCAN_TIMEOUT_MS);
                 if (reply() != 1)
                     continue;
