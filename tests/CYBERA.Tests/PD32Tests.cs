@@ -42,7 +42,7 @@ namespace CYBERA.Tests
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
                 {
-                    Messages.Add(f.Controls.Cast<Control>().Aggregate(f.Text, (t, c) => t + " " + c.Text));
+                    Messages.Add(f.Text + ": " + f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f));
                     f.Close();
                 }
             };
@@ -84,6 +84,63 @@ namespace CYBERA.Tests
         private static Control HeaderButton(Form_DevicePanel_PD32 panel, FCT_MODE mode)
         {
             return Field<Dictionary<FCT_MODE, Control>>(Field<Form_DevicePanel_Header>(panel, "hooper"), "btnDictionary")[mode];
+        }
+
+        /// <summary>
+        /// Answers an open file dialog with the given path, as a user types it and presses the
+        /// dialog's button.
+        /// </summary>
+        private static bool AnswerFileDialog(string path)
+        {
+            Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible);
+            if (dialog == null)
+                return false;
+            dialog.Controls.OfType<ComboBox>().Single(c => (c.GetType() == typeof(ComboBox)) && (c.DropDownStyle == ComboBoxStyle.DropDown)).Text = path;
+            dialog.Controls.OfType<Button>().Single(b => (b.Text == "Save") || (b.Text == "Open")).PerformClick();
+            return true;
+        }
+
+        private static void WriteValue(Form_DevicePanel_PD32 panel, string name, string value)
+        {
+            TextBox box = ValueBox(panel, name);
+            box.Text = value;
+            Call(panel, "NEWevtTXT_PARA_KeyDown", box, new KeyEventArgs(Keys.Enter));
+            Assert.True(TestEnvironment.RunUntil(() => !Field<PD32Protocol.PD32Data>(panel, "SET_pd32").request && !Field<TimeoutClass>(panel, "setParaValueTimeout").IsRunning(), 5000));
+        }
+
+        /// <summary>
+        /// The panel's Import button with the given file as the remembered one (the dialog's
+        /// Remember box): the preselected rows are written with Start and the dialog is closed.
+        /// Returns whether the file was accepted (Start enabled).
+        /// </summary>
+        private static bool Import(Form_DevicePanel_PD32 panel, string file)
+        {
+            string key = string.Join(Localization.StringTable.StringSlot133(), new string[] { Field<string>(panel, "comPort"), Field<byte>(panel, "busAdr").ToString(), Field<string>(panel, "devName") });
+            Settings.ParameterFile(key, file);
+            Settings.ParameterImportRemember(key, true);
+            bool accepted = false, started = false;
+            int ticks = 0;
+            Timer drive = new Timer { Interval = 50 };
+            drive.Tick += (s, e) =>
+            {
+                Form_ParameterSetImport_PD32 import = Application.OpenForms.OfType<Form_ParameterSetImport_PD32>().SingleOrDefault(f => f.Visible);
+                // The list is filled while the dialog is shown (with DoEvents inside), so the
+                // driver waits some ticks after the file name appears.
+                if ((import == null) || (Field<Label>(import, "lblFileName").Text.Length == 0) || (++ticks < 10) || Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm"))
+                    return;
+                Button start = Field<Button>(import, "btnStart");
+                if (!started && start.Enabled)
+                {
+                    accepted = started = true;
+                    start.PerformClick();
+                }
+                else if (!started || (Field<object>(import, "importState").ToString() == "Finished"))
+                    Field<Button>(import, "btnCancel").PerformClick();
+            };
+            drive.Start();
+            ((Button)HeaderButton(panel, FCT_MODE.PARAMETER_IMPORT)).PerformClick();
+            drive.Stop();
+            return accepted;
         }
 
         private static TextBox ValueBox(Form_DevicePanel_PD32 panel, string name)
@@ -183,10 +240,7 @@ namespace CYBERA.Tests
                 Assert.Equal("1500", ValueBox(panel, "Speed").Text);
                 Assert.Equal("2.5", ValueBox(panel, "Gain").Text);
 
-                TextBox speed = ValueBox(panel, "Speed");
-                speed.Text = "1600";
-                Call(panel, "NEWevtTXT_PARA_KeyDown", speed, new KeyEventArgs(Keys.Enter));
-                Assert.True(TestEnvironment.RunUntil(() => !Field<PD32Protocol.PD32Data>(panel, "SET_pd32").request && !Field<TimeoutClass>(panel, "setParaValueTimeout").IsRunning(), 5000));
+                WriteValue(panel, "Speed", "1600");
 
                 Call(main, "CloseTab", main.Controls.OfType<TabControl>().Single().SelectedTab);
                 panel = OpenPanel(main, dev.Port);
@@ -267,6 +321,43 @@ namespace CYBERA.Tests
                 Assert.Equal(i * 10, int.Parse(row[1].Split(',')[0]));
                 double sine = Math.Round(1000 * Math.Sin(2 * Math.PI * i / 25)) / 100;
                 Assert.Equal(Math.Truncate(sine), double.Parse(row[2].Split(',')[0]));
+            }
+        }
+    
+        [Fact]
+        public void ExportedFileIsImportedBackAndAnotherDevicesFileIsRefused()
+        {
+            Start();
+            string dir = Path.Combine(Path.GetTempPath(), "pd32par");
+            if (Directory.Exists(dir))
+                Directory.Delete(dir, true);
+            Directory.CreateDirectory(dir);
+            string file = Path.Combine(dir, "device.StringSlot209");
+            using (StandIn dev = Device())
+            using (Form_Main main = new Form_Main(new string[0]))
+            {
+                main.Show();
+                Form_DevicePanel_PD32 panel = OpenPanel(main, dev.Port);
+                Timer drive = new Timer { Interval = 50 };
+                drive.Tick += (s, e) => AnswerFileDialog(file);
+                drive.Start();
+                ((Button)HeaderButton(panel, FCT_MODE.PARAMETER_EXPORT)).PerformClick();
+                drive.Stop();
+                Assert.Contains(File.ReadAllLines(file), l => l == "1\t0\t1500");
+
+                WriteValue(panel, "Speed", "1700");
+                WriteValue(panel, "Gain", "3.5");
+                Assert.True(Import(panel, file), string.Join(" / ", Messages));
+                panel = (Form_DevicePanel_PD32)Field<Form_DevicePanel_Header>(panel, "hooper").fctForm;
+                Assert.True(TestEnvironment.RunUntil(() => (Field<object>(panel, "pd32State").ToString() == "CyclicLoop") && (ValueBox(panel, "Speed").Text == "1500"), 10000));
+                Assert.Equal("2.5", ValueBox(panel, "Gain").Text);
+
+                string other = Path.Combine(dir, "other.StringSlot209");
+                File.WriteAllLines(other, File.ReadAllLines(file).Select(l => (l == "SP00055") ? "OperatingSxC" : l));
+                Messages.Clear();
+                Assert.False(Import(panel, other));
+                Assert.Contains(Messages, m => m.Contains("StringSlot1428"));
+                main.Close();
             }
         }
     }

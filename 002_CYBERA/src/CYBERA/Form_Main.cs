@@ -501,15 +501,8 @@ namespace CYBERA
             {
                 PD32Protocol.P32DeviceData data = new PD32Protocol.P32DeviceData();
                 pd32.SendDetectDevice(port, entry.Key, SCAN_TIMEOUT_MS);
-                // The port is freed before the receive handlers run, so a reply may be queued just
-                // after Await gave up; only a reply from the address asked counts.
-                int result = Await(port, () => pd32.ParseConfigResponse(port, entry.Key, ref data, GetScanMsg));
-                if (result == 0)
-                {
-                    Thread.Sleep(20);
-                    result = pd32.ParseConfigResponse(port, entry.Key, ref data, GetScanMsg);
-                }
-                if ((result != 1) || (data.busAdr != entry.Key))
+                // Only a reply from the address asked counts, not a late one from the address before.
+                if ((Await(port, () => pd32.ParseConfigResponse(port, entry.Key, ref data, GetScanMsg)) != 1) || (data.busAdr != entry.Key))
                     continue;
                 bool btl = entry.Value.btlSupport && (Settings.UserLevel >= entry.Value.ulBtl);
                 bool param = Settings.UserLevel >= entry.Value.ulPar;

@@ -1087,6 +1087,9 @@ namespace CYBERA
             // dataGridView
             // 
             dataGridView.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            // Without the empty new row already here, Mono's grid sizes the bound columns over
+            // that row's missing cells and throws.
+            dataGridView.AllowUserToAddRows = false;
             dataGridView.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells;
             dataGridView.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             tableLayoutPanel.SetColumnSpan(dataGridView, 6);
