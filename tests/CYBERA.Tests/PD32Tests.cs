@@ -143,6 +143,21 @@ namespace CYBERA.Tests
             return accepted;
         }
 
+        /// <summary>
+        /// A PD32 parameter file of the stand-in's device as the export writes it.
+        /// </summary>
+        private static string WriteParameterFile(string name, uint speed)
+        {
+            uint[][] list = { new uint[] { 0, 0, 156 }, new uint[] { 0, 1, 1 }, new uint[] { 1, 0, speed }, new uint[] { 1, 1, 25 }, new uint[] { 1, 2, 1 } };
+            uint sum = (uint)list.Sum(l => (long)l[0] + l[1] + l[2]);
+            List<string> lines = new List<string> { "StringSlot1900", "", "[StringSlot1840]", "SP00055", "156", "1", ((sum & 0xFFFFFFF) ^ 0x55555555).ToString("X"), "", "[StringSlot1841]" };
+            lines.AddRange(list.Select(l => string.Join("\t", l)));
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pd32files")).FullName;
+            string path = Path.Combine(dir, name + ".StringSlot209");
+            File.WriteAllLines(path, lines);
+            return path;
+        }
+
         private static TextBox ValueBox(Form_DevicePanel_PD32 panel, string name)
         {
             Parameter p = Field<Parameter[]>(panel, "parPD16").First(x => (x != null) && (x.parData.Name == name));
@@ -359,6 +374,52 @@ namespace CYBERA.Tests
                 Assert.Contains(Messages, m => m.Contains("StringSlot1428"));
                 main.Close();
             }
+        }
+    
+        [Fact]
+        public void EditorChangesAndSavesAPD32File()
+        {
+            Start();
+            string file = WriteParameterFile("pd32edit", 1500), saved = Path.Combine(Path.GetDirectoryName(file), "pd32saved.StringSlot209");
+            File.Delete(saved);
+            using (Form_ParameterSetEdit edit = new Form_ParameterSetEdit(file))
+            {
+                edit.Show();
+                Array rows = null;
+                Assert.True(TestEnvironment.RunUntil(() => (rows = Field<Array>(edit, "rows")) != null, 5000));
+                object speed = rows.Cast<object>().Single(r => Field<Parameter>(r, "edited").parData.Name == "Speed");
+                TextBox box = (TextBox)Field<Control>(speed, "valueControl");
+                Assert.Equal("1500", box.Text);
+                box.Text = "1800";
+                Call(edit, "OnTextBoxKeyDown", box, new KeyEventArgs(Keys.Enter));
+                Timer drive = new Timer { Interval = 50 };
+                drive.Tick += (s, e) => AnswerFileDialog(saved);
+                drive.Start();
+                Field<Button>(edit, "btnSave").PerformClick();
+                drive.Stop();
+            }
+            Assert.Contains("1\t0\t1800", File.ReadAllLines(saved));
+            Assert.Empty(Messages);
+        }
+
+        [Fact]
+        public void CompareShowsTheDifferenceOfTwoPD32Files()
+        {
+            Start();
+            string left = WriteParameterFile("pd32left", 1500), right = WriteParameterFile("pd32right", 1800);
+            using (Form_ParameterCompare compare = new Form_ParameterCompare(left, right))
+            {
+                compare.Show();
+                // The result list: Mono's check list box keeps only one of the view options'
+                // equal items checked, so the grid shows the differences only after a user ticks them.
+                SortedList<int, ParameterCompareData> result = null;
+                Assert.True(TestEnvironment.RunUntil(() => (result = Field<SortedList<int, ParameterCompareData>>(compare, "compareList")).Count > 0, 5000));
+                ParameterCompareData speed = result.Values.Single(r => r.parData[0].name == "Speed");
+                Assert.Equal(ParImpCompare.DIFF_VALUE, speed.parImpCompState);
+                Assert.Equal(new[] { "1500", "1800" }, speed.parData.Select(d => d.value));
+                Assert.Equal(ParImpCompare.OK, result.Values.Single(r => r.parData[0].name == "Gain").parImpCompState);
+            }
+            Assert.Empty(Messages);
         }
     }
 }

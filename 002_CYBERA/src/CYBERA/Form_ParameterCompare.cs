@@ -866,7 +866,7 @@ namespace CYBERA
 
     public static class SettingsPD32
     {
-        public static string GroupIdxFormat => nameof(GroupIdxFormat);
+        public static string GroupIdxFormat => "D";
     }
 
     public static class SettingsTextProcessing
