@@ -358,7 +358,11 @@ namespace CYBERA
                 if (result != 0)
                     return result;
                 if ((watch.ElapsedMilliseconds > 20) && ComManager.Instance.IsTxQueueEmpty(port) && scanQueue.IsEmpty)
+                {
+                    // The port is freed before the receive handlers run, so a reply may still be on its way.
+                    Thread.Sleep(50);
                     return receive();
+                }
                 Thread.Sleep(5);
             }
             return 0;
@@ -459,7 +463,7 @@ namespace CYBERA
                 return;
             for (int adr = TalmeroProtocol.DEFAULT_BTL_ADR; adr <= TalmeroProtocol.MAX_BTL_ADR; adr++)
             {
-                talmero.SendBtlPing(port, (byte)adr);
+                talmero.SendBtlPing(port, (byte)adr, SCAN_TIMEOUT_MS);
                 if (Await(port, () => talmero.RecvBtlPing(port, out byte reply, GetScanMsg) && (reply == adr) ? 1 : 0) == 1)
                     AddDevice(found, port, (byte)adr, prot, "Bootloader", 0, "Bootloader", false, true);
             }

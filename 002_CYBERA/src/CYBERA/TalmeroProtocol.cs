@@ -950,11 +950,8 @@ namespace CYBERA
                             IndexOrAddr = msg.talmero.payload[1];
                             IndexOrAddr += (msg.talmero.payload[2] << 8);
                             rDataType = (DType)msg.talmero.payload[3];
-                            // Length counts from the data type byte, one more than the value bytes
-                            // copied from offset 4; the check is against the payload buffer size,
-                            // not payloadLength.
-                            rLength = msg.talmero.payloadLength - 3;
-                            if (!HasBytes(msg.talmero.payload.Length, 4, rLength))
+                            rLength = msg.talmero.payloadLength - 4;
+                            if (!HasBytes(msg.talmero.payloadLength, 4, rLength))
                             {
                                 rLength = 0;
                                 return RxLengthError();
@@ -1096,8 +1093,8 @@ namespace CYBERA
                             IndexOrAddr = msg.talmero.payload[1];
                             IndexOrAddr += (msg.talmero.payload[2] << 8);
                             DataType = (DType)msg.talmero.payload[3];
-                            rLength = msg.talmero.payloadLength - 3;
-                            if (!HasBytes(msg.talmero.payload.Length, 4, rLength))
+                            rLength = msg.talmero.payloadLength - 4;
+                            if (!HasBytes(msg.talmero.payloadLength, 4, rLength))
                             {
                                 rLength = 0;
                                 return RxLengthError();

@@ -290,7 +290,7 @@ namespace CYBERA
             SendBtlPing(comPort, DEFAULT_BTL_ADR);
         }
 
-        public void SendBtlPing(string comPort, byte btlAdr)
+        public void SendBtlPing(string comPort, byte btlAdr, int timeout = REPLY_TIMEOUT_MS)
         {
             byte[] txBuf = new byte[RXBUF_SIZE];
             var len = 0;
@@ -299,7 +299,7 @@ namespace CYBERA
             txBuf[len++] = MyAddress;                 /* Source Address      */
             txBuf[len++] = FTYPE.BTL_PING;            /* Frame Type          */
 
-            TalmeroComWrite(comPort, txBuf, len, REPLY_TIMEOUT_MS);
+            TalmeroComWrite(comPort, txBuf, len, timeout);
         }
 
         /// <summary>
