@@ -1017,6 +1017,8 @@ namespace CYBERA
 
             // Show only groupbox
             TableLayoutPanel_Control[i].Visible = true;
+            // Mono's table layout gives a shared cell to the first control in the list only.
+            this.tableLayoutPanel1.Controls.SetChildIndex(TableLayoutPanel_Control[i], 0);
             Settings.ParGroup(this.windowName, i);
             Logger2.Debug(string.Format(RM.GetString("K_335"), i));
 

@@ -288,7 +288,7 @@ namespace Localization
         public static string StringSlot065() => nameof(StringSlot065);
         public static string StringSlot066() => nameof(StringSlot066);
         public static string StringSlot067() => nameof(StringSlot067);
-        public static string StringSlot069() => nameof(StringSlot069);
+        public static string StringSlot069() => ".";
         public static string StringSlot079() => nameof(StringSlot079);
         public static string StringSlot111() => nameof(StringSlot111);
         public static string StringSlot112() => nameof(StringSlot112);
@@ -1733,7 +1733,7 @@ namespace Localization
         public static string frmParameterSetExportClosed() => nameof(frmParameterSetExportClosed);
         public static string frmParameterSetExportName() => nameof(frmParameterSetExportName);
         public static string frmParameterSetExportTitle() => nameof(frmParameterSetExportTitle);
-        public static string fx() => nameof(fx);
+        public static string fx() => "{0:F}";
         public static string fy() => nameof(fy);
         public static string fz() => nameof(fz);
         public static string gA() => nameof(gA);
