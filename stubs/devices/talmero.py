@@ -37,6 +37,7 @@ MAX_STRING = 32
 MAX_PAYLOAD = 200                     # multi-entry replies are cut to this many bytes
 
 ENUM_STRINGS = ['Off', 'Manual', 'Auto']
+VERSION = (3, 1)                      # from 3.00 on, property records carry a default value
 
 
 def crc16(data):
@@ -135,27 +136,24 @@ def parse_value(p, data):
 
 
 class Device:
-    def __init__(self, adr, name, ver):
-        self.adr, self.name, self.ver = adr, name, ver
+    def __init__(self, adr, name):
+        self.adr, self.name = adr, name
         self.table = new_table()
 
     def properties(self, p):
         """One property record as TalmeroProtocol.ReadParaProperties reads it."""
-        v3 = self.ver >= 300
         rec = struct.pack('<BBHBBH', p['dtype'], p['cel'], p['access'], p['nvm'], p['flags'], p['adr'])
         t = p['dtype']
         if t in (U32, I32, F32):
             fmt = {U32: '<I', I32: '<i', F32: '<f'}[t]
-            rec += bytes([p['dec']]) + struct.pack(fmt, p['value'])
-            if v3:
-                rec += struct.pack(fmt, p['default'])
+            rec += bytes([p['dec']]) + struct.pack(fmt, p['value']) + struct.pack(fmt, p['default'])
             unit = p['unit'].encode('utf-8')
             rec += struct.pack(fmt, p['min']) + struct.pack(fmt, p['max']) + bytes([len(unit)]) + unit
         elif t == BOOL:
-            rec += bytes([1 if p['value'] else 0]) + (bytes([1 if p['default'] else 0]) if v3 else b'')
+            rec += bytes([1 if p['value'] else 0, 1 if p['default'] else 0])
         elif t == ENUM:
-            rec += struct.pack('<H', p['value']) + (struct.pack('<H', p['default']) if v3 else b'')
-            rec += bytes([len(p['enums'])]) + b''.join(struct.pack('<H', e) for e in p['enums'])
+            rec += struct.pack('<HHB', p['value'], p['default'], len(p['enums']))
+            rec += b''.join(struct.pack('<H', e) for e in p['enums'])
         elif t == STRING:
             s = p['value'].encode('utf-8')
             rec += bytes([len(s)]) + s
@@ -175,7 +173,7 @@ class Device:
         if ftype == ADDRESS_PING:
             return [(ADDRESS_PING, b'')]
         if ftype in (R_PROTOCOL_VERSION, X_PROTOCOL_VERSION):
-            return [(ftype, bytes([self.ver // 100, self.ver % 100]) + b'TALMERO')]
+            return [(ftype, bytes(VERSION) + b'TALMERO')]
         if ftype == R_DEVICE_INFO:
             mode = pl[0] if pl else 0
             info = self.name if mode == 0 else 'name=' + self.name
@@ -271,7 +269,8 @@ class Bus:
                 targets = list(self.devices.values())[:1]    # a broadcast ping gets one answer
             else:
                 targets = [self.devices[dst]] if dst in self.devices else []
-            return b''.join(frame(bytes([src, d.adr, t]) + p) for d in targets for t, p in d.answer(ftype, pl))
+            replies = [(d.adr, t, p) for d in targets for t, p in d.answer(ftype, pl)]
+            return b''.join(frame(bytes([src, adr, t]) + p) for adr, t, p in replies)
 
 
 def serve_stream(bus, read, write):
@@ -293,12 +292,10 @@ def main():
     ap = argparse.ArgumentParser(description='TALMERO device stand-in')
     ap.add_argument('--adr', type=int, nargs='+', default=[1], help='bus address(es), e.g. 1 or 1 2')
     ap.add_argument('--name', default='TALMERO stand-in', help='device name')
-    ap.add_argument('--version', default='3.1', help='protocol version answered, e.g. 3.1 or 2.0')
     ap.add_argument('--tcp', action='store_true', help='listen on 127.0.0.1 instead of stdin/stdout')
     ap.add_argument('--port', type=int, default=27102)
     args = ap.parse_args()
-    maj, mnr = args.version.split('.')
-    bus = Bus([Device(a, args.name, int(maj) * 100 + int(mnr)) for a in args.adr])
+    bus = Bus([Device(a, args.name) for a in args.adr])
     if not args.tcp:
         serve_stream(bus, lambda: os.read(0, 4096), lambda b: os.write(1, b))
         return
@@ -308,7 +305,8 @@ def main():
     srv.listen(5)
     while True:
         conn, _ = srv.accept()
-        threading.Thread(target=lambda c=conn: serve_stream(bus, lambda: c.recv(4096), c.sendall), daemon=True).start()
+        serve = lambda c=conn: serve_stream(bus, lambda: c.recv(4096), c.sendall)
+        threading.Thread(target=serve, daemon=True).start()
 
 
 if __name__ == '__main__':
