@@ -378,6 +378,9 @@ namespace CYBERA
 
                         prot.visible = Customize.Protocols.Contains(PROTOCOL.TALMERO);
                         break;
+                    case PROTOCOL.TALMERO_PLC:
+                        prot.visible = Customize.Protocols.Contains(PROTOCOL.TALMERO_PLC);
+                        break;
                     case PROTOCOL.TALMERO_TCP:
                         prot.visible = Customize.Protocols.Contains(PROTOCOL.TALMERO_TCP) && (UserLevel >= UserLevel2.UL_EXPERT);
                         break;

@@ -1733,7 +1733,7 @@ namespace Localization
         public static string frmParameterSetExportClosed() => nameof(frmParameterSetExportClosed);
         public static string frmParameterSetExportName() => nameof(frmParameterSetExportName);
         public static string frmParameterSetExportTitle() => nameof(frmParameterSetExportTitle);
-        public static string fx() => nameof(fx);
+        public static string fx() => "{0:F}";
         public static string fy() => nameof(fy);
         public static string fz() => nameof(fz);
         public static string gA() => nameof(gA);
