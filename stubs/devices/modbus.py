@@ -1,7 +1,7 @@
 # A stand-in for a field device: a Modbus RTU device for CYBERA's MODBUS scan, panel and diagnostics.
 # Run on a pty: socat PTY,link=/dev/ttyUSB40,raw,echo=0 "EXEC:python3 stubs/devices/modbus.py [address]"
 # It reads the host's bytes on stdin and writes its replies to stdout. A frame ends with a pause
-# (RTU silence); frames with a bad CRC or for another address get no reply. It answers 43/14
+# (RTU silence); bytes without a valid CRC and frames for another address get no reply. It answers 43/14
 # identification, the vendor functions 100 (parameter properties) and 101 (string parameter) in
 # the layout ModbusProtocol.cs defines, 03 reads, 23 write-and-read-back, 07, 08 diagnostics
 # counters and 0B from its own parameter table, and any other function with exception 01.
@@ -46,13 +46,37 @@ class ModbusError(Exception):
     pass
 
 
+def crc_step(crc, b):
+    crc ^= b
+    for _ in range(8):
+        crc = (crc >> 1) ^ 0xA001 if crc & 1 else crc >> 1
+    return crc
+
+
 def crc16(data):
     crc = 0xFFFF
     for b in data:
-        crc ^= b
-        for _ in range(8):
-            crc = (crc >> 1) ^ 0xA001 if crc & 1 else crc >> 1
+        crc = crc_step(crc, b)
     return crc
+
+
+def frames(chunk):
+    """The frames with a valid CRC in the bytes up to a pause: the program's scan of other protocols
+    on this port may send its bytes into the same pause."""
+    found, i = [], 0
+    while i + 4 <= len(chunk):
+        crc, end = 0xFFFF, 0
+        for k in range(i, len(chunk) - 2):
+            crc = crc_step(crc, chunk[k])
+            if k > i and crc == chunk[k + 1] | chunk[k + 2] << 8:
+                end = k + 3
+                break
+        if end:
+            found.append(chunk[i:end])
+            i = end
+        else:
+            i += 1
+    return found
 
 
 def register(adr):
@@ -102,14 +126,14 @@ def answer(fc, pdu):
         values = [register(a) for a in range(start, start + qty)]
         return bytes([2 * qty]) + b"".join(struct.pack(">H", v & 0xFFFF) for v in values)
     if fc == 0x17:
-        rd, rq, wr, wq, n = struct.unpack(">HHHHB", pdu[:9])
+        rd, rq, wr, wq, _ = struct.unpack(">HHHHB", pdu[:9])
         for i in range(wq):
             write(wr + i, struct.unpack(">H", pdu[9 + 2 * i:11 + 2 * i])[0])
         return bytes([2 * rq]) + b"".join(struct.pack(">H", register(a) & 0xFFFF) for a in range(rd, rd + rq))
     if fc == 0x07:
         return bytes([register(12) & 0xFF])
     if fc == 0x08:
-        sub, value = struct.unpack(">HH", pdu[:4])
+        sub, _ = struct.unpack(">HH", pdu[:4])
         if sub == 0:
             return pdu[:4]
         if sub == 10:
@@ -126,7 +150,8 @@ def answer(fc, pdu):
         ids = [i for i in sorted(IDENT) if i <= (2 if pdu[1] == 1 else 6)]
         return bytes([0x0E, pdu[1], 0x02, 0, 0, len(ids)]) + b"".join(bytes([i]) + text(IDENT[i]) for i in ids)
     if fc == 100:
-        return properties(struct.unpack(">H", pdu[:2])[0])
+        data = properties(struct.unpack(">H", pdu[:2])[0])
+        return bytes([len(data)]) + data
     if fc == 101:
         mode, adr = struct.unpack(">BH", pdu[1:4])
         p = BY_ADR.get(adr)
@@ -140,11 +165,8 @@ def answer(fc, pdu):
 
 
 def handle(frame):
-    """Takes one frame (the bytes up to a pause) and returns the reply or None."""
+    """Takes one frame and returns the reply or None."""
     global events
-    if len(frame) < 4 or crc16(frame[:-2]) != struct.unpack("<H", frame[-2:])[0]:
-        counters[12] += 1
-        return None
     counters[11] += 1
     if frame[0] != ADR:
         return None
@@ -171,10 +193,14 @@ def main():
                 return
             buf += data
             continue
-        reply = handle(buf)
+        found = frames(buf)
+        if not found:
+            counters[12] += 1
+        for frame in found:
+            reply = handle(frame)
+            if reply:
+                os.write(1, reply)
         buf = b""
-        if reply:
-            os.write(1, reply)
 
 
 if __name__ == "__main__":

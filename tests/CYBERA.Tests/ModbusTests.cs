@@ -1,12 +1,14 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 using CYBERA;
+using Localization;
 using Xunit;
 
 namespace CYBERA.Tests
@@ -17,18 +19,25 @@ namespace CYBERA.Tests
     /// </summary>
     public class ModbusTests
     {
+        private static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
         private static IEnumerable<Control> All(Control c)
         {
             return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
         }
 
         /// <summary>
-        /// The main window after a scan with only MODBUS active, set as the settings dialog sets it,
-        /// at the PLC user level that shows the MODBUS settings and the Diagnostic button.
+        /// The stand-in on /dev/ttyUSB(tty) and the main window after a scan with only MODBUS active,
+        /// set as the settings dialog sets it, at the PLC user level that shows the MODBUS settings
+        /// and the Diagnostic button.
         /// </summary>
-        private static void WithScannedMain(Action<Form_Main> job)
+        private static void WithScannedMain(int tty, Action<Form_Main, string> job)
         {
             TestEnvironment.Init();
+            StandIn dev = StandIn.Serial("modbus.py", tty, "1");
             Dictionary<PROTOCOL, ProtocolSettings> presets = Settings.ProtocolPreset();
             Dictionary<PROTOCOL, bool> active = presets.ToDictionary(p => p.Key, p => p.Value.preset.active);
             foreach (ProtocolSettings p in presets.Values)
@@ -41,43 +50,263 @@ namespace CYBERA.Tests
                 using (Form_ApplicationSetting dialog = new Form_ApplicationSetting())
                 {
                     foreach (string box in new[] { "checkbox_Modbus", "Modbus_Scan" })
-                        ((CheckBox)typeof(Form_ApplicationSetting).GetField(box, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Checked = true;
+                        Field<CheckBox>(dialog, box).Checked = true;
+                    // Mono refuses a second open of a pty with parity (the pty drops PARENB).
+                    Field<ComboBox>(dialog, "Modbus_Parity").SelectedIndex = ModbusProtocol.parityList.FindIndex(p => p.Value == (int)System.IO.Ports.Parity.None);
                 }
+                // a message box of the panel would stop the test; it is closed and the test fails
+                // on what the panel did instead
+                using (Timer closer = new Timer { Interval = 200 })
                 using (Form_Main main = new Form_Main(new string[0]))
                 {
+                    closer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Close());
+                    closer.Start();
                     main.Show();
-                    job(main);
+                    job(main, dev.Port);
+                    // closed as a user closes it, so that the next main window does not reopen it
+                    while (main.Controls.OfType<TabControl>().Single().TabCount > 0)
+                        main.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).Single(m => m.Name == "CloseTab").PerformClick();
                     main.Close();
                 }
             }
             finally
             {
+                dev.Dispose();
+                // socat ends without removing its link
+                File.Delete(dev.Port);
                 Settings.TmpUserLevel = UserLevel2.UL_NUL;
                 foreach (KeyValuePair<PROTOCOL, ProtocolSettings> p in Settings.ProtocolPreset())
                     p.Value.preset.active = active[p.Key];
                 Settings.ProtocolPreset(PROTOCOL.MODBUS).preset.scan = false;
+                Settings.ProtocolPreset(PROTOCOL.MODBUS).preset.parity = (int)System.IO.Ports.Parity.Even;
             }
         }
 
-        private static Button DeviceButton(Form_Main main)
+        private static Button DeviceButton(Form_Main main, string port)
         {
-            return All(main).OfType<Button>().FirstOrDefault(b => b.Text == "MB-STANDIN");
+            return All(main).OfType<Button>().FirstOrDefault(b => (b.Text == "MB-STANDIN") && ((b.Tag as DeviceData)?.comPort == port));
         }
 
         [Fact]
         public void ScanListsTheStandIn()
         {
-            using (StandIn dev = StandIn.Serial("modbus.py", 40, "2"))
+            WithScannedMain(41, (main, port) =>
             {
-                WithScannedMain(main =>
+                Assert.True(TestEnvironment.RunUntil(() => DeviceButton(main, port) != null, 15000));
+                Device found = Devices.Instance.devices.First(d => d.com == port);
+                Assert.Equal(1, found.adr);
+                Assert.Equal(PROTOCOL.MODBUS, found.protocolType);
+                Assert.Contains("ProductCode=MB-STANDIN", found.desc);
+            });
+        }
+
+        /// <summary>
+        /// The control in the value column of the panel's row whose name label is name.
+        /// </summary>
+        private static Control Value(Form_DevicePanel_MBUS panel, string name)
+        {
+            Label label = All(panel).OfType<Label>().FirstOrDefault(l => l.Text == name);
+            TableLayoutPanel table = label?.Parent as TableLayoutPanel;
+            return table?.GetControlFromPosition(2, table.GetRow(label));
+        }
+
+        private static Form_DevicePanel_MBUS OpenPanel(Form_Main main, string port)
+        {
+            Assert.True(TestEnvironment.RunUntil(() => DeviceButton(main, port) != null, 15000));
+            DeviceButton(main, port).PerformClick();
+            Form_DevicePanel_MBUS panel = null;
+            Assert.True(TestEnvironment.RunUntil(() => (panel = All(main).OfType<Form_DevicePanel_MBUS>().FirstOrDefault(p => Field<string>(p, "comPort") == port)) != null, 5000));
+            // the panel enables its edit controls once every value is read
+            Assert.True(TestEnvironment.RunUntil(() => Value(panel, "Speed setpoint")?.Enabled == true, 10000));
+            return panel;
+        }
+
+        /// <summary>
+        /// Types text into the value box of a parameter and presses Enter, as the panel's key
+        /// handler receives it.
+        /// </summary>
+        private static void Enter(Form_DevicePanel_MBUS panel, string name, string text)
+        {
+            TextBox box = (TextBox)Value(panel, name);
+            box.Text = text;
+            typeof(Form_DevicePanel_MBUS).GetMethod("Box_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { box, new KeyEventArgs(Keys.Enter) });
+        }
+
+        [Fact]
+        public void PanelShowsTheParametersAndAWriteIsReadBack()
+        {
+            WithScannedMain(42, (main, port) =>
+            {
+                Form_DevicePanel_MBUS panel = OpenPanel(main, port);
+                Assert.Equal("1500", Value(panel, "Speed setpoint").Text);
+                Assert.Equal(2, ((ComboBox)Value(panel, "Mode")).SelectedIndex);
+                Assert.True(((CheckBox)Value(panel, "Enable")).Checked);
+                Assert.Equal("Pump 1", Value(panel, "Device tag").Text);
+                // the stand-in computes the polled actual speed from the setpoint it holds
+                Enter(panel, "Speed setpoint", "2000");
+                Assert.True(TestEnvironment.RunUntil(() => Value(panel, "Actual speed").Text == "2000", 5000));
+                Assert.Equal("2000", Value(panel, "Speed setpoint").Text);
+            });
+        }
+
+        [Fact]
+        public void PanelWritesTheMaximumForAValueAboveIt()
+        {
+            WithScannedMain(43, (main, port) =>
+            {
+                Form_DevicePanel_MBUS panel = OpenPanel(main, port);
+                // 3000 is the maximum the stand-in reports; it answers 5000 with an exception
+                Enter(panel, "Speed setpoint", "5000");
+                Assert.True(TestEnvironment.RunUntil(() => Value(panel, "Actual speed").Text == "3000", 5000));
+                Assert.Equal("3000", Value(panel, "Speed setpoint").Text);
+                Assert.Equal(DeviceState.NONE, panel.GetStatus());
+            });
+        }
+
+        private static int Counter(string[] lines, string name)
+        {
+            return int.Parse(lines.Single(l => l.StartsWith("StringSlot1198 " + name + " ")).Split(' ').Last());
+        }
+
+        [Fact]
+        public void DiagnosticsReadTheCountersClearThemAndShowTheIllegalFunctionException()
+        {
+            WithScannedMain(44, (main, port) =>
+            {
+                Form_DevicePanel_MBUS panel = OpenPanel(main, port);
+                // the panel polls once it has entered monitoring; the dialog pauses that
+                Assert.True(TestEnvironment.RunUntil(() => Field<bool>(panel, "watchUpdateActive"), 5000));
+                Button diagnostic = null;
+                Assert.True(TestEnvironment.RunUntil(() => (diagnostic = All(main).OfType<Button>().FirstOrDefault(b => Equals(b.Tag, FCT_MODE.MODBUS_DIAG))) != null, 5000));
+                // read all, clear, read all, illegal function: the list after each button
+                string[] buttons = { StringTable.StringSlot1204(), StringTable.StringSlot1206(), StringTable.StringSlot1204(), StringTable.StringSlot1216() };
+                List<string[]> lists = new List<string[]>();
+                string[] last = null;
+                int clicked = 0;
+                Stopwatch still = Stopwatch.StartNew(), total = Stopwatch.StartNew();
+                using (Timer timer = new Timer { Interval = 20 })
                 {
-                    Assert.True(TestEnvironment.RunUntil(() => DeviceButton(main) != null, 15000));
-                    Device found = Devices.Instance.devices.First(d => d.com == dev.Port);
-                    Assert.Equal(2, found.adr);
-                    Assert.Equal(PROTOCOL.MODBUS, found.protocolType);
-                    Assert.Contains("ProductCode=MB-STANDIN", found.desc);
-                });
+                    timer.Tick += (s, e) =>
+                    {
+                        Form_ModbusDiagnostic diag = Application.OpenForms.OfType<Form_ModbusDiagnostic>().FirstOrDefault();
+                        if ((diag == null) || (clicked > buttons.Length))
+                            return;
+                        string[] lines = All(diag).OfType<ListBox>().Single().Items.Cast<string>().ToArray();
+                        if ((last == null) || !lines.SequenceEqual(last))
+                        {
+                            last = lines;
+                            still.Restart();
+                        }
+                        // a step is over when the list has not changed for 500 ms
+                        if ((still.ElapsedMilliseconds < 500) && (total.ElapsedMilliseconds < 20000))
+                            return;
+                        if (clicked > 0)
+                            lists.Add(lines);
+                        if ((clicked < buttons.Length) && (total.ElapsedMilliseconds < 20000))
+                            All(diag).OfType<Button>().Single(b => b.Text == buttons[clicked]).PerformClick();
+                        else
+                            diag.Close();
+                        clicked++;
+                        still.Restart();
+                    };
+                    timer.Start();
+                    diagnostic.PerformClick();
+                }
+                Assert.Equal(buttons.Length, lists.Count);
+                string[] before = lists[0], cleared = lists[1], after = lists[2], exception = lists[3];
+                Assert.Equal(ModbusProtocol.diagCntList.Count, before.Length);
+                Assert.True(Counter(before, "Bus Message Count") > 8);
+                Assert.True(Counter(before, "Server Message Count") > 8);
+                Assert.Equal(StringTable.StringSlot1197(), cleared.Last());
+                Assert.True(Counter(after, "Bus Message Count") < Counter(before, "Bus Message Count"));
+                Assert.True(Counter(after, "Server Message Count") <= 4);
+                Assert.Equal("127 exception 1: ILLEGAL_FUNCTION", exception.Last());
+            });
+        }
+
+        /// <summary>
+        /// An RTU frame: address, function code and data, then the CRC low byte first.
+        /// </summary>
+        private static byte[] Frame(params byte[] body)
+        {
+            ushort crc = ModbusProtocol.Crc16(body, 0, body.Length);
+            return body.Concat(new[] { (byte)crc, (byte)(crc >> 8) }).ToArray();
+        }
+
+        private static Func<string, MsgData> Received(params byte[][] frames)
+        {
+            Queue<MsgData> queue = new Queue<MsgData>();
+            foreach (byte[] frame in frames)
+            {
+                MsgData msg = new MsgData();
+                int consumed = 0;
+                Assert.True(new ModbusProtocol().RxDecode(frame, ref msg, ref consumed));
+                queue.Enqueue(msg);
             }
+            return port => (queue.Count > 0) ? queue.Dequeue() : null;
+        }
+
+        [Fact]
+        public void CrcIsTheModbusCrc16()
+        {
+            Assert.Equal(0x4B37, ModbusProtocol.Crc16(Encoding.ASCII.GetBytes("123456789"), 0, 9));
+            // a request of the Modbus specification: read 10 registers from 0 of device 1
+            Assert.Equal(new byte[] { 0x01, 0x03, 0x00, 0x00, 0x00, 0x0A, 0xC5, 0xCD }, Frame(0x01, 0x03, 0x00, 0x00, 0x00, 0x0A));
+        }
+
+        [Theory]
+        [InlineData(new byte[] { 0x01, 0x83, 0x02 })]
+        [InlineData(new byte[] { 0x01, 0x07, 0x05 })]
+        [InlineData(new byte[] { 0x01, 0x08, 0x00, 0x0B, 0x00, 0x2A })]
+        [InlineData(new byte[] { 0x01, 0x0B, 0x00, 0x00, 0x00, 0x07 })]
+        [InlineData(new byte[] { 0x01, 0x03, 0x04, 0x00, 0x01, 0x00, 0x02 })]
+        [InlineData(new byte[] { 0x01, 0x17, 0x02, 0x0B, 0xB8 })]
+        [InlineData(new byte[] { 0x01, 0x2B, 0x0E, 0x01, 0x02, 0x00, 0x00, 0x02, 0x00, 0x03, 0x41, 0x42, 0x43, 0x01, 0x02, 0x58, 0x59 })]
+        [InlineData(new byte[] { 0x01, 0x64, 0x03, 0x00, 0x00, 0x00 })]
+        [InlineData(new byte[] { 0x01, 0x65, 0x04, 0x00, 0x00, 0x0B, 0x50 })]
+        public void FrameLengthFollowsFromTheFunctionCodeAndByteCount(byte[] body)
+        {
+            byte[] frame = Frame(body);
+            // noise before the frame and the start of the next frame after it
+            byte[] input = new byte[] { 0x55, 0xAA }.Concat(frame).Concat(new byte[] { 0x01, 0x03 }).ToArray();
+            MsgData msg = new MsgData();
+            int consumed = 0;
+            Assert.True(new ModbusProtocol().RxDecode(input, ref msg, ref consumed));
+            Assert.Equal(2 + frame.Length, consumed);
+            Assert.Equal(PROTOCOL.MODBUS, msg.protocolType);
+            Assert.Equal(1, msg.modbus.busAdr);
+            Assert.Equal(body.Skip(1).ToArray(), msg.modbus.data);
+
+            // incomplete, or with a broken CRC: nothing is taken
+            consumed = -1;
+            Assert.False(new ModbusProtocol().RxDecode(frame.Take(frame.Length - 1).ToArray(), ref msg, ref consumed));
+            Assert.Equal(0, consumed);
+            frame[frame.Length - 1] ^= 0xFF;
+            Assert.False(new ModbusProtocol().RxDecode(frame, ref msg, ref consumed));
+        }
+
+        [Fact]
+        public void AnExceptionFrameGivesItsCodeAndText()
+        {
+            ModbusData data;
+            Assert.Equal(-1, new ModbusProtocol().ParseModBusFrame("port", 1, out data, Received(Frame(0x01, 0x83, 0x02))));
+            Assert.Equal(ModbusProtocol.MB_FC.READ_HOLD_REGISTERS, data.fc);
+            Assert.Equal(2, data.exc);
+            Assert.Equal("READ_HOLD_REGISTERS exception 2: ILLEGAL_DATA_ADDRESS", data.excDesc);
+        }
+
+        [Fact]
+        public void RegisterValuesBelongToTheLastReadAndOtherAddressesAreSkipped()
+        {
+            TestEnvironment.Init();
+            ModbusProtocol mb = new ModbusProtocol();
+            // the port is not open, so nothing is sent
+            mb.SendReadParaValue("/dev/ttyUSB49", 1, new ModbusProtocol.FC_DATA { rdStartAdr = 7, rdQuantity = 2 });
+            ModbusData data;
+            Assert.Equal(1, mb.ParseModBusFrame("/dev/ttyUSB49", 1, out data, Received(Frame(0x02, 0x03, 0x02, 0x00, 0x09), Frame(0x01, 0x03, 0x04, 0x00, 0x05, 0x01, 0x00))));
+            Assert.Equal(7, data.fcData.rdStartAdr);
+            Assert.Equal(new ushort[] { 5, 256 }, data.fcData.rdValues);
+            Assert.Equal(0, mb.ParseModBusFrame("/dev/ttyUSB49", 1, out data, Received(Frame(0x02, 0x03, 0x02, 0x00, 0x09))));
         }
     }
 }

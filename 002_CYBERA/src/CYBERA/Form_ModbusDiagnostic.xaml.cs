@@ -381,7 +381,6 @@ namespace CYBERA
 
             this.AutoScaleDimensions = new SizeF(6F, 13F);
             this.AutoScaleMode = AutoScaleMode.Font;
-            this.AutoSize = true;
             this.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             this.ClientSize = new Size(534, 311);
             this.Controls.Add(this.tableLayoutPanel);
