@@ -856,11 +856,11 @@ namespace Localization
         public static string StringSlot1193() => nameof(StringSlot1193);
         public static string StringSlot1194() => nameof(StringSlot1194);
         public static string StringSlot1195() => nameof(StringSlot1195);
-        public static string StringSlot1196() => nameof(StringSlot1196);
+        public static string StringSlot1196() => "StringSlot1196 {0}";
         public static string StringSlot1197() => nameof(StringSlot1197);
-        public static string StringSlot1198() => nameof(StringSlot1198);
-        public static string StringSlot1199() => nameof(StringSlot1199);
-        public static string StringSlot1200() => nameof(StringSlot1200);
+        public static string StringSlot1198() => "StringSlot1198 {0} {1}";
+        public static string StringSlot1199() => "StringSlot1199 {0}";
+        public static string StringSlot1200() => "StringSlot1200 {0} {1}";
         public static string StringSlot1201() => nameof(StringSlot1201);
         public static string StringSlot1202() => nameof(StringSlot1202);
         public static string StringSlot1203() => nameof(StringSlot1203);
