@@ -51,8 +51,6 @@ namespace CYBERA.Tests
                 {
                     foreach (string box in new[] { "checkbox_Modbus", "Modbus_Scan" })
                         Field<CheckBox>(dialog, box).Checked = true;
-                    // Mono refuses a second open of a pty with parity (the pty drops PARENB).
-                    Field<ComboBox>(dialog, "Modbus_Parity").SelectedIndex = ModbusProtocol.parityList.FindIndex(p => p.Value == (int)System.IO.Ports.Parity.None);
                 }
                 // a message box of the panel would stop the test; it is closed and the test fails
                 // on what the panel did instead
@@ -72,13 +70,10 @@ namespace CYBERA.Tests
             finally
             {
                 dev.Dispose();
-                // socat ends without removing its link
-                File.Delete(dev.Port);
                 Settings.TmpUserLevel = UserLevel2.UL_NUL;
                 foreach (KeyValuePair<PROTOCOL, ProtocolSettings> p in Settings.ProtocolPreset())
                     p.Value.preset.active = active[p.Key];
                 Settings.ProtocolPreset(PROTOCOL.MODBUS).preset.scan = false;
-                Settings.ProtocolPreset(PROTOCOL.MODBUS).preset.parity = (int)System.IO.Ports.Parity.Even;
             }
         }
 

@@ -516,15 +516,7 @@ namespace CYBERA
             {
                 ModbusData data = null;
                 modbus.SendReadDeviceInfo(port, (byte)adr, 1, SCAN_TIMEOUT_MS);
-                int result = Await(port, () => modbus.ParseModBusFrame(port, (byte)adr, out data, GetScanMsg));
-                if (result == 0)
-                {
-                    // ComManager frees the port before its handlers have queued the reply, so Await
-                    // can give up just before the reply is there.
-                    Thread.Sleep(50);
-                    result = modbus.ParseModBusFrame(port, (byte)adr, out data, GetScanMsg);
-                }
-                if (result != 1)
+                if (Await(port, () => modbus.ParseModBusFrame(port, (byte)adr, out data, GetScanMsg)) != 1)
                     continue;
                 string name = ((data.devInfo != null) && data.devInfo.ContainsKey(1)) ? data.devInfo[1] : "MODBUS " + adr;
                 if ((Customize.ModbusDevices.Count > 0) && !Customize.ModbusDevices.Any(d => name.Contains(d)))
