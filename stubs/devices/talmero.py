@@ -8,19 +8,23 @@
 # F0/F1/F2 inside are preceded by F2 and the CRC (CRC-16, polynomial 0x1021, initial value 0) covers
 # the unescaped bytes. Anything outside a frame (other protocols' scan bytes, the TCP keep-alive
 # 55 AA) and frames with a bad CRC are ignored. Each bus address holds its own parameter table;
-# writes are stored as sent and read back.
+# writes are stored as sent and read back. Its data recorder (the scope) samples a sine per
+# recorded parameter in real time (see Recorder).
 import argparse
+import math
 import os
 import socket
 import struct
 import sys
 import threading
+import time
 
 SOF, EOF, DBE, EOS = 0xF0, 0xF1, 0xF2, 0xF3
 
 ADDRESS_PING, R_PROTOCOL_VERSION, R_DEVICE_INFO, R_PARA_COUNT = 0x00, 0x01, 0x02, 0x03
 R_ENUM_COUNT, R_PARA_STR_MAX_LENGTH, R_ENUM_STRINGS, X_PROTOCOL_VERSION = 0x04, 0x06, 0x07, 0x08
 R_PARA_PROP_GROUP, R_PARA_VAL, W_PARA_VAL, R_CYCLIC_PGROUP_IDX, ERROR = 0x11, 0x20, 0x21, 0x32, 0x90
+REC_CFG, REC_DATA = 0x40, 0x41
 
 # ERROR codes of TalmeroProtocol.ERROR
 FTYPE_INVALID, LENGTH_INVALID, PARA_INDEX_INVALID, PARA_ADDR_INVALID = 1, 2, 3, 4
@@ -37,6 +41,14 @@ MAX_STRING = 32
 MAX_PAYLOAD = 200                     # multi-entry replies are cut to this many bytes
 
 ENUM_STRINGS = ['Off', 'Manual', 'Auto']
+SUPPORT_DATAREC = 0x08                # device-info state bit: the device has a data recorder
+
+# DATA_REC_MODE and TRIGGER_STATE of CTypeDefs.cs
+STOP, AUTO, NORMAL, SINGLE, ROLL = 0, 1, 2, 3, 4
+TRG_AUTO, TRG_ARMED, TRG_TRIGGERED, TRG_STOP, TRG_WAIT_REARM = 0, 1, 2, 3, 4
+TRIGGER_FLAG = 0x80000000             # in the time word of the samples from the trigger on
+REC_BUFFER = 2000                     # samples the recorder holds until they are read out
+MAX_REC_PAYLOAD = 2000
 VERSION = (3, 1)                      # from 3.00 on, property records carry a default value
 
 
@@ -135,10 +147,90 @@ def parse_value(p, data):
     return None
 
 
+class Recorder:
+    """The data recorder: up to 8 channels, each the index of the parameter it records, sampled
+    every period ms from the configuration on. Parameter idx records a sine of amplitude 10*idx
+    and frequency idx/2 Hz, in its own data type (lifted by the amplitude for the unsigned types,
+    its sign for Bool). AUTO and ROLL keep every sample; NORMAL and SINGLE keep pre samples, arm,
+    and on the trigger parameter crossing the level (edge > 0 rising, else falling) keep those and
+    the next post samples, flagged; then NORMAL waits again and SINGLE stops."""
+
+    def __init__(self, table):
+        self.table = table
+        self.mode, self.state, self.slots, self.queue = STOP, TRG_AUTO, [0] * 8, []
+
+    def value(self, idx, t):
+        if not 0 < idx < len(self.table):
+            return 0
+        v, dtype = 10 * idx * math.sin(math.pi * idx * t), self.table[idx]['dtype']
+        if dtype == F32:
+            return v
+        if dtype == I32:
+            return round(v)
+        if dtype == BOOL:
+            return int(v > 0)
+        return round(v + 10 * idx)
+
+    def configure(self, pl):
+        if len(pl) < 33:
+            return [(ERROR, bytes([LENGTH_INVALID]))]
+        cfg = struct.unpack('<BH8HHhHHHf', pl[:33])
+        self.mode, self.period = cfg[0], max(cfg[1], 1)
+        self.slots = [i if 0 < i < len(self.table) else 0 for i in cfg[2:10]]
+        self.trigger, self.edge, self.pre, self.post, self.level = cfg[10], cfg[11], cfg[12], cfg[13], cfg[15]
+        self.state = TRG_WAIT_REARM if self.mode in (NORMAL, SINGLE) else TRG_AUTO
+        self.start, self.n, self.queue, self.history, self.left = time.monotonic(), 0, [], [], 0
+        self.last = self.value(self.trigger, 0)
+        return [(REC_CFG, struct.pack('<BH', self.mode, REC_BUFFER))]
+
+    def sample(self):
+        t = self.n * self.period / 1000
+        s = ((self.n * self.period) & 0x7FFFFFFF, [self.value(i, t) for i in self.slots if i])
+        self.n += 1
+        if self.mode in (AUTO, ROLL):
+            self.queue.append(s)
+            return
+        level, now = self.level, self.value(self.trigger, t)
+        crossed = self.last < level <= now if self.edge > 0 else self.last > level >= now
+        self.last = now
+        if self.state == TRG_ARMED and crossed:
+            self.queue += self.history
+            self.history, self.left, self.state = [], self.post, TRG_TRIGGERED
+        if self.state == TRG_TRIGGERED:
+            self.queue.append((s[0] | TRIGGER_FLAG, s[1]))
+            self.left -= 1
+            if self.left <= 0 and self.mode == NORMAL:
+                self.state = TRG_WAIT_REARM
+            elif self.left <= 0:
+                self.mode, self.state = STOP, TRG_STOP
+            return
+        self.history = (self.history + [s])[-self.pre:] if self.pre else []
+        if len(self.history) >= self.pre:
+            self.state = TRG_ARMED
+
+    def read_out(self):
+        """The samples kept so far, as many as fit into one reply; sample count in words."""
+        if self.mode != STOP:
+            due = int((time.monotonic() - self.start) * 1000 / self.period)
+            while self.n < due and self.mode != STOP and len(self.queue) < REC_BUFFER:
+                self.sample()
+        types = [(ch, self.table[i]['dtype']) for ch, i in enumerate(self.slots) if i]
+        n = min(len(self.queue), (MAX_REC_PAYLOAD - 13) // (4 + 4 * len(types)))
+        out = b''
+        for word, values in self.queue[:n]:
+            out += struct.pack('<I', word)
+            out += b''.join(struct.pack({F32: '<f', I32: '<i'}.get(t, '<I'), v) for (_, t), v in zip(types, values))
+        del self.queue[:n]
+        head = struct.pack('<BBBHHHI', self.mode, self.state, 0, len(types), REC_BUFFER - len(self.queue),
+                           n * (1 + len(types)), sum(t << 4 * ch for ch, t in types))
+        return [(REC_DATA, head + out)]
+
+
 class Device:
     def __init__(self, adr, name):
         self.adr, self.name = adr, name
         self.table = new_table()
+        self.recorder = Recorder(self.table)
 
     def properties(self, p):
         """One property record as TalmeroProtocol.ReadParaProperties reads it."""
@@ -177,7 +269,7 @@ class Device:
         if ftype == R_DEVICE_INFO:
             mode = pl[0] if pl else 0
             info = self.name if mode == 0 else 'name=' + self.name
-            return [(R_DEVICE_INFO, bytes([mode, 0]) + info.encode('utf-8'))]
+            return [(R_DEVICE_INFO, bytes([mode, SUPPORT_DATAREC]) + info.encode('utf-8'))]
         if ftype == R_PARA_COUNT:
             return [(ftype, struct.pack('<H', len(self.table)))]
         if ftype == R_ENUM_COUNT:
@@ -253,6 +345,10 @@ class Device:
             else:
                 data = value_bytes(p, p['value'])
             return [(ftype, pl[:3] + bytes([p['dtype']]) + data)]
+        if ftype == REC_CFG:
+            return self.recorder.configure(pl)
+        if ftype == REC_DATA:
+            return self.recorder.read_out()
         return [(ERROR, bytes([FTYPE_INVALID]))]
 
 

@@ -882,8 +882,8 @@ namespace CYBERA
         /// </summary>
         private void GetScopeScreenshotClickHandler(object sender, EventArgs e)
         {
-            Bitmap img = new Bitmap(Bounds.Width, Bounds.Height);
-            DrawToBitmap(img, new Rectangle(Point.Empty, img.Size));
+            Bitmap img = new Bitmap(chrtScopeScreen.Width, chrtScopeScreen.Height);
+            chrtScopeScreen.DrawToBitmap(img, new Rectangle(Point.Empty, img.Size));
             string fileName = Path.Combine(Settings.ScopePngPath, devName + DateTime.Now.ToString(StringTable.StringSlot970()) + StringTable.StringSlot971());
             img.Save(fileName);
             TalmeroMessageBox.Show(fileName + StringTable.StringSlot972(), StringTable.StringSlot973(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -1412,7 +1412,7 @@ namespace CYBERA
                 case 64:   // "dataRecConfig"
                     // The config acknowledgement carries the device mode in byte 0 and the 16-bit
                     // buffer size in bytes 1..2. Shorter replies still clear the wait state.
-                    if (rsp.talmero.payload != null && rsp.talmero.payload.Length >= 3)
+                    if (rsp.talmero.payload != null && rsp.talmero.payloadLength >= 3)
                     {
                         sv.dataRecDeviceMode = (DATA_REC_MODE)rsp.talmero.payload[0];
                         sv.sampleBufMaxSize = BitConverter.ToUInt16(rsp.talmero.payload, 1);

@@ -1137,7 +1137,7 @@ namespace CYBERA
         public float triggerLevel;
         public byte mode;
         public int[] vDiv = new int[8];
-        public int[] vOfs = new int[0];
+        public int[] vOfs = new int[8];
         public bool[] channelEnable = new bool[0];
         public int[] channelSelection = new int[0];
     }

@@ -295,7 +295,7 @@ namespace Localization
         public static string StringSlot113() => nameof(StringSlot113);
         public static string StringSlot119() => nameof(StringSlot119);
         public static string StringSlot132() => nameof(StringSlot132);
-        public static string StringSlot133() => nameof(StringSlot133);
+        public static string StringSlot133() => ".";
         public static string StringSlot136() => "\n";
         public static string StringSlot139() => nameof(StringSlot139);
         public static string StringSlot141() => nameof(StringSlot141);
@@ -327,7 +327,7 @@ namespace Localization
         public static string StringSlot316() => nameof(StringSlot316);
         public static string StringSlot324() => nameof(StringSlot324);
         public static string StringSlot325() => nameof(StringSlot325);
-        public static string StringSlot326() => nameof(StringSlot326);
+        public static string StringSlot326() => ";";
         public static string StringSlot327() => nameof(StringSlot327);
         public static string StringSlot328() => nameof(StringSlot328);
         public static string StringSlot329() => nameof(StringSlot329);
@@ -336,7 +336,7 @@ namespace Localization
         public static string StringSlot332() => nameof(StringSlot332);
         public static string StringSlot333() => nameof(StringSlot333);
         public static string StringSlot334() => nameof(StringSlot334);
-        public static string StringSlot335() => nameof(StringSlot335);
+        public static string StringSlot335() => "{0};{1};{2};";
         public static string StringSlot336() => "1";
         public static string StringSlot337() => nameof(StringSlot337);
         public static string StringSlot338() => nameof(StringSlot338);
@@ -624,10 +624,10 @@ namespace Localization
         public static string StringSlot938() => nameof(StringSlot938);
         public static string StringSlot939() => nameof(StringSlot939);
         public static string StringSlot941() => nameof(StringSlot941);
-        public static string StringSlot943() => nameof(StringSlot943);
-        public static string StringSlot944() => nameof(StringSlot944);
-        public static string StringSlot945() => nameof(StringSlot945);
-        public static string StringSlot946() => nameof(StringSlot946);
+        public static string StringSlot943() => "parName";
+        public static string StringSlot944() => "parId";
+        public static string StringSlot945() => "desc";
+        public static string StringSlot946() => "val";
         public static string StringSlot947() => nameof(StringSlot947);
         public static string StringSlot948() => nameof(StringSlot948);
         public static string StringSlot949() => nameof(StringSlot949);
@@ -648,13 +648,13 @@ namespace Localization
         public static string StringSlot968() => nameof(StringSlot968);
         public static string StringSlot969() => nameof(StringSlot969);
         public static string StringSlot970() => nameof(StringSlot970);
-        public static string StringSlot971() => nameof(StringSlot971);
+        public static string StringSlot971() => ".StringSlot971";
         public static string StringSlot972() => nameof(StringSlot972);
         public static string StringSlot973() => nameof(StringSlot973);
         public static string StringSlot974() => nameof(StringSlot974);
         public static string StringSlot975() => nameof(StringSlot975);
         public static string StringSlot976() => nameof(StringSlot976);
-        public static string StringSlot977() => nameof(StringSlot977);
+        public static string StringSlot977() => ".StringSlot977";
         public static string StringSlot978() => nameof(StringSlot978);
         public static string StringSlot979() => nameof(StringSlot979);
         public static string StringSlot980() => nameof(StringSlot980);

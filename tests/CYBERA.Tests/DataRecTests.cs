@@ -1,0 +1,345 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Windows.Forms.DataVisualization.Charting;
+using CYBERA;
+using Localization;
+using Xunit;
+
+namespace CYBERA.Tests
+{
+    /// <summary>
+    /// The scope (Form_DataRec) opened from the TALMERO panel against stubs/devices/talmero.py on
+    /// /dev/ttyUSB73-77. The stand-in's parameter idx records 10*idx * sin(pi*idx*t): Frequency
+    /// (idx 1, U32, lifted by 10), Offset (idx 2, I32, rounded) and Gain (idx 3, F32), t being a
+    /// sample's time word (ms since the start). A poll still in flight at a stop may add samples
+    /// after a gap, so values are checked at the samples' times, not their indices.
+    /// </summary>
+    public class DataRecTests : IDisposable
+    {
+        private readonly List<string> messages = new List<string>();
+        private readonly Timer closer = new Timer { Interval = 100 };
+        private readonly Dictionary<ProtPreset, Tuple<bool, int, int>> savedPresets = new Dictionary<ProtPreset, Tuple<bool, int, int>>();
+
+        public DataRecTests()
+        {
+            TestEnvironment.Init();
+            // The pointer is kept off the windows: the TALMERO panel's parameter tooltips have zero
+            // delays, which Mono's ToolTip timer refuses with an exception in its tick.
+            Cursor.Position = Point.Empty;
+            // Message boxes are closed as they open; their captions are kept.
+            closer.Tick += (s, e) =>
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    messages.Add(box.Text);
+                    box.Close();
+                }
+            };
+            closer.Start();
+        }
+
+        public void Dispose()
+        {
+            closer.Dispose();
+            foreach (Form f in Application.OpenForms.Cast<Form>().Reverse().ToList())
+                f.Close();
+            ComManager.Instance.CloseAllPorts();
+            foreach (KeyValuePair<ProtPreset, Tuple<bool, int, int>> p in savedPresets)
+            {
+                p.Key.active = p.Value.Item1;
+                p.Key.adrMin = p.Value.Item2;
+                p.Key.adrMax = p.Value.Item3;
+            }
+        }
+
+        // ---- the jobs ----
+
+        [Fact]
+        public void TheScopeFromTheScannedPanelDrawsTheStandInsChannelsAndRedrawsOnANewScale()
+        {
+            using (StandIn s = Serial(73))
+            {
+                // The scan reads the device info, whose state carries the recorder bit (0x08)
+                // that gives the panel its SCOPE button.
+                Dictionary<PROTOCOL, ProtocolSettings> presets = Settings.ProtocolPreset();
+                foreach (ProtocolSettings p in presets.Values)
+                {
+                    savedPresets[p.preset] = Tuple.Create(p.preset.active, p.preset.adrMin, p.preset.adrMax);
+                    p.preset.active = p.preset.type == PROTOCOL.TALMERO;
+                }
+                presets[PROTOCOL.TALMERO].preset.adrMin = 1;
+                presets[PROTOCOL.TALMERO].preset.adrMax = 1;
+                DeviceData found = null;
+                using (Form_Main main = new Form_Main(new string[0]))
+                {
+                    main.Show();
+                    Assert.True(TestEnvironment.RunUntil(() => (found = All(main).OfType<Button>().Select(b => b.Tag as DeviceData).FirstOrDefault(dd => dd?.comPort == s.Port)) != null, 60000));
+                    main.Close();
+                }
+                Form_DataRec rec = OpenScope(s.Port, found.state);
+
+                Record(rec, DATA_REC_MODE.AUTO, 0, 12, "Gain", "Offset");    // 1 ms, 10 ms per division: 101 samples
+                Chart chart = All(rec).OfType<Chart>().Single();
+                Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 101, 5000));
+                Click(rec, StringTable.StringSlot1060());                    // stop
+                TestEnvironment.RunUntil(() => false, 500);
+                int start = PageStart(rec);
+                uint[] time = Samples(rec).Select(r => r.time).ToArray();
+                Assert.Equal(Enumerable.Range(start, 101).Select(i => 20000 * Gain(time[i])), Ys(chart.Series[0]), new Near());
+                Assert.Equal(Enumerable.Range(start, 101).Select(i => 20000 * Math.Round(20 * Math.Sin(2 * Math.PI * time[i] / 1000))), Ys(chart.Series[1]), new Near());
+
+                // Channel 1 at 5 per division, then 5 ms per division: the last 51 samples.
+                Find<VScrollBar>(rec, "VScroll_VertDiv_0").Value = 11;
+                Assert.True(TestEnvironment.RunUntil(() => Math.Abs(Ys(chart.Series[0])[20] - 40000 * Gain(time[start + 20])) < 1, 2000));
+                Assert.Equal(Enumerable.Range(start, 101).Select(i => 40000 * Gain(time[i])), Ys(chart.Series[0]), new Near());
+                Find<HScrollBar>(rec, StringTable.StringSlot948()).Value = 13;
+                Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 51, 2000));
+                Assert.Equal(start + 50, PageStart(rec));
+                Assert.Equal(Enumerable.Range(start + 50, 51).Select(i => 40000 * Gain(time[i])), Ys(chart.Series[0]), new Near());
+                Assert.Empty(messages);
+            }
+        }
+
+        [Fact]
+        public void ATriggerWaitsForTheLevelAndThenShowsTheWindowAroundIt()
+        {
+            using (StandIn s = Serial(74))
+            {
+                Form_DataRec rec = OpenScope(s.Port);
+                Find<ComboBox>(rec, StringTable.StringSlot1019()).SelectedIndex = ParameterIndex(rec, "Frequency");
+                Find<TextBox>(rec, StringTable.StringSlot1023()).Text = "15";
+                Find<ComboBox>(rec, StringTable.StringSlot1017()).SelectedIndex = 0;     // rising
+                // 10 ms, 100 ms per division: 50 samples before the trigger and 51 from it on.
+                // Frequency = 10 + 10 sin(pi t) rises through 15 at 0.17 s, before 50 samples are
+                // kept, and next at 2.17 s.
+                Record(rec, DATA_REC_MODE.NORMAL, 3, 9, "Frequency");
+                Chart chart = All(rec).OfType<Chart>().Single();
+
+                TestEnvironment.RunUntil(() => false, 1500);
+                Assert.Equal(StringTable.StringSlot997(), Find<Button>(rec, StringTable.StringSlot1060()).Text);   // armed
+                Assert.DoesNotContain(Ys(chart.Series[0]), y => !double.IsNaN(y));
+                Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 101, 3000));
+                List<double> trace = Ys(chart.Series[0]);
+                Assert.True(trace[49] < 20000 * 15, trace[49].ToString());
+                Assert.True(trace[50] >= 20000 * 15, trace[50].ToString());
+                List<RecDataSample> window = Samples(rec).Skip(PageStart(rec)).Take(101).ToList();
+                Assert.Equal(window.Select(r => 20000 * Math.Round(10 + 10 * Math.Sin(Math.PI * r.time / 1000))), trace, new Near());
+                Assert.Equal(Enumerable.Range(0, 101).Select(i => i >= 50), window.Select(r => r.trigger));
+                Assert.Empty(messages);
+            }
+        }
+
+        [Fact]
+        public void SavingWritesThePngOfTheChartAndTheCsvOfTheSamplesIntoTheDesktopFolderItCreates()
+        {
+            string desktop = Path.Combine(Path.GetTempPath(), "datarec-" + Guid.NewGuid().ToString("N"), "Desktop");
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desktop);
+            Settings.ScopePngPath = "";
+            Settings.ScopeCsvPath = "";
+            try
+            {
+                using (StandIn s = Serial(75))
+                {
+                    Form_DataRec rec = OpenScope(s.Port);
+                    Record(rec, DATA_REC_MODE.AUTO, 0, 12, "Gain", "Offset");
+                    Chart chart = All(rec).OfType<Chart>().Single();
+                    Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 101, 5000));
+                    Click(rec, StringTable.StringSlot1060());
+                    TestEnvironment.RunUntil(() => false, 500);
+
+                    Click(rec, StringTable.StringSlot1046());
+                    string png = Directory.GetFiles(desktop, "*" + StringTable.StringSlot971()).Single();
+                    using (Bitmap image = new Bitmap(png))
+                    {
+                        Assert.Equal(chart.Size, image.Size);
+                        Assert.Contains(Color.Yellow.ToArgb(), Enumerable.Range(0, image.Width * image.Height).Select(i => image.GetPixel(i % image.Width, i / image.Width).ToArgb()));
+                    }
+
+                    Click(rec, StringTable.StringSlot1047());
+                    string[] lines = File.ReadAllLines(Directory.GetFiles(desktop, "*" + StringTable.StringSlot977()).Single());
+                    string[][] samples = lines.Skip(4).Select(l => l.Split(';')).ToArray();
+                    Assert.Equal(Samples(rec).Select(r => r.time.ToString()), samples.Select(f => f[0]));
+                    Assert.True(samples.Length >= 101);
+                    foreach (string[] f in samples)
+                    {
+                        uint t = uint.Parse(f[0]);
+                        Assert.InRange(double.Parse(f[3], CultureInfo.InvariantCulture) - Gain(t), -0.0051, 0.0051);      // 2 decimals
+                        Assert.Equal(Math.Round(20 * Math.Sin(2 * Math.PI * t / 1000)), double.Parse(f[4], CultureInfo.InvariantCulture));
+                    }
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", null);
+                Directory.Delete(Path.GetDirectoryName(desktop), true);
+            }
+        }
+
+        // ---- the rules they rest on ----
+
+        [Fact]
+        public void AReopenedScopeHasTheSettingsTheClosedOneStored()
+        {
+            using (StandIn s = Serial(76))
+            {
+                Form_DataRec rec = OpenScope(s.Port);
+                Find<CheckBox>(rec, "chkBox_CH1").Checked = true;
+                Find<ComboBox>(rec, "comboBox_CH1").SelectedIndex = ParameterIndex(rec, "Offset");
+                Find<VScrollBar>(rec, "VScroll_VertDiv_1").Value = 5;
+                Find<VScrollBar>(rec, "VScroll_VertOfs_1").Value = -2;
+                Find<ComboBox>(rec, StringTable.StringSlot1016()).SelectedIndex = 1;
+                Find<HScrollBar>(rec, StringTable.StringSlot948()).Value = 10;
+                Find<ComboBox>(rec, StringTable.StringSlot1019()).SelectedIndex = ParameterIndex(rec, "Gain");
+                Find<TextBox>(rec, StringTable.StringSlot1023()).Text = "12.5";
+                Click(rec, StringTable.StringSlot1065());     // SINGLE
+                rec.Close();
+                TestEnvironment.RunUntil(() => false, 300);
+
+                rec = ClickScope(Application.OpenForms.OfType<Form_DevicePanel_Header>().Single());
+                Assert.True(Find<CheckBox>(rec, "chkBox_CH1").Checked);
+                Assert.False(Find<CheckBox>(rec, "chkBox_CH0").Checked);
+                Assert.Equal(ParameterIndex(rec, "Offset"), Find<ComboBox>(rec, "comboBox_CH1").SelectedIndex);
+                Assert.Equal(5, Find<VScrollBar>(rec, "VScroll_VertDiv_1").Value);
+                Assert.Equal(-2, Find<VScrollBar>(rec, "VScroll_VertOfs_1").Value);
+                Assert.Equal(1, Find<ComboBox>(rec, StringTable.StringSlot1016()).SelectedIndex);
+                Assert.Equal(10, Find<HScrollBar>(rec, StringTable.StringSlot948()).Value);
+                Assert.Equal(ParameterIndex(rec, "Gain"), Find<ComboBox>(rec, StringTable.StringSlot1019()).SelectedIndex);
+                Assert.Equal("12.500", Find<TextBox>(rec, StringTable.StringSlot1023()).Text);
+                Assert.Equal(SystemColors.ActiveCaption, Find<Button>(rec, StringTable.StringSlot1065()).BackColor);
+            }
+        }
+
+        [Fact]
+        public void AConfigReplyShorterThanThreeBytesLeavesTheBufferSize()
+        {
+            using (StandIn s = Serial(77))
+            {
+                Form_DataRec rec = OpenScope(s.Port);
+                ProgressBar buffer = Find<ProgressBar>(rec, StringTable.StringSlot1089());
+                Assert.True(TestEnvironment.RunUntil(() => buffer.Maximum == 2000, 2000));
+                MsgData reply = new MsgData { protocolType = PROTOCOL.TALMERO };
+                reply.talmero.ftype = TalmeroProtocol.FTYPE.FTYPE_REC_CFG;
+                reply.talmero.src = 1;
+                reply.talmero.payloadLength = 2;
+                rec.ScopeComRxHandler(s.Port, reply);
+                TestEnvironment.RunUntil(() => false, 300);
+                Assert.Equal(2000, buffer.Maximum);
+            }
+        }
+
+        // ---- helpers ----
+
+        private static StandIn Serial(int tty)
+        {
+            // A link left by an earlier run would be taken for the new one before socat replaces it.
+            File.Delete("/dev/ttyUSB" + tty);
+            return StandIn.Serial("talmero.py", tty, "--adr 1 --name Scopey");
+        }
+
+        /// <summary>
+        /// The panel of the stand-in at address 1, with the device state the scan found (by default
+        /// the recorder bit its device info carries).
+        /// </summary>
+        private static Form_DataRec OpenScope(string port, int state = 0x08)
+        {
+            DeviceData dd = new DeviceData { comPort = port, adr = 1, name = "Scopey", protocolType = PROTOCOL.TALMERO, paramAvailable = true, tabId = 1, state = state };
+            Form_DevicePanel_Header header = new Form_DevicePanel_Header(new Form_Main(new string[0]), dd);
+            header.Show();
+            return ClickScope(header);
+        }
+
+        /// <summary>
+        /// The panel's SCOPE button, once it has read the parameters, and the scope it opens.
+        /// </summary>
+        private static Form_DataRec ClickScope(Control panel)
+        {
+            Button scope = null;
+            Assert.True(TestEnvironment.RunUntil(() => (scope = All(panel).OfType<Button>().FirstOrDefault(b => (b.Tag is FCT_MODE m) && (m == FCT_MODE.SCOPE))) != null, 15000));
+            scope.PerformClick();
+            Form_DataRec rec = null;
+            Assert.True(TestEnvironment.RunUntil(() => (rec = Application.OpenForms.OfType<Form_DataRec>().FirstOrDefault()) != null, 5000));
+            TestEnvironment.RunUntil(() => false, 300);
+            return rec;
+        }
+
+        /// <summary>
+        /// Channels 1.. record the parameters; sample rate and time base are list and bar
+        /// positions; then the mode button and start.
+        /// </summary>
+        private static void Record(Form_DataRec rec, DATA_REC_MODE mode, int sampleRate, int timeBase, params string[] parameters)
+        {
+            for (int ch = 0; ch < parameters.Length; ch++)
+            {
+                Find<CheckBox>(rec, "chkBox_CH" + ch).Checked = true;
+                Find<ComboBox>(rec, "comboBox_CH" + ch).SelectedIndex = ParameterIndex(rec, parameters[ch]);
+            }
+            Find<ComboBox>(rec, StringTable.StringSlot1016()).SelectedIndex = sampleRate;
+            Find<HScrollBar>(rec, StringTable.StringSlot948()).Value = timeBase;
+            Click(rec, (mode == DATA_REC_MODE.AUTO) ? StringTable.StringSlot1061() : StringTable.StringSlot1058());
+            Click(rec, StringTable.StringSlot1060());
+        }
+
+        private static double Gain(uint ms)
+        {
+            return (float)(30 * Math.Sin(3 * Math.PI * ms / 1000));
+        }
+
+        private static int ParameterIndex(Form_DataRec rec, string name)
+        {
+            return Find<ComboBox>(rec, "comboBox_CH0").Items.Cast<ChParam>().ToList().FindIndex(p => p.parName == name);
+        }
+
+        /// <summary>
+        /// The first sample index of the page shown, from the page label "start..end".
+        /// </summary>
+        private static int PageStart(Form_DataRec rec)
+        {
+            return int.Parse(Find<Label>(rec, StringTable.StringSlot1034()).Text.Split(new[] { StringTable.StringSlot1003() }, StringSplitOptions.None)[0]);
+        }
+
+        private static List<RecDataSample> Samples(Form_DataRec rec)
+        {
+            return (List<RecDataSample>)typeof(Form_DataRec).GetField("dataList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(rec);
+        }
+
+        private static List<double> Ys(Series series)
+        {
+            return new List<double>((List<double>)typeof(DataPointCollection).GetField("yValues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(series.Points));
+        }
+
+        private static void Click(Form_DataRec rec, string name)
+        {
+            Find<Button>(rec, name).PerformClick();
+        }
+
+        private static T Find<T>(Control root, string name) where T : Control
+        {
+            return All(root).OfType<T>().First(c => c.Name == name);
+        }
+
+        private static IEnumerable<Control> All(Control c)
+        {
+            foreach (Control child in c.Controls)
+            {
+                yield return child;
+                foreach (Control d in All(child))
+                    yield return d;
+            }
+        }
+
+        /// <summary>
+        /// Chart values within one unit (a float sample scaled to the axis range).
+        /// </summary>
+        private class Near : IEqualityComparer<double>
+        {
+            public bool Equals(double x, double y) => Math.Abs(x - y) < 1;
+            public int GetHashCode(double d) => 0;
+        }
+    }
+}
