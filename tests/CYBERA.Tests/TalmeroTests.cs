@@ -105,6 +105,7 @@ namespace CYBERA.Tests
 
         private static void ClosePanel(Form_DevicePanel_Header header)
         {
+            MessageBoxCloser.Stop();
             Assert.Empty(Messages);
             header.fctForm.Close();
             header.Close();

@@ -75,7 +75,8 @@ public class PD16Protocol
     {
         data = new PD16Data();
         MsgData msg;
-        while ((msg = GetRxMsg(comPort)) != null)
+        // A handler may answer an empty queue with an empty message instead of null.
+        while (((msg = GetRxMsg(comPort)) != null) && (msg.protocolType != PROTOCOL.UNDEFINED))
         {
             if ((msg.protocolType != PROTOCOL.PD16_ASCII) && (msg.pd16.length == FRAME_LENGTH) && (msg.pd16.busAdr == busAdr))
             {
