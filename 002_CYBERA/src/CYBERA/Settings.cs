@@ -378,6 +378,9 @@ namespace CYBERA
 
                         prot.visible = Customize.Protocols.Contains(PROTOCOL.TALMERO);
                         break;
+                    case PROTOCOL.TALMERO_PLC:
+                        prot.visible = Customize.Protocols.Contains(PROTOCOL.TALMERO_PLC);
+                        break;
                     case PROTOCOL.TALMERO_TCP:
                         prot.visible = Customize.Protocols.Contains(PROTOCOL.TALMERO_TCP) && (UserLevel >= UserLevel2.UL_EXPERT);
                         break;
@@ -1134,7 +1137,7 @@ namespace CYBERA
         public float triggerLevel;
         public byte mode;
         public int[] vDiv = new int[8];
-        public int[] vOfs = new int[0];
+        public int[] vOfs = new int[8];
         public bool[] channelEnable = new bool[0];
         public int[] channelSelection = new int[0];
     }
