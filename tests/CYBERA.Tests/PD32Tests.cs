@@ -328,14 +328,17 @@ namespace CYBERA.Tests
             }
             string[] lines = File.ReadAllLines(Directory.GetFiles(dir, "Recorder_Data_*").Single());
             Assert.Equal(3 + 50, lines.Length);
+            // The values are the last two fields ("integer,fraction"); the time before them is
+            // written with the same character as the field separator.
             string[] header = lines[0].Split(new[] { Localization.StringTable.StringSlot133() }, StringSplitOptions.None);
-            Assert.Equal(new[] { "Ramp", "Sine" }, header.Skip(1));
+            Assert.Equal(new[] { "Ramp", "Sine" }, header.Skip(header.Length - 2));
             for (int i = 0; i < 50; i++)
             {
-                string[] row = lines[3 + i].Split(new[] { Localization.StringTable.StringSlot133() }, StringSplitOptions.None);
-                Assert.Equal(i * 10, int.Parse(row[1].Split(',')[0]));
+                string[] fields = lines[3 + i].Split(new[] { Localization.StringTable.StringSlot133() }, StringSplitOptions.None);
+                string[] row = fields.Skip(fields.Length - 2).ToArray();
                 double sine = Math.Round(1000 * Math.Sin(2 * Math.PI * i / 25)) / 100;
-                Assert.Equal(Math.Truncate(sine), double.Parse(row[2].Split(',')[0]));
+                Assert.Equal((i * 10) + ",0", row[0]);
+                Assert.Equal(sine, double.Parse(row[1].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture), 2);
             }
         }
     

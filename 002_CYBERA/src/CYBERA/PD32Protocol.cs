@@ -1936,7 +1936,7 @@ namespace CYBERA
                     string zz = fråktionPart.ToString();
                     if(zz.Contains(StringTable.StringSlot133()))
                     {
-                        zz = zz.Split(',')[1].Trim(new char[] { '-' });
+                        zz = zz.Split(StringTable.StringSlot133()[0])[1].Trim(new char[] { '-' });
                     }
                     string word = ((ar.Value < 0) ? "-" : string.Empty) + integerPart.ToString().TrimStart('-') + "," + zz;
                     buffer.Add(word);
