@@ -13,6 +13,7 @@ namespace CYBERA.Tests
     {
         private const int TTY = 30;
         private static readonly List<string> Messages = new List<string>();
+        private static Timer closer;
 
         private static T Field<T>(object o, string name)
         {
@@ -37,7 +38,7 @@ namespace CYBERA.Tests
             foreach (KeyValuePair<PROTOCOL, ProtocolSettings> p in Settings.ProtocolPreset())
                 p.Value.preset.active = (p.Key == PROTOCOL.PD32);
             Messages.Clear();
-            Timer closer = new Timer { Interval = 50 };
+            closer = new Timer { Interval = 50 };
             closer.Tick += (s, e) =>
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
@@ -77,6 +78,8 @@ namespace CYBERA.Tests
 
         public void Dispose()
         {
+            closer?.Dispose();
+            closer = null;
             if (!File.Exists("/dev/ttyUSB" + TTY))
                 File.Delete("/dev/ttyUSB" + TTY);
         }
