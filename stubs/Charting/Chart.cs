@@ -29,12 +29,12 @@ namespace System.Windows.Forms.DataVisualization.Charting
         {
             SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint
                 | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw, true);
-            ChartAreas = new ChartAreaCollection(this);
-            Series = new SeriesCollection(this);
+            ChartAreas = new ChartElementCollection<ChartArea>(this);
+            Series = new ChartElementCollection<Series>(this);
         }
 
-        public ChartAreaCollection ChartAreas { get; }
-        public SeriesCollection Series { get; }
+        public ChartElementCollection<ChartArea> ChartAreas { get; }
+        public ChartElementCollection<Series> Series { get; }
         public LegendCollection Legends { get; } = new LegendCollection();
         public TitleCollection Titles { get; } = new TitleCollection();
 

@@ -8,9 +8,8 @@ namespace System.Windows.Forms.DataVisualization.Charting
     /// A plot region of the chart: its axes, its place in the chart (Position) and the place of
     /// its plot rectangle inside it (InnerPlotPosition).
     /// </summary>
-    public class ChartArea
+    public class ChartArea : ChartElement
     {
-        internal Chart chart;
 
         public ChartArea()
         {
@@ -29,41 +28,34 @@ namespace System.Windows.Forms.DataVisualization.Charting
         public ElementPosition InnerPlotPosition { get; } = new ElementPosition();
         public Axis AxisX { get; }
         public Axis AxisY { get; }
+    }
+
+    /// <summary>
+    /// Base of the chart's areas and series: each tells its chart when it changed.
+    /// </summary>
+    public class ChartElement
+    {
+        internal Chart chart;
 
         internal void Changed() => chart?.Changed();
     }
 
-    public class ChartAreaCollection : Collection<ChartArea>
+    public class ChartElementCollection<T> : Collection<T> where T : ChartElement
     {
         private readonly Chart chart;
 
-        internal ChartAreaCollection(Chart chart) { this.chart = chart; }
+        internal ChartElementCollection(Chart chart) { this.chart = chart; }
 
-        protected override void InsertItem(int index, ChartArea item)
+        protected override void InsertItem(int index, T item)
         {
             item.chart = chart;
             base.InsertItem(index, item);
             chart.Changed();
         }
 
-        protected override void SetItem(int index, ChartArea item)
-        {
-            this[index].chart = null;
-            item.chart = chart;
-            base.SetItem(index, item);
-            chart.Changed();
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].chart = null;
-            base.RemoveItem(index);
-            chart.Changed();
-        }
-
         protected override void ClearItems()
         {
-            foreach (ChartArea area in this) area.chart = null;
+            foreach (T item in this) item.chart = null;
             base.ClearItems();
             chart.Changed();
         }

@@ -1,6 +1,5 @@
 // Stand-in for System.Windows.Forms.DataVisualization.Charting, whose Mono build throws NotImplementedException: only the members Form_DataRec calls, drawing the series as lines.
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Drawing;
 
 namespace System.Windows.Forms.DataVisualization.Charting
@@ -9,9 +8,8 @@ namespace System.Windows.Forms.DataVisualization.Charting
     /// A list of (x, y) points drawn in the area named by ChartArea (an empty name: the first
     /// area), in Color with lines BorderWidth wide.
     /// </summary>
-    public class Series
+    public class Series : ChartElement
     {
-        internal Chart chart;
 
         public Series()
         {
@@ -32,47 +30,8 @@ namespace System.Windows.Forms.DataVisualization.Charting
         public bool IsValueShownAsLabel { get; set; }
         public Color LabelForeColor { get; set; } = Color.Black;
         public DataPointCollection Points { get; }
-
-        internal void Changed() => chart?.Changed();
     }
 
-    public class SeriesCollection : Collection<Series>
-    {
-        private readonly Chart chart;
-
-        internal SeriesCollection(Chart chart) { this.chart = chart; }
-
-        protected override void InsertItem(int index, Series item)
-        {
-            item.chart = chart;
-            base.InsertItem(index, item);
-            chart.Changed();
-        }
-
-        protected override void SetItem(int index, Series item)
-        {
-            this[index].chart = null;
-            item.chart = chart;
-            base.SetItem(index, item);
-            chart.Changed();
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].chart = null;
-            base.RemoveItem(index);
-            chart.Changed();
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (Series series in this) series.chart = null;
-            base.ClearItems();
-            chart.Changed();
-        }
-    }
-
-    /// <summary>The points of a series. A NaN y value is a gap: the line stops there.</summary>
     public class DataPointCollection
     {
         private readonly Series series;
