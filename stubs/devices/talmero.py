@@ -101,6 +101,10 @@ def new_table():
         p(BOOL, 'Enable', 104, CHECKBOX, value=True, default=False),
         p(HEADLINE, 'Info', 2, LABEL, READ_ALL, 0),
         p(STRING, 'Comment', 0x40, TEXTBOX, value='stand-in'),
+        # the identity the factory import writes: RS485 id, serial number and device id
+        p(STRING, 'RS485 id', 32, TEXTBOX, value='1'),
+        p(U32, 'Serial number', 33, TEXTBOX, value=0, default=0, min=0, max=9999),
+        p(U32, 'Device id', 48, TEXTBOX, value=0, default=0, min=0, max=0xFFFFFFFF),
         p(U32, 'Operating hours', 105, LABEL, READ_ALL, unit='h', value=1234, default=0, min=0, max=100000),
     ]
 

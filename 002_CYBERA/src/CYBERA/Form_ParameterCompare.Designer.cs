@@ -65,10 +65,10 @@ namespace CYBERA
             this.checkedListBox.Dock = System.Windows.Forms.DockStyle.Fill;
             this.checkedListBox.FormattingEnabled = true;
             this.checkedListBox.Items.AddRange(new object[] {
-            "",
-            "",
-            "",
-            ""});
+            nameof(showDiffName),
+            nameof(showDiffValue),
+            nameof(showOk),
+            nameof(showAllAccess)});
             this.checkedListBox.Location = new System.Drawing.Point(292, 3);
             this.checkedListBox.Name = "checkedListBox";
             this.tableLayoutPanel.SetRowSpan(this.checkedListBox, 2);

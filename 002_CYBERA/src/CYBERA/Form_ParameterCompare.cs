@@ -831,11 +831,15 @@ namespace CYBERA
         public static string ParameterCompareHeader5 => nameof(ParameterCompareHeader5);
         public static string ParameterCompareHeader6 => nameof(ParameterCompareHeader6);
         public static string ParameterImportDialog => nameof(ParameterImportDialog);
-        public static string ParameterImportTypeAll => nameof(ParameterImportTypeAll) + "|*.*";
-        public static string ParameterImportTypeXML => nameof(ParameterImportTypeXML) + "|*.*";
-        public static string ParameterImportTypeAKF => nameof(ParameterImportTypeAKF) + "|*.*";
-        public static string ParameterImportTypeConfigured => nameof(ParameterImportTypeConfigured) + "|*.*";
-        public static string ParameterImportTypeMCG => nameof(ParameterImportTypeMCG) + "|*.*";
+        // Filter fragments: LoadParameterImportFile joins All + XML + AKF + Configured (+ MCG when
+        // PD32 is shown), and a filter needs an even number of '|'-separated parts. With All 2 bars,
+        // XML/AKF/Configured 1 each and MCG none (a pattern fragment), the joined filter, and
+        // Configured or AKF alone, are valid; MCG alone (the second load after a PD32 file) is not.
+        public static string ParameterImportTypeAll => nameof(ParameterImportTypeAll) + "|*.*|";
+        public static string ParameterImportTypeXML => nameof(ParameterImportTypeXML) + "|*.*;";
+        public static string ParameterImportTypeAKF => nameof(ParameterImportTypeAKF) + "|*.*;";
+        public static string ParameterImportTypeConfigured => nameof(ParameterImportTypeConfigured) + "|*.*;";
+        public static string ParameterImportTypeMCG => nameof(ParameterImportTypeMCG) + ";";
         public static string ParIdFileDescriptorXML => StringTable.StringSlot208();
         public static string ParIdFileDescriptorAKF => StringTable.StringSlot207();
         public static string ParIdFileDescriptorCFG => StringTable.Fo();

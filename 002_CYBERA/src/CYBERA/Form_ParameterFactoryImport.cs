@@ -1216,7 +1216,8 @@ namespace CYBERA
             GroupCheckBox_DeviceId.Text = Localization.StringTable.StringSlot1480();
             GroupCheckBox_DeviceId.UseVisualStyleBackColor = true;
             GroupCheckBox_DeviceId.CheckedChanged += new EventHandler(GroupCheckBox_DeviceId_CheckedChanged);
-            GroupCheckBox_DeviceId.CheckStateChanged += new EventHandler(GroupIdCheckBox_CheckedChanged);
+            // CheckedChanged, not CheckStateChanged: Mono raises the latter only when CheckState is set.
+            GroupCheckBox_DeviceId.CheckedChanged += new EventHandler(GroupIdCheckBox_CheckedChanged);
             GroupCheckBox_DeviceId.KeyDown += new KeyEventHandler(GroupCheckBox_DeviceId_KeyDown);
             // 
             // GroupCheckBox_RS485_Address
@@ -1231,7 +1232,7 @@ namespace CYBERA
             GroupCheckBox_RS485_Address.Text = Localization.StringTable.StringSlot1482();
             GroupCheckBox_RS485_Address.UseVisualStyleBackColor = true;
             GroupCheckBox_RS485_Address.CheckedChanged += new EventHandler(GroupCheckBox_RS485_Address_CheckedChanged);
-            GroupCheckBox_RS485_Address.CheckStateChanged += new EventHandler(GroupIdCheckBox_CheckedChanged);
+            GroupCheckBox_RS485_Address.CheckedChanged += new EventHandler(GroupIdCheckBox_CheckedChanged);
             GroupCheckBox_RS485_Address.KeyDown += new KeyEventHandler(GroupCheckBox_RS485_Address_KeyDown);
             // 
             // GroupCheckBox_SerialNumber
@@ -1246,7 +1247,7 @@ namespace CYBERA
             GroupCheckBox_SerialNumber.Text = Localization.StringTable.StringSlot1441();
             GroupCheckBox_SerialNumber.UseVisualStyleBackColor = true;
             GroupCheckBox_SerialNumber.CheckedChanged += new EventHandler(GroupCheckBox_SerialNumber_CheckedChanged);
-            GroupCheckBox_SerialNumber.CheckStateChanged += new EventHandler(GroupIdCheckBox_CheckedChanged);
+            GroupCheckBox_SerialNumber.CheckedChanged += new EventHandler(GroupIdCheckBox_CheckedChanged);
             GroupCheckBox_SerialNumber.KeyDown += new KeyEventHandler(GroupCheckBox_SerialNumber_KeyDown);
             // 
             // TextBox_DeviceId

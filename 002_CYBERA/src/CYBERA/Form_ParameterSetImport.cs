@@ -4,6 +4,7 @@ namespace CYBERA {
     using System.ComponentModel;
     using System.Data;
     using System.Drawing;
+    using System.Globalization;
     using System.IO;
     using System.IO.Ports;
     using System.Linq;
@@ -880,7 +881,7 @@ namespace CYBERA {
             bool b1 = false;
             string rawValue = StringTable.StringSlot016();
             try {
-                adrNbr = Convert.ToUInt16(adr, 16);
+                adrNbr = Convert.ToUInt16(adr, 10);
                 // search for the parameter address
                 for (i = 0; i < parDataItemCount; i++) {
                     if (parDataArray[i].parData.ParAddr == adrNbr) {
@@ -900,7 +901,7 @@ namespace CYBERA {
                 switch (parDataArray[i].parData.DataType) {
                     case DType.U32:
                         try {
-                            float32 = Convert.ToSingle(fileValue.Replace(StringTable.StringSlot069(), StringTable.StringSlot133()));
+                            float32 = Convert.ToSingle(fileValue.Replace(StringTable.StringSlot069(), StringTable.StringSlot133()), CultureInfo.InvariantCulture);
                             u32 = (uint)Math.Round(float32);
                         }
                         catch {
@@ -911,7 +912,7 @@ namespace CYBERA {
                         break;
                     case DType.Hex32:
                         try {
-                            float32 = Convert.ToSingle(fileValue.Replace(StringTable.StringSlot069(), StringTable.StringSlot133()));
+                            float32 = Convert.ToSingle(fileValue.Replace(StringTable.StringSlot069(), StringTable.StringSlot133()), CultureInfo.InvariantCulture);
                             u32 = (uint)Math.Round(float32);
                         }
                         catch {
@@ -922,7 +923,7 @@ namespace CYBERA {
                         break;
                     case DType.Bin32:
                         try {
-                            float32 = Convert.ToSingle(fileValue.Replace(StringTable.StringSlot069(), StringTable.StringSlot133()));
+                            float32 = Convert.ToSingle(fileValue.Replace(StringTable.StringSlot069(), StringTable.StringSlot133()), CultureInfo.InvariantCulture);
                             u32 = (uint)Math.Round(float32);
                         }
                         catch {
@@ -933,7 +934,7 @@ namespace CYBERA {
                         break;
                     case DType.I32:
                         try {
-                            float32 = Convert.ToSingle(fileValue.Replace(StringTable.StringSlot069(), StringTable.StringSlot133()));
+                            float32 = Convert.ToSingle(fileValue.Replace(StringTable.StringSlot069(), StringTable.StringSlot133()), CultureInfo.InvariantCulture);
                             i32 = (int)Math.Round(float32);
                         }
                         catch {
@@ -944,7 +945,7 @@ namespace CYBERA {
                         break;
                     case DType.F32:
                         try {
-                            float32 = Convert.ToSingle(fileValue.Replace(StringTable.StringSlot069(), StringTable.StringSlot133()));
+                            float32 = Convert.ToSingle(fileValue.Replace(StringTable.StringSlot069(), StringTable.StringSlot133()), CultureInfo.InvariantCulture);
                         }
                         catch {
                             return Customize.ParameterWriteErr;
@@ -1051,6 +1052,8 @@ namespace CYBERA {
             // 
             // dataGridView
             // 
+            // Mono's DataGridView fails to size a bound column while the new-row line is there.
+            dataGridView.AllowUserToAddRows = false;
             dataGridView.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             dataGridView.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells;
             dataGridView.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;

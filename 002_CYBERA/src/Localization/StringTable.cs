@@ -295,7 +295,7 @@ namespace Localization
         public static string StringSlot113() => nameof(StringSlot113);
         public static string StringSlot119() => nameof(StringSlot119);
         public static string StringSlot132() => nameof(StringSlot132);
-        public static string StringSlot133() => nameof(StringSlot133);
+        public static string StringSlot133() => ".";
         public static string StringSlot136() => "\n";
         public static string StringSlot139() => nameof(StringSlot139);
         public static string StringSlot141() => nameof(StringSlot141);

@@ -1,0 +1,466 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using CYBERA;
+using Localization;
+using Xunit;
+
+namespace CYBERA.Tests
+{
+    /// <summary>
+    /// TALMERO parameter-set files: export and import from the TALMERO panel, the factory import,
+    /// the offline editor and the compare, against stubs/devices/talmero.py on /dev/ttyUSB50..59.
+    /// File dialogs are answered as a user does: the file name typed, then Open/Save.
+    /// </summary>
+    public class ParameterFilesTests : IDisposable
+    {
+        private const string DevName = "Delta";
+        private const byte Adr = 1;
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "paramfiles-" + Guid.NewGuid().ToString("N"));
+        private readonly List<string> messages = new List<string>();
+        private readonly List<string> answers = new List<string>();
+        private readonly List<Action> onTick = new List<Action>();
+        private readonly Timer timer = new Timer { Interval = 50 };
+        private readonly List<Tuple<ProtPreset, bool, int, int>> savedPresets = new List<Tuple<ProtPreset, bool, int, int>>();
+
+        public ParameterFilesTests()
+        {
+            TestEnvironment.Init();
+            Directory.CreateDirectory(dir);
+            Settings.UserLevel = UserLevel2.UL_EXPERT;
+            Dictionary<PROTOCOL, ProtocolSettings> presets = Settings.ProtocolPreset();
+            foreach (ProtocolSettings p in presets.Values)
+            {
+                savedPresets.Add(Tuple.Create(p.preset, p.preset.active, p.preset.adrMin, p.preset.adrMax));
+                p.preset.active = false;
+            }
+            presets[PROTOCOL.TALMERO].preset.active = true;
+            presets[PROTOCOL.TALMERO].preset.adrMin = 1;
+            presets[PROTOCOL.TALMERO].preset.adrMax = Adr;
+            // Message boxes are closed as they open, their caption and text kept; a file dialog
+            // gets the next of answers (a path, or null for Cancel).
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (f.GetType().Name == "MessageBoxForm")
+                    {
+                        messages.Add(f.Text + "|" + string.Join("|", f.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(f))));
+                        f.Close();
+                    }
+                    else if ((f.GetType().Name == "DialogForm") && f.Visible && (answers.Count > 0))
+                    {
+                        object dialog = f.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
+                        string answer = answers[0];
+                        answers.RemoveAt(0);
+                        if (answer != null)
+                            ((ComboBox)Field(dialog, "fileNameComboBox")).Text = answer;
+                        ((Button)Field(dialog, answer == null ? "cancelButton" : "openSaveButton")).PerformClick();
+                    }
+                }
+                foreach (Action a in onTick.ToList())
+                    a();
+            };
+            timer.Start();
+        }
+
+        public void Dispose()
+        {
+            timer.Dispose();
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                f.Close();
+            ComManager.Instance.CloseAllPorts();
+            Settings.UserLevel = UserLevel2.UL_R;
+            foreach (Tuple<ProtPreset, bool, int, int> p in savedPresets)
+            {
+                p.Item1.active = p.Item2;
+                p.Item1.adrMin = p.Item3;
+                p.Item1.adrMax = p.Item4;
+            }
+            Directory.Delete(dir, true);
+        }
+
+        private static StandIn Serial(int tty)
+        {
+            // A link left by an earlier run would be taken for the new one before socat replaces it.
+            File.Delete("/dev/ttyUSB" + tty);
+            return StandIn.Serial("talmero.py", tty, "--adr " + Adr + " --name " + DevName);
+        }
+
+        // ---- the jobs ----
+
+        [Fact]
+        public void TheExportButtonSavesTheDeviceSetToAFileThatReadsBack()
+        {
+            using (StandIn device = Serial(50))
+            {
+                Form_DevicePanel_Header header = OpenPanel(device.Port);
+                string file = Export(header, "export");
+
+                GenParameterSet set = Read(file);
+                Assert.Equal(DevName, set.paramFile.device);
+                Assert.Equal(TalmeroMPS.PAR_SET_SELECTABLE, set.paramFile.loadMode);
+                Parameter[] panel = (Parameter[])Field(header.fctForm, "parData");
+                Assert.Equal(panel.Take((int)Field(header.fctForm, "nrOfParameters")).Select(p => p.parData.Name), set.parameter.Select(p => p.parData.Name));
+                Assert.Equal(20000u, ByName(set, "Frequency").ValueU32);
+                Assert.Equal(1.5f, ByName(set, "Gain").ValueF32);
+                Assert.Equal("stand-in", ByName(set, "Comment").ValueString);
+                Assert.Equal(new[] { "Off", "Manual", "Auto" }, set.enumStrings);
+            }
+        }
+
+        [Fact]
+        public void TheImportWritesTheMarkedFileValuesBackToTheDevice()
+        {
+            using (StandIn device = Serial(51))
+            {
+                Form_DevicePanel_Header header = OpenPanel(device.Port);
+                string file = Export(header, "import");
+                // The file's default selection: Frequency only.
+                GenParameterSet set = Read(file);
+                ByName(set, "Frequency").DefaultImport = true;
+                new TalmeroMPS().Save(file, false, set);
+                EnterValue(header, "Frequency", "21000");
+                EnterValue(header, "Gain", "2.25");
+                EnterValue(header, "Comment", "changed");
+
+                List<string> checkedRows = null;
+                Import(header, file, form =>
+                {
+                    DataTable dt = (DataTable)Field(form, "dt");
+                    Func<string[]> marked = () => dt.Rows.Cast<DataRow>().Where(r => !(bool)r["GrpHeader"] && (CheckState)r["Write"] == CheckState.Checked).Select(r => (string)r["Name"]).ToArray();
+                    ((Button)Field(form, "button_toggle_selection")).PerformClick();
+                    Assert.Equal(new[] { "Frequency" }, marked());
+                    ((Button)Field(form, "button_unselect_all")).PerformClick();
+                    Assert.Empty(marked());
+                    ((Button)Field(form, "button_select_all")).PerformClick();
+                    checkedRows = marked().ToList();
+                });
+                Assert.Contains("Gain", checkedRows);
+                Assert.Contains("Comment", checkedRows);
+
+                header.fctForm.Close();
+                header.Close();
+                header = OpenPanel(device.Port);
+                Assert.Equal("20000", ValueBox(header, "Frequency").Text);
+                Assert.Equal("1.50", ValueBox(header, "Gain").Text);
+                Assert.Equal("stand-in", ValueBox(header, "Comment").Text);
+            }
+        }
+
+        [Fact]
+        public void TheFactoryImportWritesIdentityAndDefaultsToTheScannedDevice()
+        {
+            using (StandIn device = Serial(52))
+            using (Form_Main main = new Form_Main(new string[0]))
+            {
+                main.Show();
+                Assert.True(TestEnvironment.RunUntil(() => main.Controls.OfType<StatusStrip>().First().Items[0].Text.Contains("found"), 60000));
+                // Other stand-ins on this machine may answer the scan too.
+                Devices.Instance.devices.RemoveAll(d => d.com != device.Port);
+                Form_DevicePanel_Header header = OpenPanel(device.Port);
+                GenParameterSet set = Read(Export(header, "factory"));
+                header.fctForm.Close();
+                header.Close();
+                ByName(set, "Frequency").DefaultImport = true;
+                ByName(set, "Frequency").ValueU32 = 19000;
+                ByName(set, "Gain").DefaultImport = true;
+                ByName(set, "Gain").ValueF32 = 3.5f;
+                string file = Path.Combine(dir, "defaults" + StringTable.StringSlot208());
+                new TalmeroMPS().Save(file, false, set);
+
+                bool started = false;
+                Form_ParameterFactoryImport form = null;
+                answers.Add(file);
+                onTick.Add(() =>
+                {
+                    form = form ?? Application.OpenForms.OfType<Form_ParameterFactoryImport>().FirstOrDefault();
+                    if ((form == null) || (Field(form, "mode").ToString() == "undefined") || started)
+                    {
+                        if (started && ((Label)Field(form, "labelStatus")).Text == StringTable.StringSlot1436())
+                            form.Close();
+                        return;
+                    }
+                    CheckBox manual = (CheckBox)Field(form, "checkboxManualCodeInput");
+                    if (!manual.Checked)
+                    {
+                        manual.Checked = true;
+                        ((TextBox)Field(form, "TextBox_DeviceId")).Text = "4711";
+                        ((TextBox)Field(form, "TextBox_RS485_ID")).Text = "7";
+                        ((TextBox)Field(form, "TextBox_SeriernNumber")).Text = "123";
+                        // Its open dialog is answered by a later tick.
+                        form.BeginInvoke(new Action(((Button)Field(form, "buttonClose")).PerformClick));
+                    }
+                    else if (((Button)Field(form, "buttonLoad")).Enabled)
+                    {
+                        started = true;
+                        ((Button)Field(form, "buttonLoad")).PerformClick();
+                    }
+                });
+                MenuItem(main, "Form_ParameterFactoryImport").PerformClick();
+                onTick.Clear();
+                Assert.True(started, string.Join(", ", messages));
+                Assert.Empty(messages);
+
+                header = OpenPanel(device.Port);
+                Assert.Equal("4711", ValueBox(header, "Device id").Text);
+                Assert.Equal("7", ValueBox(header, "RS485 id").Text);
+                Assert.Equal("123", ValueBox(header, "Serial number").Text);
+                Assert.Equal("19000", ValueBox(header, "Frequency").Text);
+                Assert.Equal("3.50", ValueBox(header, "Gain").Text);
+                Assert.Equal("-5", ValueBox(header, "Offset").Text);
+            }
+        }
+
+        [Fact]
+        public void TheEditorSavesAChangedValueThatIsThereOnReopening()
+        {
+            string file = Path.Combine(dir, "edit" + StringTable.StringSlot208());
+            new TalmeroMPS().Save(file, false, Set(DevName, 20000, 1.5f));
+            string saved = Path.Combine(dir, "edited" + StringTable.StringSlot208());
+            using (Form_ParameterSetEdit editor = new Form_ParameterSetEdit(file))
+            {
+                editor.Show();
+                Assert.True(TestEnvironment.RunUntil(() => Field(editor, "rows") != null, 5000));
+                TextBox box = EditorBox(editor, "Gain");
+                Assert.Equal("1.50", box.Text);
+                box.Text = "2.75";
+                Invoke(editor, "OnTextBoxKeyDown", box, new KeyEventArgs(Keys.Enter));
+                answers.Add(saved);
+                ((Button)Field(editor, "btnSave")).PerformClick();
+            }
+            Assert.Empty(answers);
+            Assert.Equal(2.75f, ByName(Read(saved), "Gain").ValueF32);
+            using (Form_ParameterSetEdit editor = new Form_ParameterSetEdit(saved))
+            {
+                editor.Show();
+                Assert.True(TestEnvironment.RunUntil(() => Field(editor, "rows") != null, 5000));
+                Assert.Equal("2.75", EditorBox(editor, "Gain").Text);
+                Assert.Equal("20000", EditorBox(editor, "Frequency").Text);
+            }
+        }
+
+        [Fact]
+        public void TheCompareShowsTheTwoChangedRowsAsDifferentAndTheOthersAsEqual()
+        {
+            string left = Path.Combine(dir, "left" + StringTable.StringSlot208());
+            string right = Path.Combine(dir, "right" + StringTable.StringSlot208());
+            new TalmeroMPS().Save(left, false, Set(DevName, 20000, 1.5f));
+            new TalmeroMPS().Save(right, false, Set(DevName, 21000, 2.5f));
+            using (Form_ParameterCompare compare = new Form_ParameterCompare(left, right))
+            {
+                compare.Show();
+                DataTable table = (DataTable)Field(compare, "compareTable");
+                Assert.True(TestEnvironment.RunUntil(() => table.Rows.Count > 0, 5000));
+                Dictionary<string, string> state = table.Rows.Cast<DataRow>().Where(r => (string)r[3] != "").ToDictionary(r => (string)r[1], r => (string)r[3]);
+                Assert.Equal(SettingsParameter.CompareStateDiffValue, state["Frequency"]);
+                Assert.Equal(SettingsParameter.CompareStateDiffValue, state["Gain"]);
+                Assert.Equal(new[] { "Offset", "Mode", "Enable" }, state.Where(s => s.Value == SettingsParameter.CompareStateOK).Select(s => s.Key));
+                Assert.Equal(5, state.Count);
+            }
+        }
+
+        // ---- the rules the jobs rest on ----
+
+        [Fact]
+        public void TheImportRefusesAFileOfAnotherDeviceType()
+        {
+            string file = Path.Combine(dir, "other" + StringTable.StringSlot208());
+            new TalmeroMPS().Save(file, false, Set("Other", 20000, 1.5f));
+            Parameter[] device = Set(DevName, 20000, 1.5f).parameter;
+            List<string> enums = new List<string>();
+            answers.Add(file);
+            using (Form_ParameterSetImport form = new Form_ParameterSetImport(DevName, new TalmeroProtocol(), "/dev/ttyUSB59", Adr, ref device, ref enums, device.Length))
+            {
+                form.Show();
+                Assert.True(TestEnvironment.RunUntil(() => messages.Count > 0, 5000));
+                Assert.Equal(Customize.ImportParametersTitle + "|" + Customize.ErrorDifferentDeviceType, messages.Single().Substring(0, Customize.ImportParametersTitle.Length + 1 + Customize.ErrorDifferentDeviceType.Length));
+                Assert.Equal(0, ((DataTable)Field(form, "dt")).Rows.Count);
+                Assert.False(((Button)Field(form, "button_ok")).Enabled);
+            }
+        }
+
+        [Fact]
+        public void AnUnknownExtensionLeavesTheEditorEmpty()
+        {
+            string file = Path.Combine(dir, "set.txt");
+            new TalmeroMPS().Save(file, false, Set(DevName, 20000, 1.5f));
+            using (Form_ParameterSetEdit editor = new Form_ParameterSetEdit(file))
+            {
+                editor.Show();
+                TestEnvironment.RunUntil(() => false, 500);
+                Assert.Null(Field(editor, "rows"));
+                Assert.Equal(0, ((ListBox)Field(editor, "lbxParSetNodes")).Items.Count);
+            }
+        }
+
+        [Fact]
+        public void CloneCopiesTheParameterDataSoThatEditingTheCopyLeavesTheOriginal()
+        {
+            Parameter original = Set(DevName, 20000, 1.5f).parameter[4];
+            Parameter copy = (Parameter)original.Clone();
+            copy.parData.ValueEnum = 2;
+            copy.parData.EnumValues.Add(7);
+            Assert.Equal(1u, original.parData.ValueEnum);
+            Assert.Equal(new uint[] { 0, 1, 2 }, original.parData.EnumValues);
+            Assert.NotSame(original.parData, copy.parData);
+        }
+
+        // ---- helpers ----
+
+        /// <summary>
+        /// A set as an export writes it: a headline and one parameter of each value type, with limits.
+        /// </summary>
+        private static GenParameterSet Set(string device, uint frequency, float gain)
+        {
+            GenParameterSet set = new GenParameterSet { paramType = ParamType.PT_TALMERO, enumStrings = new List<string> { "Off", "Manual", "Auto" } };
+            set.paramFile.device = device;
+            set.paramFile.loadMode = TalmeroMPS.PAR_SET_SELECTABLE;
+            ParSet[] p =
+            {
+                new ParSet { DataType = DType.GroupHeadline, ParAddr = 1, Name = "Setup", AccessRights = 0x5555 },
+                new ParSet { DataType = DType.U32, ParAddr = 100, Name = "Frequency", ValueU32 = frequency, MinValueU32 = 18000, MaxValueU32 = 22000, ControlElement = CElement.TextBox },
+                new ParSet { DataType = DType.I32, ParAddr = 101, Name = "Offset", ValueI32 = -5, MinValueI32 = -100, MaxValueI32 = 100, ControlElement = CElement.TextBox },
+                new ParSet { DataType = DType.F32, ParAddr = 102, Name = "Gain", ValueF32 = gain, MaxValueF32 = 10, DecimalDigits = 2, ControlElement = CElement.TextBox },
+                new ParSet { DataType = DType.Enum, ParAddr = 103, Name = "Mode", ValueEnum = 1, EnumValues = new List<uint> { 0, 1, 2 }, ControlElement = CElement.DropDownList },
+                new ParSet { DataType = DType.Bool, ParAddr = 104, Name = "Enable", ValueBool = true, ControlElement = CElement.CheckBox },
+            };
+            set.parameter = p.Select((ps, i) => { ps.ParIdx = i; ps.AccessRights = ps.AccessRights == 0 ? (ushort)0xFFFF : ps.AccessRights; return new Parameter { parData = ps, paramType = ParamType.PT_TALMERO }; }).ToArray();
+            return set;
+        }
+
+        private static GenParameterSet Read(string file)
+        {
+            GenParameterSet set = new GenParameterSet();
+            string name = null;
+            Assert.Equal(DialogResult.OK, new TalmeroMPS().Read(ref name, ref set, file));
+            return set;
+        }
+
+        private static ParSet ByName(GenParameterSet set, string name)
+        {
+            return set.parameter.Single(p => p.parData.Name == name).parData;
+        }
+
+        /// <summary>
+        /// The TALMERO panel as a device button opens it, once it polls the device.
+        /// </summary>
+        private Form_DevicePanel_Header OpenPanel(string port)
+        {
+            DeviceData dd = new DeviceData { comPort = port, adr = Adr, name = DevName, protocolType = PROTOCOL.TALMERO, paramAvailable = true, tabId = Adr };
+            Form_DevicePanel_Header header = new Form_DevicePanel_Header(new Form_Main(new string[0]), dd);
+            header.Show();
+            Assert.True(TestEnvironment.RunUntil(() => Field(header.fctForm, "taskRx").ToString() == "Polling", 15000), Field(header.fctForm, "taskRx") + string.Join(", ", messages));
+            return header;
+        }
+
+        private static TextBox ValueBox(Form_DevicePanel_Header header, string name)
+        {
+            Parameter p = ((Parameter[])Field(header.fctForm, "parData")).First(x => x.parData.Name == name);
+            return ((TextBox[])Field(header.fctForm, "TextBox_Control"))[p.parData.ParIdx];
+        }
+
+        /// <summary>
+        /// Types the value into the parameter's box and presses Return; waits for the write.
+        /// </summary>
+        private static void EnterValue(Form_DevicePanel_Header header, string name, string value)
+        {
+            TextBox box = ValueBox(header, name);
+            box.Text = value;
+            Invoke(header.fctForm, "TALMERO_OnKeyDown_TextBoxEvent", box, new KeyEventArgs(Keys.Enter));
+            TestEnvironment.RunUntil(() => false, 1000);
+        }
+
+        /// <summary>
+        /// The panel's Export button, answering its save dialog.
+        /// </summary>
+        private string Export(Form_DevicePanel_Header header, string name)
+        {
+            string file = Path.Combine(dir, name + StringTable.StringSlot208());
+            answers.Add(file);
+            FctButton(header, FCT_MODE.PARAMETER_EXPORT).PerformClick();
+            Assert.Empty(answers);
+            Assert.Contains(StringTable.Q0s_saved() + file, messages.Last());
+            messages.Clear();
+            return file;
+        }
+
+        /// <summary>
+        /// The panel's Import button, answering its open dialog: select, start, wait for the
+        /// report, close.
+        /// </summary>
+        private void Import(Form_DevicePanel_Header header, string file, Action<Form_ParameterSetImport> select)
+        {
+            answers.Add(file);
+            bool started = false;
+            onTick.Add(() =>
+            {
+                Form_ParameterSetImport form = Application.OpenForms.OfType<Form_ParameterSetImport>().FirstOrDefault();
+                if (form == null)
+                    return;
+                Button start = (Button)Field(form, "button_ok");
+                if (!started && start.Enabled)
+                {
+                    started = true;
+                    select(form);
+                    start.PerformClick();
+                }
+                else if (messages.Count > 0)
+                    form.Close();
+            });
+            FctButton(header, FCT_MODE.PARAMETER_IMPORT).PerformClick();
+            onTick.Clear();
+            Assert.True(started, string.Join(", ", messages));
+            // The report: sent and unchanged counts, no errors.
+            Assert.StartsWith(Customize.ImportParametersTitle + "|" + Customize.ParameterSent, messages.Single());
+            Assert.DoesNotContain(Customize.ParameterError, messages.Single());
+        }
+
+        private static Button FctButton(Form_DevicePanel_Header header, FCT_MODE mode)
+        {
+            return Find<Button>(header).First(b => (b.Tag is FCT_MODE m) && (m == mode));
+        }
+
+        private static TextBox EditorBox(Form_ParameterSetEdit editor, string name)
+        {
+            object row = ((Array)Field(editor, "rows")).Cast<object>().First(r => ((Parameter)Field(r, "edited")).parData.Name == name);
+            return (TextBox)Field(row, "valueControl");
+        }
+
+        private static ToolStripMenuItem MenuItem(Form_Main main, string name)
+        {
+            return main.MainMenuStrip.Items.Cast<ToolStripMenuItem>().SelectMany(i => i.DropDownItems.OfType<ToolStripMenuItem>()).First(i => i.Name == name);
+        }
+
+        private static IEnumerable<T> Find<T>(Control c)
+        {
+            foreach (Control child in c.Controls)
+            {
+                if (child is T t)
+                    yield return t;
+                foreach (T d in Find<T>(child))
+                    yield return d;
+            }
+        }
+
+        private static object Field(object o, string name)
+        {
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+                if (f != null)
+                    return f.GetValue(o);
+            }
+            throw new MissingFieldException(o.GetType().Name, name);
+        }
+
+        private static object Invoke(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
+        }
+    }
+}
