@@ -162,14 +162,11 @@ namespace CYBERA.Tests
                 Assert.True(TestEnvironment.RunUntil(() => main.Controls.OfType<StatusStrip>().First().Items[0].Text.Contains("found"), 60000));
                 // Other stand-ins on this machine may answer the scan too.
                 Devices.Instance.devices.RemoveAll(d => d.com != device.Port);
-                Form_DevicePanel_Header header = OpenPanel(device.Port);
-                GenParameterSet set = Read(Export(header, "factory"));
-                header.fctForm.Close();
-                header.Close();
+                // The defaults: Frequency and Gain; Offset is not one.
+                GenParameterSet set = Set(DevName, 19000, 3.5f);
                 ByName(set, "Frequency").DefaultImport = true;
-                ByName(set, "Frequency").ValueU32 = 19000;
                 ByName(set, "Gain").DefaultImport = true;
-                ByName(set, "Gain").ValueF32 = 3.5f;
+                ByName(set, "Offset").ValueI32 = 50;
                 string file = Path.Combine(dir, "defaults" + StringTable.StringSlot208());
                 new TalmeroMPS().Save(file, false, set);
 
@@ -206,7 +203,7 @@ namespace CYBERA.Tests
                 Assert.True(started, string.Join(", ", messages));
                 Assert.Empty(messages);
 
-                header = OpenPanel(device.Port);
+                Form_DevicePanel_Header header = OpenPanel(device.Port);
                 Assert.Equal("4711", ValueBox(header, "Device id").Text);
                 Assert.Equal("7", ValueBox(header, "RS485 id").Text);
                 Assert.Equal("123", ValueBox(header, "Serial number").Text);
@@ -259,8 +256,8 @@ namespace CYBERA.Tests
                 Dictionary<string, string> state = table.Rows.Cast<DataRow>().Where(r => (string)r[3] != "").ToDictionary(r => (string)r[1], r => (string)r[3]);
                 Assert.Equal(SettingsParameter.CompareStateDiffValue, state["Frequency"]);
                 Assert.Equal(SettingsParameter.CompareStateDiffValue, state["Gain"]);
-                Assert.Equal(new[] { "Offset", "Mode", "Enable" }, state.Where(s => s.Value == SettingsParameter.CompareStateOK).Select(s => s.Key));
-                Assert.Equal(5, state.Count);
+                Assert.Equal(new[] { "Offset", "Mode", "Enable", "RS485 id", "Serial number", "Device id" }, state.Where(s => s.Value == SettingsParameter.CompareStateOK).Select(s => s.Key));
+                Assert.Equal(8, state.Count);
             }
         }
 
@@ -313,7 +310,8 @@ namespace CYBERA.Tests
         // ---- helpers ----
 
         /// <summary>
-        /// A set as an export writes it: a headline and one parameter of each value type, with limits.
+        /// A set as an export of the stand-in writes it: one parameter of each value type, with limits,
+        /// and the identity parameters.
         /// </summary>
         private static GenParameterSet Set(string device, uint frequency, float gain)
         {
@@ -328,6 +326,10 @@ namespace CYBERA.Tests
                 new ParSet { DataType = DType.F32, ParAddr = 102, Name = "Gain", ValueF32 = gain, MaxValueF32 = 10, DecimalDigits = 2, ControlElement = CElement.TextBox },
                 new ParSet { DataType = DType.Enum, ParAddr = 103, Name = "Mode", ValueEnum = 1, EnumValues = new List<uint> { 0, 1, 2 }, ControlElement = CElement.DropDownList },
                 new ParSet { DataType = DType.Bool, ParAddr = 104, Name = "Enable", ValueBool = true, ControlElement = CElement.CheckBox },
+                new ParSet { DataType = DType.GroupHeadline, ParAddr = 2, Name = "Info", AccessRights = 0x5555 },
+                new ParSet { DataType = DType.String, ParAddr = 32, Name = "RS485 id", ValueString = "1", ControlElement = CElement.TextBox },
+                new ParSet { DataType = DType.U32, ParAddr = 33, Name = "Serial number", MaxValueU32 = 9999, ControlElement = CElement.TextBox },
+                new ParSet { DataType = DType.U32, ParAddr = 48, Name = "Device id", MaxValueU32 = uint.MaxValue, ControlElement = CElement.TextBox },
             };
             set.parameter = p.Select((ps, i) => { ps.ParIdx = i; ps.AccessRights = ps.AccessRights == 0 ? (ushort)0xFFFF : ps.AccessRights; return new Parameter { parData = ps, paramType = ParamType.PT_TALMERO }; }).ToArray();
             return set;

@@ -90,7 +90,6 @@ namespace CYBERA
 
             // create and set tooltip control
             fileToolTip.AutoPopDelay = 10000;
-            fileToolTip.AutomaticDelay = 0;
             fileToolTip.InitialDelay = 0;
             fileToolTip.ReshowDelay = 0;
             fileToolTip.ShowAlways = true;
@@ -787,7 +786,6 @@ namespace CYBERA
             ToolTip tt = new ToolTip
             {
                 AutoPopDelay = 5000,
-                AutomaticDelay = 0,
                 InitialDelay = 0,
                 ReshowDelay = 0,
                 ShowAlways = true

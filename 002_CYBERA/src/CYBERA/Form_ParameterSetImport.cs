@@ -152,7 +152,6 @@ namespace CYBERA {
             button_ok.Enabled = false;
 
             toolTip.AutoPopDelay = 10000;
-            toolTip.AutomaticDelay = 0;
             toolTip.InitialDelay = 0;
             toolTip.ReshowDelay = 0;
             toolTip.ShowAlways = true;
