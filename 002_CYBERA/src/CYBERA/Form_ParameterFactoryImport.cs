@@ -181,6 +181,8 @@ namespace CYBERA
         /// <param name="e">Nicht verwendet.</param>
         private void ParameterFactoryImport_FormClosed(object sender, FormClosedEventArgs e)
         {
+            // A closed dialog is not disposed, and its timer would go on reading devices.devices[0].
+            timer.Stop();
             comManager.ReleasePort(deviceCom, ParameterFactoryImportRxHandler);
             msgDataQueue.Clear();
 
