@@ -45,7 +45,7 @@ namespace CYBERA
             this.tableLayoutPanel.Controls.Add(this.labelPathRight, 2, 1);
             this.tableLayoutPanel.Controls.Add(this.labelDeviceLeft, 0, 2);
             this.tableLayoutPanel.Controls.Add(this.labelDeviceRight, 2, 2);
-            this.tableLayoutPanel.Controls.Add(this.dataGridView, 1, 3);
+            this.tableLayoutPanel.Controls.Add(this.dataGridView, 0, 3);
             this.tableLayoutPanel.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tableLayoutPanel.Location = new System.Drawing.Point(5, 5);
             this.tableLayoutPanel.Name = "tableLayoutPanel";
