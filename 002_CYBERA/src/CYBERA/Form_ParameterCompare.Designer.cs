@@ -45,7 +45,7 @@ namespace CYBERA
             this.tableLayoutPanel.Controls.Add(this.labelPathRight, 2, 1);
             this.tableLayoutPanel.Controls.Add(this.labelDeviceLeft, 0, 2);
             this.tableLayoutPanel.Controls.Add(this.labelDeviceRight, 2, 2);
-            this.tableLayoutPanel.Controls.Add(this.dataGridView, 1, 3);
+            this.tableLayoutPanel.Controls.Add(this.dataGridView, 0, 3);
             this.tableLayoutPanel.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tableLayoutPanel.Location = new System.Drawing.Point(5, 5);
             this.tableLayoutPanel.Name = "tableLayoutPanel";
@@ -65,10 +65,10 @@ namespace CYBERA
             this.checkedListBox.Dock = System.Windows.Forms.DockStyle.Fill;
             this.checkedListBox.FormattingEnabled = true;
             this.checkedListBox.Items.AddRange(new object[] {
-            "",
-            "",
-            "",
-            ""});
+            nameof(showDiffName),
+            nameof(showDiffValue),
+            nameof(showOk),
+            nameof(showAllAccess)});
             this.checkedListBox.Location = new System.Drawing.Point(292, 3);
             this.checkedListBox.Name = "checkedListBox";
             this.tableLayoutPanel.SetRowSpan(this.checkedListBox, 2);
