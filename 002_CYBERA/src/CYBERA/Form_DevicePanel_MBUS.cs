@@ -1162,7 +1162,6 @@ namespace CYBERA
 
       ParTooltip[par.parData.ParIdx] = new ToolTip();
       ParTooltip[par.parData.ParIdx].AutoPopDelay = 5000;
-      ParTooltip[par.parData.ParIdx].AutomaticDelay = 0;
       ParTooltip[par.parData.ParIdx].InitialDelay = 0;
       ParTooltip[par.parData.ParIdx].ReshowDelay = 0;
       ParTooltip[par.parData.ParIdx].ShowAlways = true;

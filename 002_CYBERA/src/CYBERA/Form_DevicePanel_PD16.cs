@@ -1121,7 +1121,6 @@ namespace CYBERA
 
                 guiParToolTip[par.parData.ParIdx] = new ToolTip();
                 guiParToolTip[par.parData.ParIdx].AutoPopDelay = 5000;
-                guiParToolTip[par.parData.ParIdx].AutomaticDelay = 0;
                 guiParToolTip[par.parData.ParIdx].InitialDelay = 0;
                 guiParToolTip[par.parData.ParIdx].ReshowDelay = 0;
                 guiParToolTip[par.parData.ParIdx].ShowAlways = true;
@@ -1882,7 +1881,6 @@ namespace CYBERA
                 guiHelp += StringTable.StringSlot2121() + entry.Value.parData.DataType.ToString() + Environment.NewLine;
                 guiHelp += StringTable.StringSlot2208() + txt(errorEntry.digits,errorEntry.akfFlags) + Environment.NewLine;
                 errorEntry.toolTip.AutoPopDelay = 5000;
-                errorEntry.toolTip.AutomaticDelay = 0;
                 errorEntry.toolTip.InitialDelay = 0;
                 errorEntry.toolTip.ReshowDelay = 0;
                 errorEntry.toolTip.ShowAlways = true;
@@ -2048,7 +2046,6 @@ namespace CYBERA
                 guiHelp += StringTable.StringSlot2121() + entry.Value.parData.DataType.ToString() + Environment.NewLine;
                 guiHelp += StringTable.StringSlot2208() + txt(watchEntry.digits, watchEntry.akfFlags) + Environment.NewLine;
                 watchEntry.toolTip.AutoPopDelay = 5000;
-                watchEntry.toolTip.AutomaticDelay = 0;
                 watchEntry.toolTip.InitialDelay = 0;
                 watchEntry.toolTip.ReshowDelay = 0;
                 watchEntry.toolTip.ShowAlways = true;

@@ -1531,7 +1531,6 @@ namespace CYBERA
 
                 tooltip[param.parData.ParIdx] = new ToolTip();
                 tooltip[param.parData.ParIdx].AutoPopDelay = 5000;
-                tooltip[param.parData.ParIdx].AutomaticDelay = 0;
                 tooltip[param.parData.ParIdx].InitialDelay = 0;
                 tooltip[param.parData.ParIdx].ReshowDelay = 0;
                 tooltip[param.parData.ParIdx].ShowAlways = true;
@@ -2400,7 +2399,6 @@ namespace CYBERA
                 helpText = helpText + StringTable.StringSlot2208() + ConvertValue(watchEntry.digits, watchEntry.mcgFlags) + Environment.NewLine;
 
                 watchEntry.toolTip.AutoPopDelay = 5000;
-                watchEntry.toolTip.AutomaticDelay = 0;
                 watchEntry.toolTip.InitialDelay = 0;
                 watchEntry.toolTip.ReshowDelay = 0;
                 watchEntry.toolTip.ShowAlways = true;

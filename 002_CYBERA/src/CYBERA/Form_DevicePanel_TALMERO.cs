@@ -1276,7 +1276,6 @@ namespace CYBERA
 
             Button_ToolTip[p.parData.ParIdx] = new ToolTip();
             Button_ToolTip[p.parData.ParIdx].AutoPopDelay = 5000;
-            Button_ToolTip[p.parData.ParIdx].AutomaticDelay = 0;
             Button_ToolTip[p.parData.ParIdx].InitialDelay = 0;
             Button_ToolTip[p.parData.ParIdx].ReshowDelay = 0;
             Button_ToolTip[p.parData.ParIdx].ShowAlways = true;

@@ -220,7 +220,6 @@ namespace CYBERA
             buttonImport.Enabled = false;
 
             toolTip.AutoPopDelay = 10000;
-            toolTip.AutomaticDelay = 0;
             toolTip.InitialDelay = 0;
             toolTip.ReshowDelay = 0;
             toolTip.ShowAlways = true;
