@@ -5,10 +5,15 @@
 # identification, the vendor functions 100 (parameter properties) and 101 (string parameter) in
 # the layout ModbusProtocol.cs defines, 03 reads, 23 write-and-read-back, 07, 08 diagnostics
 # counters and 0B from its own parameter table, and any other function with exception 01.
+# Function 102 (no reply) restarts it into the TALMERO bootloader of talmero.py at 0xE0 on the same
+# line, which takes a firmware image for the device named by its product code and then starts the
+# Modbus application again.
 import os
 import select
 import struct
 import sys
+
+import talmero
 
 ADR = int(sys.argv[1]) if len(sys.argv) > 1 else 1
 GAP = 0.03
@@ -172,6 +177,8 @@ def handle(frame):
         return None
     counters[14] += 1
     fc = frame[1]
+    if fc == 102:
+        return btl_start()
     try:
         reply = bytes([ADR, fc]) + answer(fc, frame[2:-2])
         if fc not in (0x0B, 0x08):
@@ -183,6 +190,22 @@ def handle(frame):
     return reply + struct.pack("<H", crc16(reply))
 
 
+BTL = talmero.Bootloader(0xE0, IDENT[1])
+BTL_FRAMES = talmero.Deframer()
+
+
+def btl_start():
+    """Function 102: the device restarts into its TALMERO bootloader and gives no reply."""
+    BTL.start()
+    return None
+
+
+def btl_serve(data):
+    """While the bootloader runs, the line carries TALMERO frames."""
+    for body in BTL_FRAMES.feed(data):
+        os.write(1, BTL.serve(body))
+
+
 def main():
     buf = b""
     while True:
@@ -191,6 +214,9 @@ def main():
             data = os.read(0, 1024)
             if not data:
                 return
+            if BTL.active:
+                btl_serve(data)
+                continue
             buf += data
             continue
         found = frames(buf)

@@ -2,12 +2,17 @@
 # serial line that answers PD32 frames [svc][adr][len u16 LE][data][chk] on stdin/stdout: detection
 # (config service), single and block parameter reads, writes (stored), the operation-unit service and
 # the recorder service, computed from its own tables. Bytes of other protocols are ignored.
+# Its bootloader (service 1, see bootloader()): config command 6 restarts the device into it; it
+# erases, writes and verifies the application image (a header block of ":key=value" entries with
+# its Adler-32 checksum, as the program's firmware file reader checks it) and starts it again. The
+# image header (config command 8) is read from the stored image as "key=value" lines.
 # Usage: pd32.py [bus address, default 30]
 import math
 import os
 import select
 import struct
 import sys
+import zlib
 
 ADR = int(sys.argv[1]) if len(sys.argv) > 1 and sys.argv[1] else 30   # socat may pass an empty argument
 SERVICES = 0x0004 | 0x0080 | 0x0400           # parameters, recorder, operation unit
@@ -49,10 +54,72 @@ def frame(service, data):
 
 def config(data):
     if len(data) == 0:
-        return bytes([2, 7, 10])
+        return bytes([1] if btl["active"] else [2, 7, 10])
     if data[0] == 1:                           # detect device
-        return bytes([2, 0, ADR, DEV_TYPE_SONIXS, 0, 0]) + struct.pack("<IHHII", 12345, 0x0100, SERVICES, 0, 0)
+        services = SERVICES | (0x0002 if btl["active"] else 0)
+        return bytes([2, 0, ADR, DEV_TYPE_SONIXS, 0, 0]) + struct.pack("<IHHII", 12345, 0x0100, services, 0, 0)
+    return btl_config(data)
+
+
+# bootloader: the application flash, its image header and the bootloader's info
+APPL_START, APPL_SIZE = 0x4000, 0x40000
+BLOCK_MAGIC, BLOCK_MARKER, BLOCK_SIZE = 1380926266, 15696, 512
+NO_ERROR, E_WRONG_CHECKSUM, E_ADDRESS_ALIGNMENT, E_WRONG_RANGE, E_UNKNOWN_CMD, E_NO_APP = 0, 1, 2, 3, 9, 11
+btl = {"active": False, "flash": b"",
+       "header": {"StringSlot119": "119", "StringSlot175": "1100", "StringSlot1996": "1.0"}}
+
+
+def image_header(image):
+    """The key=value entries of the image's header block and whether its checksum (Adler-32 of the
+    image without the block, the hexadecimal value of key QT) holds; None without a header block."""
+    for i in range(0, len(image) - BLOCK_SIZE + 1, 16):
+        if struct.unpack_from("<IH", image, i) == (BLOCK_MAGIC, BLOCK_MARKER):
+            entries = [e.lstrip(b":").decode("utf-8", "replace") for e in image[i:i + BLOCK_SIZE - 4].split(b"\0")]
+            header = dict(e.split("=", 1) for e in entries if "=" in e)
+            checksum = zlib.adler32(image[i + BLOCK_SIZE:], zlib.adler32(image[:i]))
+            return header, int(header.get("QT", "-1"), 16) == checksum
+    return None, False
+
+
+def btl_config(data):
+    """Config commands 6 (enter the bootloader) and 8 (image header)."""
+    if data[0] == 6:
+        btl["active"] = True
+        return bytes([6, 0])
+    if data[0] == 8:
+        return bytes([8, 0]) + "".join("%s=%s\n" % kv for kv in btl["header"].items()).encode("ascii")
     return None
+
+
+def bootloader(data):
+    """Service 1: [command, 0, 0, 0, ...] answered [command, error, ...]."""
+    cmd = data[0]
+    if not btl["active"]:
+        return None
+    if cmd == 1:                               # info: versions, date, time, registers, memory map
+        return bytes([1, NO_ERROR, 1, 0]) + b"Jan 01 2024 " + b"12:00:00" + struct.pack(
+            "<9I", 0x10010305, 0, 0x80000, 0, APPL_START, APPL_START, APPL_SIZE, APPL_START + APPL_SIZE, 0x2000)
+    if cmd in (5, 6) and len(data) >= 8:       # erase [address, length], write [address, data]
+        address = struct.unpack_from("<I", data, 4)[0]
+        length = struct.unpack_from("<I", data, 8)[0] if cmd == 5 else len(data) - 8
+        if address % 4:
+            return bytes([cmd, E_ADDRESS_ALIGNMENT])
+        if address < APPL_START or address + length > APPL_START + APPL_SIZE:
+            return bytes([cmd, E_WRONG_RANGE])
+        if cmd == 5:
+            btl["flash"] = b"\xff" * length
+        else:
+            flash, at = btl["flash"], address - APPL_START
+            btl["flash"] = flash[:at] + data[8:] + flash[at + length:]
+        return bytes([cmd, NO_ERROR])
+    if cmd in (7, 8):                          # verify, start the application
+        header, valid = image_header(btl["flash"])
+        if not valid:
+            return bytes([cmd, E_WRONG_CHECKSUM if header else E_NO_APP])
+        if cmd == 8:
+            btl["active"], btl["header"] = False, header
+        return bytes([cmd, NO_ERROR])
+    return bytes([cmd, E_UNKNOWN_CMD])
 
 
 def paradesk(data):
@@ -123,7 +190,7 @@ def recorder(data):
     return None
 
 
-HANDLERS = {0x00: config, 0x02: paradesk, 0x07: recorder, 0x0A: operation_unit}
+HANDLERS = {0x00: config, 0x01: bootloader, 0x02: paradesk, 0x07: recorder, 0x0A: operation_unit}
 
 
 def handle(buf):

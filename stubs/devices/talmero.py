@@ -9,7 +9,8 @@
 # the unescaped bytes. Anything outside a frame (other protocols' scan bytes, the TCP keep-alive
 # 55 AA) and frames with a bad CRC are ignored. Each bus address holds its own parameter table;
 # writes are stored as sent and read back. Its data recorder (the scope) samples a sine per
-# recorded parameter in real time (see Recorder).
+# recorded parameter in real time (see Recorder). Its bootloader (see Bootloader) takes a firmware
+# image; --btl starts the device in it (no application yet).
 import argparse
 import math
 import os
@@ -227,10 +228,11 @@ class Recorder:
 
 
 class Device:
-    def __init__(self, adr, name):
+    def __init__(self, adr, name, btl_adr=0xE0, btl=False):
         self.adr, self.name = adr, name
         self.table = new_table()
         self.recorder = Recorder(self.table)
+        self.btl = Bootloader(btl_adr, name, btl)
 
     def properties(self, p):
         """One property record as TalmeroProtocol.ReadParaProperties reads it."""
@@ -268,7 +270,7 @@ class Device:
             return [(ftype, bytes(VERSION) + b'TALMERO')]
         if ftype == R_DEVICE_INFO:
             mode = pl[0] if pl else 0
-            info = self.name if mode == 0 else 'name=' + self.name
+            info = self.name if mode == 0 else self.btl.info()
             return [(R_DEVICE_INFO, bytes([mode, SUPPORT_DATAREC]) + info.encode('utf-8'))]
         if ftype == R_PARA_COUNT:
             return [(ftype, struct.pack('<H', len(self.table)))]
@@ -349,7 +351,91 @@ class Device:
             return self.recorder.configure(pl)
         if ftype == REC_DATA:
             return self.recorder.read_out()
+        if ftype == BTL_START:
+            return self.btl.start()
         return [(ERROR, bytes([FTYPE_INVALID]))]
+
+
+# The bootloader's frame types and reply codes (TalmeroProtocol FTYPE.BTL_*, BTL_*)
+BTL_START, BTL_PING, BTL_VERSION, BTL_DEVICE_NAME = 0xE0, 0xE1, 0xE2, 0xE3
+BTL_FLASH_ERASE, BTL_FLASH_WRITE, BTL_FLASH_COMPLETE, BTL_FLASH_ERASE_STEP = 0xE4, 0xE5, 0xE6, 0xE7
+BTL_OK, BTL_WRONG_DEVICE, BTL_NO_DEVICE_CHECK, BTL_NOT_ERASED = 0, 20, 30, 40
+BTL_WRONG_WR_SEQ_NR, BTL_HEX_CRC_ERR, BTL_HEX_LEN_ERR, BTL_WRONG_SEQ_NR = 41, 42, 43, 50
+ERASE_STEPS = 3
+NAME_KEY = 'StringSlot2058'           # the key the program's bootloader form reads the device name by
+
+
+class Bootloader:
+    """The TALMERO bootloader: BTL_START restarts the device into it, at its own address (0xE0..);
+    it checks the device name the firmware declares, erases (in ERASE_STEPS steps), stores the
+    Intel-HEX records (length, address, type, data, checksum) of each numbered block, and on
+    BTL_FLASH_COMPLETE with the right block count starts the application again. Its version reply
+    and the application's key=value device info report the stored image (bytes and CRC-16)."""
+
+    def __init__(self, adr, name, active=False):
+        self.adr, self.name, self.active = adr, name, active
+        self.image, self.checked, self.erased, self.blocks = {}, False, False, 0
+
+    def info(self):
+        data = bytes(self.image[a] for a in sorted(self.image))
+        return '%s=%s;firmware=%d bytes CRC %04X' % (NAME_KEY, self.name, len(data), crc16(data))
+
+    def start(self):
+        self.active, self.checked, self.erased = True, False, False
+        return [(BTL_START, bytes([self.adr]))]
+
+    def serve(self, body):
+        """The framed replies to one frame body, when it is for the running bootloader."""
+        if not self.active or body[0] != self.adr:
+            return b''
+        return b''.join(frame(bytes([body[1], self.adr, t]) + p) for t, p in self.answer(body[2], body[3:]))
+
+    def answer(self, ftype, pl):
+        if ftype == BTL_PING:
+            return [(BTL_PING, b'')]
+        if ftype == BTL_VERSION:
+            return [(BTL_VERSION, bytes([pl[0] if pl else 0, 0]) + self.info().encode('utf-8'))]
+        if ftype in (R_PROTOCOL_VERSION, X_PROTOCOL_VERSION):
+            return [(ftype, bytes(VERSION) + b'TALMERO')]
+        if ftype == BTL_DEVICE_NAME:
+            self.checked = pl.decode('utf-8', 'replace') == self.name
+            return [(ftype, bytes([BTL_OK if self.checked else BTL_WRONG_DEVICE]))]
+        if ftype == BTL_FLASH_ERASE:
+            if not self.checked:
+                return [(ftype, bytes([BTL_NO_DEVICE_CHECK]))]
+            self.image, self.erased, self.blocks = {}, True, 0
+            return [(BTL_FLASH_ERASE_STEP, bytes([n])) for n in range(ERASE_STEPS - 1, -1, -1)] + [(ftype, bytes([BTL_OK]))]
+        if ftype == BTL_FLASH_WRITE:
+            return [(ftype, bytes([self.write(pl)]))]
+        if ftype == BTL_FLASH_COMPLETE:
+            if len(pl) < 4 or struct.unpack('<I', pl[:4])[0] != self.blocks or not self.erased:
+                return [(ftype, bytes([BTL_WRONG_SEQ_NR]))]
+            self.active = self.erased = False
+            return [(ftype, bytes([BTL_OK]))]
+        return [(ERROR, bytes([FTYPE_INVALID]))]
+
+    def write(self, pl):
+        """Stores one block [number u32][records]; returns the reply code."""
+        if not self.erased:
+            return BTL_NOT_ERASED
+        if len(pl) < 4 or struct.unpack('<I', pl[:4])[0] != self.blocks:
+            return BTL_WRONG_WR_SEQ_NR
+        pos, base, data = 4, 0, {}
+        while pos < len(pl):
+            rec = pl[pos:pos + 5 + pl[pos]]
+            if len(rec) < 5 + pl[pos]:
+                return BTL_HEX_LEN_ERR
+            if sum(rec) & 0xFF:
+                return BTL_HEX_CRC_ERR
+            adr, rtype, payload = (rec[1] << 8) | rec[2], rec[3], rec[4:-1]
+            if rtype == 0:
+                data.update((base + adr + i, b) for i, b in enumerate(payload))
+            elif rtype in (2, 4) and len(payload) == 2:
+                base = ((payload[0] << 8) | payload[1]) << (4 if rtype == 2 else 16)
+            pos += len(rec)
+        self.image.update(data)
+        self.blocks += 1
+        return BTL_OK
 
 
 class Bus:
@@ -365,8 +451,9 @@ class Bus:
                 targets = list(self.devices.values())[:1]    # a broadcast ping gets one answer
             else:
                 targets = [self.devices[dst]] if dst in self.devices else []
-            replies = [(d.adr, t, p) for d in targets for t, p in d.answer(ftype, pl)]
-            return b''.join(frame(bytes([src, adr, t]) + p) for adr, t, p in replies)
+            replies = [(d.adr, t, p) for d in targets if not d.btl.active for t, p in d.answer(ftype, pl)]
+            return b''.join(frame(bytes([src, adr, t]) + p) for adr, t, p in replies) + \
+                b''.join(d.btl.serve(body) for d in self.devices.values())
 
 
 def serve_stream(bus, read, write):
@@ -390,8 +477,9 @@ def main():
     ap.add_argument('--name', default='TALMERO stand-in', help='device name')
     ap.add_argument('--tcp', action='store_true', help='listen on 127.0.0.1 instead of stdin/stdout')
     ap.add_argument('--port', type=int, default=27102)
+    ap.add_argument('--btl', action='store_true', help='start in the bootloader (no application yet)')
     args = ap.parse_args()
-    bus = Bus([Device(a, args.name) for a in args.adr])
+    bus = Bus([Device(a, args.name, 0xE0 + i, args.btl) for i, a in enumerate(args.adr)])
     if not args.tcp:
         serve_stream(bus, lambda: os.read(0, 4096), lambda b: os.write(1, b))
         return

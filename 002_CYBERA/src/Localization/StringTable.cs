@@ -121,12 +121,12 @@ namespace Localization
         public static string IconTertiaryResourceKey() => nameof(IconTertiaryResourceKey);
         public static string ImageHeaderFormat() => nameof(ImageHeaderFormat);
         public static string IoSizeIoMask() => nameof(IoSizeIoMask);
-        public static string LM() => nameof(LM);
+        public static string LM() => ".lm";
         public static string LT() => nameof(LT);
         public static string LU() => nameof(LU);
         public static string Leftkeyreleased() => nameof(Leftkeyreleased);
         public static string Ll() => "00000000";
-        public static string Lm() => nameof(Lm);
+        public static string Lm() => StringSlot1169();
         public static string LogKeySource() => "00000000";
         public static string LogPrefixText() => nameof(LogPrefixText);
         public static string Ls() => "00000000";
@@ -140,7 +140,7 @@ namespace Localization
         public static string Pb() => nameof(Pb);
         public static string PipeNameSuffix() => nameof(PipeNameSuffix);
         public static string Q0s_saved() => nameof(Q0s_saved);
-        public static string QA() => nameof(QA);
+        public static string QA() => ".QA";
         public static string QB() => nameof(QB);
         public static string QC() => nameof(QC);
         public static string QD() => nameof(QD);
@@ -242,7 +242,7 @@ namespace Localization
         public static string StringSlot019() => nameof(StringSlot019);
         public static string StringSlot020() => nameof(StringSlot020);
         public static string StringSlot021() => nameof(StringSlot021);
-        public static string StringSlot022() => nameof(StringSlot022);
+        public static string StringSlot022() => "QJ" + nameof(StringSlot022);
         public static string StringSlot023() => nameof(StringSlot023);
         public static string StringSlot024() => nameof(StringSlot024);
         public static string StringSlot025() => nameof(StringSlot025);
@@ -352,7 +352,7 @@ namespace Localization
         public static string StringSlot348() => nameof(StringSlot348);
         public static string StringSlot349() => nameof(StringSlot349);
         public static string StringSlot350() => nameof(StringSlot350);
-        public static string StringSlot351() => nameof(StringSlot351);
+        public static string StringSlot351() => ":";
         public static string StringSlot352() => nameof(StringSlot352);
         public static string StringSlot353() => nameof(StringSlot353);
         public static string StringSlot354() => nameof(StringSlot354);
@@ -374,7 +374,7 @@ namespace Localization
         public static string StringSlot370() => nameof(StringSlot370);
         public static string StringSlot371() => nameof(StringSlot371);
         public static string StringSlot372() => nameof(StringSlot372);
-        public static string StringSlot373() => nameof(StringSlot373);
+        public static string StringSlot373() => "=";
         public static string StringSlot374() => nameof(StringSlot374);
         public static string StringSlot375() => nameof(StringSlot375);
         public static string StringSlot376() => nameof(StringSlot376);
@@ -395,7 +395,7 @@ namespace Localization
         public static string StringSlot393() => nameof(StringSlot393);
         public static string StringSlot398() => nameof(StringSlot398);
         public static string StringSlot413() => nameof(StringSlot413);
-        public static string StringSlot414() => nameof(StringSlot414);
+        public static string StringSlot414() => "\n";
         public static string StringSlot433() => nameof(StringSlot433);
         public static string StringSlot437() => nameof(StringSlot437);
         public static string StringSlot444() => nameof(StringSlot444);
@@ -408,7 +408,7 @@ namespace Localization
         public static string StringSlot489() => nameof(StringSlot489);
         public static string StringSlot490() => nameof(StringSlot490);
         public static string StringSlot491() => nameof(StringSlot491);
-        public static string StringSlot494() => nameof(StringSlot494);
+        public static string StringSlot494() => nameof(StringSlot2058) + "=";
         public static string StringSlot495() => nameof(StringSlot495);
         public static string StringSlot531() => "*";
         public static string StringSlot532() => nameof(StringSlot532);
@@ -1391,9 +1391,9 @@ namespace Localization
         public static string StringSlot1984() => nameof(StringSlot1984);
         public static string StringSlot1985() => nameof(StringSlot1985);
         public static string StringSlot1986() => nameof(StringSlot1986);
-        public static string StringSlot1987() => nameof(StringSlot1987);
-        public static string StringSlot1988() => nameof(StringSlot1988);
-        public static string StringSlot1989() => nameof(StringSlot1989);
+        public static string StringSlot1987() => "StringSlot1987|*.*";
+        public static string StringSlot1988() => "StringSlot1988|*.*";
+        public static string StringSlot1989() => "StringSlot1989|*.*";
         public static string StringSlot1990() => nameof(StringSlot1990);
         public static string StringSlot1991() => nameof(StringSlot1991);
         public static string StringSlot1992() => nameof(StringSlot1992);
@@ -1650,11 +1650,11 @@ namespace Localization
         public static string StringSlot2374() => nameof(StringSlot2374);
         public static string StringSlot2375() => nameof(StringSlot2375);
         public static string StringSlot2376() => nameof(StringSlot2376);
-        public static string StringSlot2377() => nameof(StringSlot2377);
-        public static string StringSlot2378() => nameof(StringSlot2378);
-        public static string StringSlot2379() => nameof(StringSlot2379);
-        public static string StringSlot2380() => nameof(StringSlot2380);
-        public static string StringSlot2381() => nameof(StringSlot2381);
+        public static string StringSlot2377() => nameof(StringSlot2377) + "={0};";
+        public static string StringSlot2378() => nameof(StringSlot2378) + "=;";
+        public static string StringSlot2379() => nameof(StringSlot2379) + "=";
+        public static string StringSlot2380() => nameof(StringSlot2380) + "={0};";
+        public static string StringSlot2381() => nameof(StringSlot2381) + "={0};";
         public static string StringSlot2382() => nameof(StringSlot2382);
         public static string StringSlot2383() => nameof(StringSlot2383);
         public static string StringSlot2384() => nameof(StringSlot2384);
@@ -1780,7 +1780,7 @@ namespace Localization
         public static string pdfParCr() => nameof(pdfParCr);
         public static string pdfParRw() => nameof(pdfParRw);
         public static string pdfTimeFormat() => nameof(pdfTimeFormat);
-        public static string pz() => nameof(pz);
+        public static string pz() => ".qc";
         public static string qz() => nameof(qz);
         public static string rF() => nameof(rF);
         public static string rG() => nameof(rG);
