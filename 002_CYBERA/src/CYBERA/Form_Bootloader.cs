@@ -426,7 +426,6 @@ namespace CYBERA
                                 m_pingStep = EraseStep.StepRestart;
                                 break;
                             case EraseStep.StepRestart:
-                                m_pingFailCount = 0;
                                 m_timeout_cmd.Set(500);
                                 m_pingStep = EraseStep.StepWait;
                                 break;
@@ -1855,7 +1854,7 @@ namespace CYBERA
                         return m_pd32Prot.ParseConfigResponse(m_port, reply, ref m_pd32Data, new Func<string, MsgData>(Receive)) == 1;
                     case PROTOCOL.MODBUS:
                         ModbusData modbusData;
-                        return m_modbusProt.ParseModBusFrame(m_port, reply, out modbusData, new Func<string, MsgData>(Receive)) == 1;
+                        return m_modbusProt.ParseModBusFrame(m_port, adr, out modbusData, new Func<string, MsgData>(Receive)) == 1;
                     default:
                         return false;
                 }

@@ -259,7 +259,7 @@ namespace CYBERA
         {
             Logger2.Info(string.Format("Close receive handlers on {0} for the bootloader at {1} ({2})", comPort, busAdr, mode));
             ComManager.Instance.ReleasePort(comPort, ScanRxHandler);
-            foreach (DeviceData dd in devices.Where(d => (d.comPort == comPort) && (d.adr != busAdr) && (d.deviceForm != null)).ToList())
+            foreach (DeviceData dd in devices.Where(d => (d.comPort == comPort) && (d.adr != busAdr) && (d.deviceForm != null) && !lockedTabs.Contains(d.tabId)).ToList())
                 CloseTab(tabs.TabPages.Cast<TabPage>().FirstOrDefault(p => (int)p.Tag == dd.tabId));
         }
 
