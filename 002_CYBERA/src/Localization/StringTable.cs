@@ -408,7 +408,7 @@ namespace Localization
         public static string StringSlot489() => nameof(StringSlot489);
         public static string StringSlot490() => nameof(StringSlot490);
         public static string StringSlot491() => nameof(StringSlot491);
-        public static string StringSlot494() => nameof(StringSlot2058) + "=";
+        public static string StringSlot494() => StringSlot2058() + "=";
         public static string StringSlot495() => nameof(StringSlot495);
         public static string StringSlot531() => "*";
         public static string StringSlot532() => nameof(StringSlot532);
