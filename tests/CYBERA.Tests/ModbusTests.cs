@@ -91,7 +91,7 @@ namespace CYBERA.Tests
                 Device found = Devices.Instance.devices.First(d => d.com == port);
                 Assert.Equal(1, found.adr);
                 Assert.Equal(PROTOCOL.MODBUS, found.protocolType);
-                Assert.Contains("ProductCode=MB-STANDIN", found.desc);
+                Assert.Contains(Localization.StringTable.StringSlot2058() + "=MB-STANDIN", found.desc);
             });
         }
 

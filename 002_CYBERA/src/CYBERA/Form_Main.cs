@@ -226,7 +226,7 @@ namespace CYBERA
                 return;
             if (lockedTabs.Contains((int)page.Tag))
             {
-                TalmeroMessageBox.Show(page.Text, "The device tab cannot be closed now", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                TalmeroMessageBox.Show("The device tab cannot be closed now.", page.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return;
             }
             DeviceData dd = devices.FirstOrDefault(d => d.tabId == (int)page.Tag);

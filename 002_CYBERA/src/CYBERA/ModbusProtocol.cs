@@ -273,7 +273,8 @@ public class ModbusProtocol
     {
         if (data.devInfo == null)
             return string.Empty;
-        return string.Join(Environment.NewLine, data.devInfo.Select(o => (MB_DEVID)o.Key + "=" + o.Value));
+        // "key=value;" entries as the bootloader reads a device info; the product code names the device.
+        return string.Join(";", data.devInfo.Select(o => ((o.Key == (byte)MB_DEVID.ProductCode) ? Localization.StringTable.StringSlot2058() : ((MB_DEVID)o.Key).ToString()) + "=" + o.Value));
     }
 
     /// <summary>
