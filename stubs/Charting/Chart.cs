@@ -15,13 +15,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
     /// </summary>
     public class Chart : Control, ISupportInitialize
     {
-        // Used for a series whose Color is Empty.
-        private static readonly Color[] Palette =
-        {
-            Color.SteelBlue, Color.OrangeRed, Color.SeaGreen, Color.Goldenrod,
-            Color.MediumOrchid, Color.Teal, Color.Sienna, Color.SlateGray,
-        };
-
         private const float TickLength = 4f;
         private bool repaintPending;
 
@@ -58,21 +51,17 @@ namespace System.Windows.Forms.DataVisualization.Charting
         protected override void OnPaint(PaintEventArgs e)
         {
             repaintPending = false;
-            for (int i = 0; i < ChartAreas.Count; i++)
+            foreach (ChartArea area in ChartAreas)
             {
-                PaintArea(e.Graphics, ChartAreas[i], i);
+                PaintArea(e.Graphics, area);
             }
             base.OnPaint(e);
         }
 
-        private void PaintArea(Graphics g, ChartArea area, int index)
+        private void PaintArea(Graphics g, ChartArea area)
         {
-            RectangleF box = area.Position.Auto
-                ? Percent(ClientRectangle, 0f, 100f * index / ChartAreas.Count, 100f, 100f / ChartAreas.Count)
-                : Percent(ClientRectangle, area.Position.X, area.Position.Y, area.Position.Width, area.Position.Height);
-            RectangleF plot = area.InnerPlotPosition.Auto
-                ? Percent(box, 10f, 4f, 86f, 84f)
-                : Percent(box, area.InnerPlotPosition.X, area.InnerPlotPosition.Y, area.InnerPlotPosition.Width, area.InnerPlotPosition.Height);
+            RectangleF box = Percent(ClientRectangle, area.Position);
+            RectangleF plot = Percent(box, area.InnerPlotPosition);
             if (plot.Width < 1f || plot.Height < 1f) return;
 
             AxisScale xs = MakeScale(area, area.AxisX, true, plot.Left, plot.Right);
@@ -89,9 +78,9 @@ namespace System.Windows.Forms.DataVisualization.Charting
 
             GraphicsState state = g.Save();
             g.IntersectClip(plot);
-            for (int i = 0; i < Series.Count; i++)
+            foreach (Series series in Series)
             {
-                if (InArea(Series[i], area)) DrawSeries(g, Series[i], i, xs, ys);
+                if (InArea(series, area)) DrawSeries(g, series, xs, ys);
             }
             g.Restore(state);
 
@@ -101,9 +90,9 @@ namespace System.Windows.Forms.DataVisualization.Charting
             DrawLabels(g, area.AxisY, ys, plot, false);
         }
 
-        private static RectangleF Percent(RectangleF r, float x, float y, float width, float height)
+        private static RectangleF Percent(RectangleF r, ElementPosition p)
         {
-            return new RectangleF(r.X + r.Width * x / 100f, r.Y + r.Height * y / 100f, r.Width * width / 100f, r.Height * height / 100f);
+            return new RectangleF(r.X + r.Width * p.X / 100f, r.Y + r.Height * p.Y / 100f, r.Width * p.Width / 100f, r.Height * p.Height / 100f);
         }
 
         private bool InArea(Series series, ChartArea area)
@@ -132,6 +121,14 @@ namespace System.Windows.Forms.DataVisualization.Charting
             }
 
             internal double Clamp(double v) => Math.Max(Min, Math.Min(Max, v));
+
+            /// <summary>The values from Min at each interval (NaN or 0: Step) up to Max; none when there would be over 1000.</summary>
+            internal IEnumerable<double> Steps(double interval)
+            {
+                double step = interval > 0 ? interval : Step;
+                if ((Max - Min) / step > 1000) yield break;
+                for (int i = 0; Holds(Min + i * step); i++) yield return Min + i * step;
+            }
         }
 
         // An unset Minimum or Maximum takes the range of the area's data; an unset Interval a fifth of the range.
@@ -176,23 +173,21 @@ namespace System.Windows.Forms.DataVisualization.Charting
         private static void DrawGrid(Graphics g, Grid grid, AxisScale s, RectangleF plot, bool isX)
         {
             if (!grid.Enabled) return;
-            double step = grid.Interval > 0 ? grid.Interval : s.Step;
-            if ((s.Max - s.Min) / step > 1000) return;
             using (var pen = new Pen(grid.LineColor))
             {
                 pen.DashStyle = Dash(grid.LineDashStyle);
-                for (int i = 0; s.Holds(s.Min + i * step); i++)
+                foreach (double v in s.Steps(grid.Interval))
                 {
-                    float p = s.Pixel(s.Min + i * step);
+                    float p = s.Pixel(v);
                     if (isX) g.DrawLine(pen, p, plot.Top, p, plot.Bottom);
                     else g.DrawLine(pen, plot.Left, p, plot.Right, p);
                 }
             }
         }
 
-        private void DrawSeries(Graphics g, Series series, int index, AxisScale xs, AxisScale ys)
+        private static void DrawSeries(Graphics g, Series series, AxisScale xs, AxisScale ys)
         {
-            Color color = series.Color.IsEmpty ? Palette[index % Palette.Length] : series.Color;
+            Color color = series.Color;
             List<double> xv = series.Points.xValues, yv = series.Points.yValues;
             int count = xv.Count;
             if (series.ChartType == SeriesChartType.FastPoint)
@@ -225,17 +220,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
                     }
                 }
             }
-            if (series.IsValueShownAsLabel)
-            {
-                using (var brush = new SolidBrush(series.LabelForeColor.IsEmpty ? color : series.LabelForeColor))
-                {
-                    for (int i = 0; i < count; i++)
-                    {
-                        if (!IsFinite(xv[i]) || !IsFinite(yv[i])) continue;
-                        g.DrawString(yv[i].ToString(), Font, brush, xs.Pixel(xv[i]), ys.Pixel(yv[i]) - Font.Height);
-                    }
-                }
-            }
         }
 
         // X labels sit under the plot, row 0 first; Y labels to the left of it, row 0 nearest.
@@ -244,11 +228,8 @@ namespace System.Windows.Forms.DataVisualization.Charting
             if (!axis.LabelStyle.Enabled) return;
             if (axis.CustomLabels.Count == 0)
             {
-                double step = axis.LabelStyle.Interval > 0 ? axis.LabelStyle.Interval : s.Step;
-                if ((s.Max - s.Min) / step > 1000) return;
-                for (int i = 0; s.Holds(s.Min + i * step); i++)
+                foreach (double v in s.Steps(axis.LabelStyle.Interval))
                 {
-                    double v = s.Min + i * step;
                     float p = s.Pixel(v);
                     DrawTick(g, p, plot, isX);
                     DrawLabel(g, v.ToString(), Brushes.Black, p, 0, plot, isX);

@@ -52,21 +52,14 @@ namespace System.Windows.Forms.DataVisualization.Charting
             base.InsertItem(index, item);
             chart.Changed();
         }
-
-        protected override void ClearItems()
-        {
-            foreach (T item in this) item.chart = null;
-            base.ClearItems();
-            chart.Changed();
-        }
     }
 
     /// <summary>
-    /// A rectangle in percent of its parent. While Auto is true the chart chooses it (an area
-    /// fills the chart, split evenly between areas; a plot leaves a margin for the labels).
+    /// A rectangle in percent of its parent.
     /// </summary>
     public class ElementPosition
     {
+        /// <summary>Kept only: the form places its area and plot itself.</summary>
         public bool Auto { get; set; } = true;
         public float X { get; set; }
         public float Y { get; set; }
@@ -166,18 +159,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
         protected override void InsertItem(int index, CustomLabel item)
         {
             base.InsertItem(index, item);
-            axis.Changed();
-        }
-
-        protected override void SetItem(int index, CustomLabel item)
-        {
-            base.SetItem(index, item);
-            axis.Changed();
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            base.RemoveItem(index);
             axis.Changed();
         }
 

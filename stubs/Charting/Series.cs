@@ -19,14 +19,13 @@ namespace System.Windows.Forms.DataVisualization.Charting
         public string Name { get; set; } = "";
         public string ChartArea { get; set; } = "";
         public SeriesChartType ChartType { get; set; } = SeriesChartType.FastLine;
-        /// <summary>Empty: a colour of the chart's own, by the series' index.</summary>
         public Color Color { get; set; } = Color.Empty;
         public int BorderWidth { get; set; } = 1;
         /// <summary>Kept only: FastLine and FastPoint draw no border.</summary>
         public Color BorderColor { get; set; } = Color.Empty;
         /// <summary>Kept only: no background image is drawn.</summary>
         public Color BackImageTransparentColor { get; set; } = Color.Empty;
-        /// <summary>When true each point's y value is written beside it in LabelForeColor.</summary>
+        /// <summary>Kept only: the form shows no value labels.</summary>
         public bool IsValueShownAsLabel { get; set; }
         public Color LabelForeColor { get; set; } = Color.Black;
         public DataPointCollection Points { get; }

@@ -14,7 +14,7 @@ namespace QuestPDF.Drawing
     class DejaVu : IFontResolver
     {
         public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic) =>
-            new FontResolverInfo("DejaVuSans" + (bold ? "-Bold" : "") + (italic ? (bold ? "Oblique" : "-Oblique") : ""));
+            new FontResolverInfo("DejaVuSans" + (bold ? "-Bold" : ""));
         public byte[] GetFont(string faceName) => File.ReadAllBytes("/usr/share/fonts/truetype/dejavu/" + faceName + ".ttf");
     }
 
@@ -256,10 +256,10 @@ namespace QuestPDF.Drawing
             var ws = Widths(w);
             var head = Rows(d.Head.Cells);
             var body = Rows(d.Cells);
-            used = head.Sum(r => RowH(r, ws));
-            if (Ctx.Any && next < body.Count && used + RowH(body[next], ws) > h + 0.01) { used = 0; return false; }
+            var headH = head.Select(r => RowH(r, ws)).ToArray();
             used = 0;
-            foreach (var r in head) { double rh = RowH(r, ws); PaintRow(r, ws, x, y + used, rh); used += rh; }
+            if (Ctx.Any && next < body.Count && headH.Sum() + RowH(body[next], ws) > h + 0.01) return false;
+            for (int i = 0; i < head.Count; i++) { PaintRow(head[i], ws, x, y + used, headH[i]); used += headH[i]; }
             for (int first = next; next < body.Count; next++)
             {
                 double rh = RowH(body[next], ws);
