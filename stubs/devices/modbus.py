@@ -18,10 +18,9 @@ import talmero
 ADR = int(sys.argv[1]) if len(sys.argv) > 1 else 1
 GAP = 0.03
 
-# DType and CElement numbers of CTypeDefs.cs; access rights: two bits (read, write) per user level
-U32, BOOL, ENUM, STRING, HEADLINE, HEX32 = 1, 4, 5, 6, 7, 10
-LABEL, TEXTBOX, DROPDOWN, CHECKBOX = 0, 1, 2, 3
-RW, RO = 0xFFFF, 0x5555
+# DType and CElement numbers of CTypeDefs.cs and the access rights, as talmero.py holds them
+from talmero import U32, BOOL, ENUM, STRING, HEADLINE, LABEL, TEXTBOX, DROPDOWN, CHECKBOX, RW_ALL as RW, READ_ALL as RO
+HEX32 = 10
 
 
 def par(adr, dtype, ctrl, name, value=0, unit="", acc=RW, polled=0, lo=0, hi=0, enums=None):

@@ -10,6 +10,8 @@
 import os
 import sys
 
+from talmero import crc16
+
 STX, ACK, NACK = 0x02, 0x06, 0x15
 adr = int(sys.argv[1]) if len(sys.argv) > 1 else 1
 dev_id = int(sys.argv[2]) if len(sys.argv) > 2 else 129
@@ -28,15 +30,6 @@ def frame(function, par, value):
 BTL_START_PAR = 99
 EVENT_FLAGS = "StringSlot433"              # the marker the program reads the event flags after
 btl = {"active": False, "image": {}}
-
-
-def crc16(data):
-    crc = 0
-    for b in data:
-        crc ^= b << 8
-        for _ in range(8):
-            crc = ((crc << 1) ^ 0x1021 if crc & 0x8000 else crc << 1) & 0xFFFF
-    return crc
 
 
 def srecord(line):

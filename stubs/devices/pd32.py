@@ -30,7 +30,7 @@ params = {
 }
 
 # operation unit state: keys pressed, light switch mode, key LED mode, LCD lines, power-on data
-ou = {"keys": 0x01, "light": 0x00, "led": 0x00, "lcd": b"", "poweron": b""}
+ou = {"keys": 0x01, "light": 0x00, "led": 0x00}
 type_plate = [OU_ECOB, 4711, 3, 105, 12, 20240101, 1200]
 
 # recorder: two recorded channels of 16 bits each, samples computed (a ramp and a sine)
@@ -133,10 +133,11 @@ def paradesk(data):
         return out
     if len(data) >= 8:
         mod, adr = struct.unpack_from("<HH", data, 4)
-        if len(data) >= 12 and data[0] == 0x00 and (mod, adr) in params:    # write
-            params[(mod, adr)][0] = struct.unpack_from("<I", data, 8)[0]
-        error = 0 if (mod, adr) in params else 2
-        value = params[(mod, adr)][0] if (mod, adr) in params else 0
+        p = params.get((mod, adr))
+        if len(data) >= 12 and data[0] == 0x00 and p:    # write
+            p[0] = struct.unpack_from("<I", data, 8)[0]
+        error = 0 if p else 2
+        value = p[0] if p else 0
         return bytes([data[0] | error, 0, 0, 0]) + struct.pack("<HHI", mod, adr, value)
     return None
 
@@ -152,16 +153,13 @@ def operation_unit(data):
         ou["light"] = data[1]
     elif req == 3:
         ou["led"] = data[1]
-    elif req == 4:
-        ou["lcd"] = bytes(data[2:])
     elif req == 6:
         field = data[1]
         values = type_plate if field == 0 else [type_plate[field - 1]]
         return bytes([6, OU_ECOB, field]) + b"".join(struct.pack("<I", v) for v in values)
     elif req == 7:
-        ou["poweron"] = bytes(data[1:])
         return bytes([7, 1])
-    elif req not in (0, 5):
+    elif req not in (0, 4, 5):
         return None
     return bytes([req, OU_ECOB])
 

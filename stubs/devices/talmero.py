@@ -51,6 +51,8 @@ TRIGGER_FLAG = 0x80000000             # in the time word of the samples from the
 REC_BUFFER = 2000                     # samples the recorder holds until they are read out
 MAX_REC_PAYLOAD = 2000
 VERSION = (3, 1)                      # from 3.00 on, property records carry a default value
+VERSION_REPLY = bytes(VERSION) + b'TALMERO'
+NUM_FMT = {U32: '<I', I32: '<i', F32: '<f'}   # struct formats of the 32-bit number types
 
 
 def crc16(data):
@@ -122,14 +124,20 @@ def new_table():
     ]
 
 
+def fit(records):
+    """The records joined, as many as fit into MAX_PAYLOAD (at least the first)."""
+    out = b''
+    for rec in records:
+        if out and len(out) + len(rec) > MAX_PAYLOAD:
+            break
+        out += rec
+    return out
+
+
 def value_bytes(p, value):
     t = p['dtype']
-    if t == U32:
-        return struct.pack('<I', value)
-    if t == I32:
-        return struct.pack('<i', value)
-    if t == F32:
-        return struct.pack('<f', value)
+    if t in NUM_FMT:
+        return struct.pack(NUM_FMT[t], value)
     if t == BOOL:
         return bytes([1 if value else 0])
     if t == ENUM:
@@ -142,7 +150,7 @@ def value_bytes(p, value):
 def parse_value(p, data):
     t = p['dtype']
     if t in (U32, I32, F32):
-        return struct.unpack({U32: '<I', I32: '<i', F32: '<f'}[t], data[:4])[0] if len(data) >= 4 else None
+        return struct.unpack(NUM_FMT[t], data[:4])[0] if len(data) >= 4 else None
     if t == BOOL:
         return data[0] != 0 if data else None
     if t == ENUM:
@@ -204,10 +212,11 @@ class Recorder:
         if self.state == TRG_TRIGGERED:
             self.queue.append((s[0] | TRIGGER_FLAG, s[1]))
             self.left -= 1
-            if self.left <= 0 and self.mode == NORMAL:
-                self.state = TRG_WAIT_REARM
-            elif self.left <= 0:
-                self.mode, self.state = STOP, TRG_STOP
+            if self.left <= 0:
+                if self.mode == NORMAL:
+                    self.state = TRG_WAIT_REARM
+                else:
+                    self.mode, self.state = STOP, TRG_STOP
             return
         self.history = (self.history + [s])[-self.pre:] if self.pre else []
         if len(self.history) >= self.pre:
@@ -224,7 +233,7 @@ class Recorder:
         out = b''
         for word, values in self.queue[:n]:
             out += struct.pack('<I', word)
-            out += b''.join(struct.pack({F32: '<f', I32: '<i'}.get(t, '<I'), v) for (_, t), v in zip(types, values))
+            out += b''.join(struct.pack(NUM_FMT.get(t, '<I'), v) for (_, t), v in zip(types, values))
         del self.queue[:n]
         head = struct.pack('<BBBHHHI', self.mode, self.state, 0, len(types), REC_BUFFER - len(self.queue),
                            n * (1 + len(types)), sum(t << 4 * ch for ch, t in types))
@@ -243,7 +252,7 @@ class Device:
         rec = struct.pack('<BBHBBH', p['dtype'], p['cel'], p['access'], p['nvm'], p['flags'], p['adr'])
         t = p['dtype']
         if t in (U32, I32, F32):
-            fmt = {U32: '<I', I32: '<i', F32: '<f'}[t]
+            fmt = NUM_FMT[t]
             rec += bytes([p['dec']]) + struct.pack(fmt, p['value']) + struct.pack(fmt, p['default'])
             unit = p['unit'].encode('utf-8')
             rec += struct.pack(fmt, p['min']) + struct.pack(fmt, p['max']) + bytes([len(unit)]) + unit
@@ -271,7 +280,7 @@ class Device:
         if ftype == ADDRESS_PING:
             return [(ADDRESS_PING, b'')]
         if ftype in (R_PROTOCOL_VERSION, X_PROTOCOL_VERSION):
-            return [(ftype, bytes(VERSION) + b'TALMERO')]
+            return [(ftype, VERSION_REPLY)]
         if ftype == R_DEVICE_INFO:
             mode = pl[0] if pl else 0
             info = self.name if mode == 0 else self.btl.info()
@@ -288,27 +297,15 @@ class Device:
             idx = pl[0] | (pl[1] << 8)
             if idx >= len(ENUM_STRINGS):
                 return [(ERROR, bytes([ENUM_INDEX_INVALID]))]
-            out = b''
-            for i in range(idx, len(ENUM_STRINGS)):
-                s = ENUM_STRINGS[i].encode('utf-8')
-                entry = struct.pack('<HB', i, len(s)) + s
-                if out and len(out) + len(entry) > MAX_PAYLOAD:
-                    break
-                out += entry
-            return [(ftype, out)]
+            texts = ((i, ENUM_STRINGS[i].encode('utf-8')) for i in range(idx, len(ENUM_STRINGS)))
+            return [(ftype, fit(struct.pack('<HB', i, len(s)) + s for i, s in texts))]
         if ftype == R_PARA_PROP_GROUP:
             if len(pl) < 2:
                 return [(ERROR, bytes([LENGTH_INVALID]))]
             idx = pl[0] | (pl[1] << 8)
             if idx >= len(self.table):
                 return [(ERROR, bytes([PARA_INDEX_INVALID]))]
-            out = b''
-            for p in self.table[idx:]:
-                rec = self.properties(p)
-                if out and len(out) + len(rec) > MAX_PAYLOAD:
-                    break
-                out += rec
-            return [(ftype, pl[:2] + out)]
+            return [(ftype, pl[:2] + fit(self.properties(p) for p in self.table[idx:]))]
         if ftype == R_CYCLIC_PGROUP_IDX:
             if len(pl) < 3:
                 return [(ERROR, bytes([LENGTH_INVALID]))]
@@ -400,7 +397,7 @@ class Bootloader:
         if ftype == BTL_VERSION:
             return [(BTL_VERSION, bytes([pl[0] if pl else 0, 0]) + self.info().encode('utf-8'))]
         if ftype in (R_PROTOCOL_VERSION, X_PROTOCOL_VERSION):
-            return [(ftype, bytes(VERSION) + b'TALMERO')]
+            return [(ftype, VERSION_REPLY)]
         if ftype == BTL_DEVICE_NAME:
             self.checked = pl.decode('utf-8', 'replace') == self.name
             return [(ftype, bytes([BTL_OK if self.checked else BTL_WRONG_DEVICE]))]
