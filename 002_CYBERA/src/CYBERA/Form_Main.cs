@@ -419,7 +419,7 @@ namespace CYBERA
             return found;
         }
 
-        private void AddDevice(List<DeviceData> found, string port, byte adr, PROTOCOL prot, string name, int state, string info, bool param, bool btl, PD16Protocol.PD16 btlState = PD16Protocol.PD16.MODE_BTL_UNKNOWN, uint akf = 0xFFFFFFFF)
+        private DeviceData AddDevice(List<DeviceData> found, string port, byte adr, PROTOCOL prot, string name, int state, string info, bool param, bool btl, PD16Protocol.PD16 btlState = PD16Protocol.PD16.MODE_BTL_UNKNOWN, uint akf = 0xFFFFFFFF)
         {
             Logger2.Info(string.Format("Device found: {0} Adr {1} {2} {3}", port, adr, prot, name));
             DeviceData dd = new DeviceData
@@ -438,6 +438,7 @@ namespace CYBERA
             dev.state = state;
             dev.akf = akf;
             dev.connected = true;
+            return dd;
         }
 
         private void ScanTalmero(string port, PROTOCOL prot, ProtPreset preset, List<DeviceData> found)
@@ -489,8 +490,7 @@ namespace CYBERA
                 string name = akfReader.Open(0) ? Customize.DeviceSubstitution(akfReader.DeviceName) : "PD16 " + devId;
                 // The panel, the import and the recorder open the port with Device.protocolType and
                 // join only a port of base type PD16; the header picks the PD16 panel by the variant.
-                AddDevice(found, port, (byte)adr, PROTOCOL.PD16, name, 0, name, true, true, new BtlDeviceProperties().GetBtlMode(devId), akf);
-                found[found.Count - 1].protocolType = PROTOCOL.PD16_485;
+                AddDevice(found, port, (byte)adr, PROTOCOL.PD16, name, 0, name, true, true, new BtlDeviceProperties().GetBtlMode(devId), akf).protocolType = PROTOCOL.PD16_485;
             }
         }
 

@@ -267,13 +267,13 @@ public class ModbusProtocol
     }
 
     /// <summary>
-    /// The identification objects as "key=value" lines.
+    /// The identification objects as "key=value" entries joined by ';', as the bootloader reads a
+    /// device info; the product code names the device.
     /// </summary>
     public string DeviceId2KvpHeader(ModbusData data)
     {
         if (data.devInfo == null)
             return string.Empty;
-        // "key=value;" entries as the bootloader reads a device info; the product code names the device.
         return string.Join(";", data.devInfo.Select(o => ((o.Key == (byte)MB_DEVID.ProductCode) ? Localization.StringTable.StringSlot2058() : ((MB_DEVID)o.Key).ToString()) + "=" + o.Value));
     }
 
