@@ -4,12 +4,12 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using CYBERA;
 using Localization;
 using Xunit;
+using static CYBERA.Tests.FormAccess;
 
 namespace CYBERA.Tests
 {
@@ -22,40 +22,24 @@ namespace CYBERA.Tests
     /// </summary>
     public class DataRecTests : IDisposable
     {
-        private readonly List<string> messages = new List<string>();
-        private readonly Timer closer = new Timer { Interval = 100 };
-        private readonly Dictionary<ProtPreset, Tuple<bool, int, int>> savedPresets = new Dictionary<ProtPreset, Tuple<bool, int, int>>();
+        private readonly SavedSettings settings = new SavedSettings();
+        // Message boxes are closed as they open; their captions are kept.
+        private readonly UiDriver ui = new UiDriver(100, UiDriver.Caption);
 
         public DataRecTests()
         {
-            TestEnvironment.Init();
             // The pointer is kept off the windows: the TALMERO panel's parameter tooltips have zero
             // delays, which Mono's ToolTip timer refuses with an exception in its tick.
             Cursor.Position = Point.Empty;
-            // Message boxes are closed as they open; their captions are kept.
-            closer.Tick += (s, e) =>
-            {
-                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    messages.Add(box.Text);
-                    box.Close();
-                }
-            };
-            closer.Start();
         }
 
         public void Dispose()
         {
-            closer.Dispose();
+            ui.Dispose();
             foreach (Form f in Application.OpenForms.Cast<Form>().Reverse().ToList())
                 f.Close();
             ComManager.Instance.CloseAllPorts();
-            foreach (KeyValuePair<ProtPreset, Tuple<bool, int, int>> p in savedPresets)
-            {
-                p.Key.active = p.Value.Item1;
-                p.Key.adrMin = p.Value.Item2;
-                p.Key.adrMax = p.Value.Item3;
-            }
+            settings.Dispose();
         }
 
         // ---- the jobs ----
@@ -67,25 +51,18 @@ namespace CYBERA.Tests
             {
                 // The scan reads the device info, whose state carries the recorder bit (0x08)
                 // that gives the panel its SCOPE button.
-                Dictionary<PROTOCOL, ProtocolSettings> presets = Settings.ProtocolPreset();
-                foreach (ProtocolSettings p in presets.Values)
-                {
-                    savedPresets[p.preset] = Tuple.Create(p.preset.active, p.preset.adrMin, p.preset.adrMax);
-                    p.preset.active = p.preset.type == PROTOCOL.TALMERO;
-                }
-                presets[PROTOCOL.TALMERO].preset.adrMin = 1;
-                presets[PROTOCOL.TALMERO].preset.adrMax = 1;
+                settings.ScanOnly(PROTOCOL.TALMERO, 1, 1);
                 DeviceData found = null;
                 using (Form_Main main = new Form_Main(new string[0]))
                 {
                     main.Show();
-                    Assert.True(TestEnvironment.RunUntil(() => (found = All(main).OfType<Button>().Select(b => b.Tag as DeviceData).FirstOrDefault(dd => dd?.comPort == s.Port)) != null, 60000));
+                    Assert.True(TestEnvironment.RunUntil(() => (found = Find<Button>(main).Select(b => b.Tag as DeviceData).FirstOrDefault(dd => dd?.comPort == s.Port)) != null, 60000));
                     main.Close();
                 }
                 Form_DataRec rec = OpenScope(s.Port, found.state);
 
                 Record(rec, DATA_REC_MODE.AUTO, 0, 12, "Gain", "Offset");    // 1 ms, 10 ms per division: 101 samples
-                Chart chart = All(rec).OfType<Chart>().Single();
+                Chart chart = Find<Chart>(rec).Single();
                 Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 101, 5000));
                 Click(rec, StringTable.StringSlot1060());                    // stop
                 TestEnvironment.RunUntil(() => false, 500);
@@ -102,7 +79,7 @@ namespace CYBERA.Tests
                 Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 51, 2000));
                 Assert.Equal(start + 50, PageStart(rec));
                 Assert.Equal(Enumerable.Range(start + 50, 51).Select(i => 40000 * Gain(time[i])), Ys(chart.Series[0]), new Near());
-                Assert.Empty(messages);
+                Assert.Empty(ui.Messages);
             }
         }
 
@@ -119,7 +96,7 @@ namespace CYBERA.Tests
                 // Frequency = 10 + 10 sin(pi t) rises through 15 at 0.17 s, before 50 samples are
                 // kept, and next at 2.17 s.
                 Record(rec, DATA_REC_MODE.NORMAL, 3, 9, "Frequency");
-                Chart chart = All(rec).OfType<Chart>().Single();
+                Chart chart = Find<Chart>(rec).Single();
 
                 TestEnvironment.RunUntil(() => false, 1500);
                 Assert.Equal(StringTable.StringSlot997(), Find<Button>(rec, StringTable.StringSlot1060()).Text);   // armed
@@ -131,7 +108,7 @@ namespace CYBERA.Tests
                 List<RecDataSample> window = Samples(rec).Skip(PageStart(rec)).Take(101).ToList();
                 Assert.Equal(window.Select(r => 20000 * Math.Round(10 + 10 * Math.Sin(Math.PI * r.time / 1000))), trace, new Near());
                 Assert.Equal(Enumerable.Range(0, 101).Select(i => i >= 50), window.Select(r => r.trigger));
-                Assert.Empty(messages);
+                Assert.Empty(ui.Messages);
             }
         }
 
@@ -148,7 +125,7 @@ namespace CYBERA.Tests
                 {
                     Form_DataRec rec = OpenScope(s.Port);
                     Record(rec, DATA_REC_MODE.AUTO, 0, 12, "Gain", "Offset");
-                    Chart chart = All(rec).OfType<Chart>().Single();
+                    Chart chart = Find<Chart>(rec).Single();
                     Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 101, 5000));
                     Click(rec, StringTable.StringSlot1060());
                     TestEnvironment.RunUntil(() => false, 500);
@@ -237,8 +214,6 @@ namespace CYBERA.Tests
 
         private static StandIn Serial(int tty)
         {
-            // A link left by an earlier run would be taken for the new one before socat replaces it.
-            File.Delete("/dev/ttyUSB" + tty);
             return StandIn.Serial("talmero.py", tty, "--adr 1 --name Scopey");
         }
 
@@ -260,7 +235,7 @@ namespace CYBERA.Tests
         private static Form_DataRec ClickScope(Control panel)
         {
             Button scope = null;
-            Assert.True(TestEnvironment.RunUntil(() => (scope = All(panel).OfType<Button>().FirstOrDefault(b => (b.Tag is FCT_MODE m) && (m == FCT_MODE.SCOPE))) != null, 15000));
+            Assert.True(TestEnvironment.RunUntil(() => (scope = Find<Button>(panel).FirstOrDefault(b => (b.Tag is FCT_MODE m) && (m == FCT_MODE.SCOPE))) != null, 15000));
             scope.PerformClick();
             Form_DataRec rec = null;
             Assert.True(TestEnvironment.RunUntil(() => (rec = Application.OpenForms.OfType<Form_DataRec>().FirstOrDefault()) != null, 5000));
@@ -305,32 +280,17 @@ namespace CYBERA.Tests
 
         private static List<RecDataSample> Samples(Form_DataRec rec)
         {
-            return (List<RecDataSample>)typeof(Form_DataRec).GetField("dataList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(rec);
+            return Field<List<RecDataSample>>(rec, "dataList");
         }
 
         private static List<double> Ys(Series series)
         {
-            return new List<double>((List<double>)typeof(DataPointCollection).GetField("yValues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(series.Points));
+            return new List<double>(Field<List<double>>(series.Points, "yValues"));
         }
 
         private static void Click(Form_DataRec rec, string name)
         {
             Find<Button>(rec, name).PerformClick();
-        }
-
-        private static T Find<T>(Control root, string name) where T : Control
-        {
-            return All(root).OfType<T>().First(c => c.Name == name);
-        }
-
-        private static IEnumerable<Control> All(Control c)
-        {
-            foreach (Control child in c.Controls)
-            {
-                yield return child;
-                foreach (Control d in All(child))
-                    yield return d;
-            }
         }
 
         /// <summary>

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Timer = System.Windows.Forms.Timer;
 using CYBERA;
 using Localization;
 using Xunit;
+using static CYBERA.Tests.FormAccess;
 
 namespace CYBERA.Tests
 {
@@ -19,16 +19,6 @@ namespace CYBERA.Tests
     /// </summary>
     public class ModbusTests
     {
-        private static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
-        private static IEnumerable<Control> All(Control c)
-        {
-            return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
-        }
-
         /// <summary>
         /// The stand-in on /dev/ttyUSB(tty) and the main window after a scan with only MODBUS active,
         /// set as the settings dialog sets it, at the PLC user level that shows the MODBUS settings
@@ -38,12 +28,9 @@ namespace CYBERA.Tests
         {
             TestEnvironment.Init();
             StandIn dev = StandIn.Serial("modbus.py", tty, "1");
-            Dictionary<PROTOCOL, ProtocolSettings> presets = Settings.ProtocolPreset();
-            Dictionary<PROTOCOL, bool> active = presets.ToDictionary(p => p.Key, p => p.Value.preset.active);
-            foreach (ProtocolSettings p in presets.Values)
-                p.preset.active = false;
-            presets[PROTOCOL.MODBUS].preset.adrMin = 1;
-            presets[PROTOCOL.MODBUS].preset.adrMax = 2;
+            SavedSettings settings = new SavedSettings();
+            // MODBUS stays off here: the settings dialog turns it on.
+            settings.ScanOnly(PROTOCOL.MODBUS, 1, 2, activate: false);
             Settings.TmpUserLevel = UserLevel2.UL_P;
             try
             {
@@ -54,11 +41,9 @@ namespace CYBERA.Tests
                 }
                 // a message box of the panel would stop the test; it is closed and the test fails
                 // on what the panel did instead
-                using (Timer closer = new Timer { Interval = 200 })
+                using (UiDriver closer = new UiDriver(200, UiDriver.Caption))
                 using (Form_Main main = new Form_Main(new string[0]))
                 {
-                    closer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Close());
-                    closer.Start();
                     main.Show();
                     job(main, dev.Port);
                     // closed as a user closes it, so that the next main window does not reopen it
@@ -71,15 +56,13 @@ namespace CYBERA.Tests
             {
                 dev.Dispose();
                 Settings.TmpUserLevel = UserLevel2.UL_NUL;
-                foreach (KeyValuePair<PROTOCOL, ProtocolSettings> p in Settings.ProtocolPreset())
-                    p.Value.preset.active = active[p.Key];
-                Settings.ProtocolPreset(PROTOCOL.MODBUS).preset.scan = false;
+                settings.Dispose();
             }
         }
 
         private static Button DeviceButton(Form_Main main, string port)
         {
-            return All(main).OfType<Button>().FirstOrDefault(b => (b.Text == "MB-STANDIN") && ((b.Tag as DeviceData)?.comPort == port));
+            return Find<Button>(main).FirstOrDefault(b => (b.Text == "MB-STANDIN") && ((b.Tag as DeviceData)?.comPort == port));
         }
 
         [Fact]
@@ -100,7 +83,7 @@ namespace CYBERA.Tests
         /// </summary>
         private static Control Value(Form_DevicePanel_MBUS panel, string name)
         {
-            Label label = All(panel).OfType<Label>().FirstOrDefault(l => l.Text == name);
+            Label label = Find<Label>(panel).FirstOrDefault(l => l.Text == name);
             TableLayoutPanel table = label?.Parent as TableLayoutPanel;
             return table?.GetControlFromPosition(2, table.GetRow(label));
         }
@@ -110,7 +93,7 @@ namespace CYBERA.Tests
             Assert.True(TestEnvironment.RunUntil(() => DeviceButton(main, port) != null, 15000));
             DeviceButton(main, port).PerformClick();
             Form_DevicePanel_MBUS panel = null;
-            Assert.True(TestEnvironment.RunUntil(() => (panel = All(main).OfType<Form_DevicePanel_MBUS>().FirstOrDefault(p => Field<string>(p, "comPort") == port)) != null, 5000));
+            Assert.True(TestEnvironment.RunUntil(() => (panel = Find<Form_DevicePanel_MBUS>(main).FirstOrDefault(p => Field<string>(p, "comPort") == port)) != null, 5000));
             // the panel enables its edit controls once every value is read
             Assert.True(TestEnvironment.RunUntil(() => Value(panel, "Speed setpoint")?.Enabled == true, 10000));
             return panel;
@@ -124,7 +107,7 @@ namespace CYBERA.Tests
         {
             TextBox box = (TextBox)Value(panel, name);
             box.Text = text;
-            typeof(Form_DevicePanel_MBUS).GetMethod("Box_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { box, new KeyEventArgs(Keys.Enter) });
+            Call(panel, "Box_KeyDown", box, new KeyEventArgs(Keys.Enter));
         }
 
         [Fact]
@@ -172,7 +155,7 @@ namespace CYBERA.Tests
                 // the panel polls once it has entered monitoring; the dialog pauses that
                 Assert.True(TestEnvironment.RunUntil(() => Field<bool>(panel, "watchUpdateActive"), 5000));
                 Button diagnostic = null;
-                Assert.True(TestEnvironment.RunUntil(() => (diagnostic = All(main).OfType<Button>().FirstOrDefault(b => Equals(b.Tag, FCT_MODE.MODBUS_DIAG))) != null, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => (diagnostic = Find<Button>(main).FirstOrDefault(b => Equals(b.Tag, FCT_MODE.MODBUS_DIAG))) != null, 5000));
                 // read all, clear, read all, illegal function: the list after each button
                 string[] buttons = { StringTable.StringSlot1204(), StringTable.StringSlot1206(), StringTable.StringSlot1204(), StringTable.StringSlot1216() };
                 List<string[]> lists = new List<string[]>();
@@ -186,7 +169,7 @@ namespace CYBERA.Tests
                         Form_ModbusDiagnostic diag = Application.OpenForms.OfType<Form_ModbusDiagnostic>().FirstOrDefault();
                         if ((diag == null) || (clicked > buttons.Length))
                             return;
-                        string[] lines = All(diag).OfType<ListBox>().Single().Items.Cast<string>().ToArray();
+                        string[] lines = Find<ListBox>(diag).Single().Items.Cast<string>().ToArray();
                         if ((last == null) || !lines.SequenceEqual(last))
                         {
                             last = lines;
@@ -198,7 +181,7 @@ namespace CYBERA.Tests
                         if (clicked > 0)
                             lists.Add(lines);
                         if ((clicked < buttons.Length) && (total.ElapsedMilliseconds < 20000))
-                            All(diag).OfType<Button>().Single(b => b.Text == buttons[clicked]).PerformClick();
+                            Find<Button>(diag).Single(b => b.Text == buttons[clicked]).PerformClick();
                         else
                             diag.Close();
                         clicked++;

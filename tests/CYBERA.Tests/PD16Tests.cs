@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using App;
 using CYBERA;
 using Localization;
 using Xunit;
+using static CYBERA.Tests.FormAccess;
 
 namespace CYBERA.Tests
 {
@@ -22,52 +22,24 @@ namespace CYBERA.Tests
         private const string AkfName = "PD16 Stand-in";
         private const byte Adr = 2;
         private readonly string dir = Path.Combine(Path.GetTempPath(), "pd16tests-" + Guid.NewGuid().ToString("N"));
-        private readonly List<string> messages = new List<string>();
-        private readonly List<Action> onTick = new List<Action>();
-        private readonly Timer timer = new Timer { Interval = 50 };
-        private readonly List<Tuple<ProtPreset, bool, int, int>> savedPresets = new List<Tuple<ProtPreset, bool, int, int>>();
+        private readonly SavedSettings settings = new SavedSettings();
+        // Message boxes are closed as they open; their caption and texts are kept.
+        private readonly UiDriver ui = new UiDriver(50, UiDriver.CaptionAndFields);
 
         public PD16Tests()
         {
-            TestEnvironment.Init();
             Directory.CreateDirectory(dir);
             Settings.UserLevel = UserLevel2.UL_P;
-            Dictionary<PROTOCOL, ProtocolSettings> presets = Settings.ProtocolPreset();
-            foreach (ProtocolSettings p in presets.Values)
-            {
-                savedPresets.Add(Tuple.Create(p.preset, p.preset.active, p.preset.adrMin, p.preset.adrMax));
-                p.preset.active = false;
-            }
-            presets[PROTOCOL.PD16].preset.active = true;
-            presets[PROTOCOL.PD16].preset.adrMin = 1;
-            presets[PROTOCOL.PD16].preset.adrMax = Adr;
-            // Message boxes are closed as they open; their caption and texts are kept.
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    messages.Add(f.Text + "|" + string.Join("|", f.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(f))));
-                    f.Close();
-                }
-                foreach (Action a in onTick.ToList())
-                    a();
-            };
-            timer.Start();
+            settings.ScanOnly(PROTOCOL.PD16, 1, Adr);
         }
 
         public void Dispose()
         {
-            timer.Dispose();
+            ui.Dispose();
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                 f.Close();
             ComManager.Instance.CloseAllPorts();
-            Settings.UserLevel = UserLevel2.UL_R;
-            foreach (Tuple<ProtPreset, bool, int, int> p in savedPresets)
-            {
-                p.Item1.active = p.Item2;
-                p.Item1.adrMin = p.Item3;
-                p.Item1.adrMax = p.Item4;
-            }
+            settings.Dispose();
             Directory.Delete(dir, true);
         }
 
@@ -141,10 +113,10 @@ namespace CYBERA.Tests
             using (Form_ParameterSetImport_PD16 form = new Form_ParameterSetImport_PD16(AkfName, new PD16Protocol(), "/dev/ttyUSB29", Adr, ref none, 0, new AkfReader(129000700u)))
             {
                 form.Show();
-                Assert.True(TestEnvironment.RunUntil(() => messages.Count > 0, 5000));
-                Assert.Contains(StringTable.StringSlot1428(), messages[0]);
-                Assert.Equal(0, ((DataTable)Field(form, "paramTable")).Rows.Count);
-                Assert.False(((Button)Field(form, "buttonImport")).Enabled);
+                Assert.True(TestEnvironment.RunUntil(() => ui.Messages.Count > 0, 5000));
+                Assert.Contains(StringTable.StringSlot1428(), ui.Messages[0]);
+                Assert.Equal(0, Field<DataTable>(form, "paramTable").Rows.Count);
+                Assert.False(Field<Button>(form, "buttonImport").Enabled);
             }
         }
 
@@ -157,12 +129,12 @@ namespace CYBERA.Tests
             using (Form_ParameterSetEdit editor = new Form_ParameterSetEdit(file))
             {
                 editor.Show();
-                Assert.True(TestEnvironment.RunUntil(() => Field(editor, "rows") != null, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => Field<object>(editor, "rows") != null, 5000));
                 Control box = EditorBox(editor, 20);
                 Assert.Equal("70000", box.Text);
                 box.Text = "80000";
-                Invoke(editor, "OnTextBoxKeyDown", box, new KeyEventArgs(Keys.Enter));
-                ((Button)Field(editor, "btnInit")).PerformClick();
+                Call(editor, "OnTextBoxKeyDown", box, new KeyEventArgs(Keys.Enter));
+                Field<Button>(editor, "btnInit").PerformClick();
             }
             ParameterFile2 saved = new ParameterFile2(file);
             Assert.True(saved.TryLoadCurrentFile(out string error), error);
@@ -198,7 +170,7 @@ namespace CYBERA.Tests
             using (Form_ParameterCompare compare = new Form_ParameterCompare(left, right))
             {
                 compare.Show();
-                SortedList<int, ParameterCompareData> list = (SortedList<int, ParameterCompareData>)Field(compare, "compareList");
+                SortedList<int, ParameterCompareData> list = Field<SortedList<int, ParameterCompareData>>(compare, "compareList");
                 Assert.True(TestEnvironment.RunUntil(() => list.Count > 0, 5000));
                 ParameterCompareData position = list.Values.Single(c => c.parCompAddr == 20);
                 Assert.Equal(ParImpCompare.DIFF_VALUE, position.parImpCompState);
@@ -335,17 +307,17 @@ namespace CYBERA.Tests
         {
             TextBox box = ValueBox(panel, parAdr);
             box.Text = value;
-            Invoke(panel, "ctrlText_KeyDown", box, new KeyEventArgs(Keys.Return));
-            Assert.True(TestEnvironment.RunUntil(() => ((PD16Data)Field(panel, "txData")).parAdr == 0, 5000));
+            Call(panel, "ctrlText_KeyDown", box, new KeyEventArgs(Keys.Return));
+            Assert.True(TestEnvironment.RunUntil(() => Field<PD16Data>(panel, "txData").parAdr == 0, 5000));
             Assert.Equal(value, box.Text);
         }
 
         private string Export(Form panel, string name)
         {
             string file = Path.Combine(dir, name + StringTable.StringSlot207());
-            Parameter[] param = (Parameter[])Field(panel, "param");
-            new Form_ParameterSetExport_PD16((string)Field(panel, "windowKey"), (string)Field(panel, "deviceName"), (PD16Protocol)Field(panel, "pd16Prot"),
-                (string)Field(panel, "port"), Adr, ref param, (int)Field(panel, "paramCnt"), (AkfReader)Field(panel, "akfFile")).SaveAPF(file);
+            Parameter[] param = Field<Parameter[]>(panel, "param");
+            new Form_ParameterSetExport_PD16(Field<string>(panel, "windowKey"), Field<string>(panel, "deviceName"), Field<PD16Protocol>(panel, "pd16Prot"),
+                Field<string>(panel, "port"), Adr, ref param, Field<int>(panel, "paramCnt"), Field<AkfReader>(panel, "akfFile")).SaveAPF(file);
             Assert.True(File.Exists(file));
             return file;
         }
@@ -359,26 +331,26 @@ namespace CYBERA.Tests
             string key = string.Join(StringTable.StringSlot133(), port, Adr, AkfName);
             Settings.ParameterFile(key, file);
             Settings.ParameterImportRemember(key, true);
-            messages.Clear();
+            ui.Messages.Clear();
             bool started = false;
-            onTick.Add(() =>
+            ui.OnTick.Add(() =>
             {
                 Form_ParameterSetImport_PD16 form = Application.OpenForms.OfType<Form_ParameterSetImport_PD16>().FirstOrDefault();
                 if (form == null)
                     return;
-                Button import = (Button)Field(form, "buttonImport");
+                Button import = Field<Button>(form, "buttonImport");
                 if (!started && import.Enabled)
                 {
                     started = true;
                     import.PerformClick();
                 }
-                else if (started && (messages.Count > 0) && ((Button)Field(form, "buttonClose")).Enabled)
-                    ((Button)Field(form, "buttonClose")).PerformClick();
+                else if (started && (ui.Messages.Count > 0) && Field<Button>(form, "buttonClose").Enabled)
+                    Field<Button>(form, "buttonClose").PerformClick();
             });
-            Invoke(panel, "DataImportHandler", null, EventArgs.Empty);
-            onTick.Clear();
+            Call(panel, "DataImportHandler", null, EventArgs.Empty);
+            ui.OnTick.Clear();
             Assert.True(started);
-            Assert.Contains(StringTable.StringSlot1616(), messages.Single());
+            Assert.Contains(StringTable.StringSlot1616(), ui.Messages.Single());
         }
 
         /// <summary>
@@ -424,18 +396,7 @@ namespace CYBERA.Tests
 
         private static string State(Form panel)
         {
-            return Field(panel, "pstate").ToString();
-        }
-
-        private static IEnumerable<T> Find<T>(Control root) where T : Control
-        {
-            foreach (Control c in root.Controls)
-            {
-                if (c is T t)
-                    yield return t;
-                foreach (T inner in Find<T>(c))
-                    yield return inner;
-            }
+            return Field<object>(panel, "pstate").ToString();
         }
 
         private static Button DeviceButton(Form_Main main, string port)
@@ -445,30 +406,20 @@ namespace CYBERA.Tests
 
         private static TextBox ValueBox(Form panel, int parAdr)
         {
-            Parameter[] param = (Parameter[])Field(panel, "param");
+            Parameter[] param = Field<Parameter[]>(panel, "param");
             Parameter p = param.First(x => (x != null) && (x.parData.DataType != DType.GroupHeadline) && (x.parData.ParAddr == parAdr));
-            return ((TextBox[])Field(panel, "guiParText"))[p.parData.ParIdx];
+            return Field<TextBox[]>(panel, "guiParText")[p.parData.ParIdx];
         }
 
         private static Control EditorBox(Form editor, int parAdr)
         {
-            foreach (object row in (Array)Field(editor, "rows"))
+            foreach (object row in Field<Array>(editor, "rows"))
             {
-                Parameter p = (Parameter)Field(row, "original");
+                Parameter p = Field<Parameter>(row, "original");
                 if ((p.parData.DataType != DType.GroupHeadline) && (p.parData.ParAddr == parAdr))
-                    return (Control)Field(row, "valueControl");
+                    return Field<Control>(row, "valueControl");
             }
             return null;
-        }
-
-        private static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
-        private static void Invoke(object o, string method, params object[] args)
-        {
-            o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
         }
     }
 }

@@ -2,52 +2,31 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using CYBERA;
 using Xunit;
+using static CYBERA.Tests.FormAccess;
 
 namespace CYBERA.Tests
 {
     public class PD32Tests : IDisposable
     {
         private const int TTY = 30;
-        private static readonly List<string> Messages = new List<string>();
-        private static Timer closer;
-
-        private static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
-        }
-
-        private static void Call(object o, string name, params object[] args)
-        {
-            o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
-        }
+        private SavedSettings settings;
+        private UiDriver ui;
 
         /// <summary>
         /// The program started as a user with PD32 made visible and active (the settings dialog's
         /// PD32 code and protocol box) at the PLC user level; other protocols are not scanned.
-        /// Message boxes that open are closed and their text kept in Messages.
+        /// Message boxes that open are closed and their text kept in ui.Messages.
         /// </summary>
-        private static void Start()
+        private void Start()
         {
-            TestEnvironment.Init();
+            settings = new SavedSettings();
             Settings.UserLevel = UserLevel2.UL_P;
             Settings.PD32Visible = true;
-            foreach (KeyValuePair<PROTOCOL, ProtocolSettings> p in Settings.ProtocolPreset())
-                p.Value.preset.active = (p.Key == PROTOCOL.PD32);
-            Messages.Clear();
-            closer = new Timer { Interval = 50 };
-            closer.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    Messages.Add(f.Text + ": " + f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f));
-                    f.Close();
-                }
-            };
-            closer.Start();
+            settings.ScanOnly(PROTOCOL.PD32);
+            ui = new UiDriver(50, UiDriver.CaptionAndText);
         }
 
         /// <summary>
@@ -68,39 +47,22 @@ namespace CYBERA.Tests
         }
 
         /// <summary>
-        /// The stand-in on /dev/ttyUSB30; a link left by an earlier run is removed first.
+        /// The stand-in on /dev/ttyUSB30.
         /// </summary>
         private static StandIn Device()
         {
-            File.Delete("/dev/ttyUSB" + TTY);
             return StandIn.Serial("pd32.py", TTY);
         }
 
         public void Dispose()
         {
-            closer?.Dispose();
-            closer = null;
-            if (!File.Exists("/dev/ttyUSB" + TTY))
-                File.Delete("/dev/ttyUSB" + TTY);
+            ui?.Dispose();
+            settings?.Dispose();
         }
 
         private static Control HeaderButton(Form_DevicePanel_PD32 panel, FCT_MODE mode)
         {
             return Field<Dictionary<FCT_MODE, Control>>(Field<Form_DevicePanel_Header>(panel, "hooper"), "btnDictionary")[mode];
-        }
-
-        /// <summary>
-        /// Answers an open file dialog with the given path, as a user types it and presses the
-        /// dialog's button.
-        /// </summary>
-        private static bool AnswerFileDialog(string path)
-        {
-            Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible);
-            if (dialog == null)
-                return false;
-            dialog.Controls.OfType<ComboBox>().Single(c => (c.GetType() == typeof(ComboBox)) && (c.DropDownStyle == ComboBoxStyle.DropDown)).Text = path;
-            dialog.Controls.OfType<Button>().Single(b => (b.Text == "Save") || (b.Text == "Open")).PerformClick();
-            return true;
         }
 
         private static void WriteValue(Form_DevicePanel_PD32 panel, string name, string value)
@@ -116,15 +78,14 @@ namespace CYBERA.Tests
         /// Remember box): the preselected rows are written with Start and the dialog is closed.
         /// Returns whether the file was accepted (Start enabled).
         /// </summary>
-        private static bool Import(Form_DevicePanel_PD32 panel, string file)
+        private bool Import(Form_DevicePanel_PD32 panel, string file)
         {
             string key = string.Join(Localization.StringTable.StringSlot133(), new string[] { Field<string>(panel, "comPort"), Field<byte>(panel, "busAdr").ToString(), Field<string>(panel, "devName") });
             Settings.ParameterFile(key, file);
             Settings.ParameterImportRemember(key, true);
             bool accepted = false, started = false;
             int ticks = 0;
-            Timer drive = new Timer { Interval = 50 };
-            drive.Tick += (s, e) =>
+            ui.OnTick.Add(() =>
             {
                 Form_ParameterSetImport_PD32 import = Application.OpenForms.OfType<Form_ParameterSetImport_PD32>().SingleOrDefault(f => f.Visible);
                 // The list is filled while the dialog is shown (with DoEvents inside), so the
@@ -139,10 +100,9 @@ namespace CYBERA.Tests
                 }
                 else if (!started || (Field<object>(import, "importState").ToString() == "Finished"))
                     Field<Button>(import, "btnCancel").PerformClick();
-            };
-            drive.Start();
+            });
             ((Button)HeaderButton(panel, FCT_MODE.PARAMETER_IMPORT)).PerformClick();
-            drive.Stop();
+            ui.OnTick.Clear();
             return accepted;
         }
 
@@ -263,7 +223,7 @@ namespace CYBERA.Tests
                 Call(main, "CloseTab", main.Controls.OfType<TabControl>().Single().SelectedTab);
                 panel = OpenPanel(main, dev.Port);
                 Assert.Equal("1600", ValueBox(panel, "Speed").Text);
-                Assert.Empty(Messages);
+                Assert.Empty(ui.Messages);
                 main.Close();
             }
         }
@@ -289,7 +249,7 @@ namespace CYBERA.Tests
                 Assert.True(TestEnvironment.RunUntil(() => Field<Button>(ou, "Btn_Lights").BackColor == System.Drawing.Color.LimeGreen, 3000));
                 Assert.True(TestEnvironment.RunUntil(() => Field<Button>(ou, "Btn_DiaLock").BackColor == System.Drawing.Color.LimeGreen, 3000));
                 ou.Close();
-                Assert.Empty(Messages);
+                Assert.Empty(ui.Messages);
                 main.Close();
             }
         }
@@ -309,8 +269,7 @@ namespace CYBERA.Tests
                 main.Show();
                 Form_DevicePanel_PD32 panel = OpenPanel(main, dev.Port);
                 bool clicked = false;
-                Timer drive = new Timer { Interval = 50 };
-                drive.Tick += (s, e) =>
+                ui.OnTick.Add(() =>
                 {
                     Form_SonixsRecorder rec = Application.OpenForms.OfType<Form_SonixsRecorder>().SingleOrDefault();
                     if ((rec == null) || !rec.Visible)
@@ -323,10 +282,9 @@ namespace CYBERA.Tests
                     }
                     else if (read.Enabled)
                         rec.Close();
-                };
-                drive.Start();
+                });
                 ((Button)HeaderButton(panel, FCT_MODE.RECORDER)).PerformClick();
-                drive.Stop();
+                ui.OnTick.Clear();
                 main.Close();
             }
             string[] lines = File.ReadAllLines(Directory.GetFiles(dir, "Recorder_Data_*").Single());
@@ -359,25 +317,22 @@ namespace CYBERA.Tests
             {
                 main.Show();
                 Form_DevicePanel_PD32 panel = OpenPanel(main, dev.Port);
-                Timer drive = new Timer { Interval = 50 };
-                drive.Tick += (s, e) => AnswerFileDialog(file);
-                drive.Start();
+                ui.AnswerFileDialog(file);
                 ((Button)HeaderButton(panel, FCT_MODE.PARAMETER_EXPORT)).PerformClick();
-                drive.Stop();
                 Assert.Contains(File.ReadAllLines(file), l => l == "1\t0\t1500");
 
                 WriteValue(panel, "Speed", "1700");
                 WriteValue(panel, "Gain", "3.5");
-                Assert.True(Import(panel, file), string.Join(" / ", Messages));
+                Assert.True(Import(panel, file), string.Join(" / ", ui.Messages));
                 panel = (Form_DevicePanel_PD32)Field<Form_DevicePanel_Header>(panel, "hooper").fctForm;
                 Assert.True(TestEnvironment.RunUntil(() => (Field<object>(panel, "pd32State").ToString() == "CyclicLoop") && (ValueBox(panel, "Speed").Text == "1500"), 10000));
                 Assert.Equal("2.5", ValueBox(panel, "Gain").Text);
 
                 string other = Path.Combine(dir, "other.StringSlot209");
                 File.WriteAllLines(other, File.ReadAllLines(file).Select(l => (l == "SP00055") ? "OperatingSxC" : l));
-                Messages.Clear();
+                ui.Messages.Clear();
                 Assert.False(Import(panel, other));
-                Assert.Contains(Messages, m => m.Contains("StringSlot1428"));
+                Assert.Contains(ui.Messages, m => m.Contains("StringSlot1428"));
                 main.Close();
             }
         }
@@ -398,14 +353,11 @@ namespace CYBERA.Tests
                 Assert.Equal("1500", box.Text);
                 box.Text = "1800";
                 Call(edit, "OnTextBoxKeyDown", box, new KeyEventArgs(Keys.Enter));
-                Timer drive = new Timer { Interval = 50 };
-                drive.Tick += (s, e) => AnswerFileDialog(saved);
-                drive.Start();
+                ui.AnswerFileDialog(saved);
                 Field<Button>(edit, "btnSave").PerformClick();
-                drive.Stop();
             }
             Assert.Contains("1\t0\t1800", File.ReadAllLines(saved));
-            Assert.Empty(Messages);
+            Assert.Empty(ui.Messages);
         }
 
         [Fact]
@@ -425,7 +377,7 @@ namespace CYBERA.Tests
                 Assert.Equal(new[] { "1500", "1800" }, speed.parData.Select(d => d.value));
                 Assert.Equal(ParImpCompare.OK, result.Values.Single(r => r.parData[0].name == "Gain").parImpCompState);
             }
-            Assert.Empty(Messages);
+            Assert.Empty(ui.Messages);
         }
     }
 }

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using CYBERA;
 using Localization;
 using Xunit;
+using static CYBERA.Tests.FormAccess;
 
 namespace CYBERA.Tests
 {
@@ -21,73 +21,30 @@ namespace CYBERA.Tests
         private const string DevName = "Delta";
         private const byte Adr = 1;
         private readonly string dir = Path.Combine(Path.GetTempPath(), "paramfiles-" + Guid.NewGuid().ToString("N"));
-        private readonly List<string> messages = new List<string>();
-        private readonly List<string> answers = new List<string>();
-        private readonly List<Action> onTick = new List<Action>();
-        private readonly Timer timer = new Timer { Interval = 50 };
-        private readonly List<Tuple<ProtPreset, bool, int, int>> savedPresets = new List<Tuple<ProtPreset, bool, int, int>>();
+        private readonly SavedSettings settings = new SavedSettings();
+        // Message boxes are closed as they open, their caption and text kept; a file dialog gets
+        // the next path given to ui.AnswerFileDialog.
+        private readonly UiDriver ui = new UiDriver(50, UiDriver.CaptionAndFields);
 
         public ParameterFilesTests()
         {
-            TestEnvironment.Init();
             Directory.CreateDirectory(dir);
             Settings.UserLevel = UserLevel2.UL_EXPERT;
-            Dictionary<PROTOCOL, ProtocolSettings> presets = Settings.ProtocolPreset();
-            foreach (ProtocolSettings p in presets.Values)
-            {
-                savedPresets.Add(Tuple.Create(p.preset, p.preset.active, p.preset.adrMin, p.preset.adrMax));
-                p.preset.active = false;
-            }
-            presets[PROTOCOL.TALMERO].preset.active = true;
-            presets[PROTOCOL.TALMERO].preset.adrMin = 1;
-            presets[PROTOCOL.TALMERO].preset.adrMax = Adr;
-            // Message boxes are closed as they open, their caption and text kept; a file dialog
-            // gets the next of answers (a path, or null for Cancel).
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    if (f.GetType().Name == "MessageBoxForm")
-                    {
-                        messages.Add(f.Text + "|" + string.Join("|", f.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(f))));
-                        f.Close();
-                    }
-                    else if ((f.GetType().Name == "DialogForm") && f.Visible && (answers.Count > 0))
-                    {
-                        object dialog = f.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
-                        string answer = answers[0];
-                        answers.RemoveAt(0);
-                        if (answer != null)
-                            ((ComboBox)Field(dialog, "fileNameComboBox")).Text = answer;
-                        ((Button)Field(dialog, answer == null ? "cancelButton" : "openSaveButton")).PerformClick();
-                    }
-                }
-                foreach (Action a in onTick.ToList())
-                    a();
-            };
-            timer.Start();
+            settings.ScanOnly(PROTOCOL.TALMERO, 1, Adr);
         }
 
         public void Dispose()
         {
-            timer.Dispose();
+            ui.Dispose();
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
                 f.Close();
             ComManager.Instance.CloseAllPorts();
-            Settings.UserLevel = UserLevel2.UL_R;
-            foreach (Tuple<ProtPreset, bool, int, int> p in savedPresets)
-            {
-                p.Item1.active = p.Item2;
-                p.Item1.adrMin = p.Item3;
-                p.Item1.adrMax = p.Item4;
-            }
+            settings.Dispose();
             Directory.Delete(dir, true);
         }
 
         private static StandIn Serial(int tty)
         {
-            // A link left by an earlier run would be taken for the new one before socat replaces it.
-            File.Delete("/dev/ttyUSB" + tty);
             return StandIn.Serial("talmero.py", tty, "--adr " + Adr + " --name " + DevName);
         }
 
@@ -104,8 +61,8 @@ namespace CYBERA.Tests
                 GenParameterSet set = Read(file);
                 Assert.Equal(DevName, set.paramFile.device);
                 Assert.Equal(TalmeroMPS.PAR_SET_SELECTABLE, set.paramFile.loadMode);
-                Parameter[] panel = (Parameter[])Field(header.fctForm, "parData");
-                Assert.Equal(panel.Take((int)Field(header.fctForm, "nrOfParameters")).Select(p => p.parData.Name), set.parameter.Select(p => p.parData.Name));
+                Parameter[] panel = Field<Parameter[]>(header.fctForm, "parData");
+                Assert.Equal(panel.Take(Field<int>(header.fctForm, "nrOfParameters")).Select(p => p.parData.Name), set.parameter.Select(p => p.parData.Name));
                 Assert.Equal(20000u, ByName(set, "Frequency").ValueU32);
                 Assert.Equal(1.5f, ByName(set, "Gain").ValueF32);
                 Assert.Equal("stand-in", ByName(set, "Comment").ValueString);
@@ -131,13 +88,13 @@ namespace CYBERA.Tests
                 List<string> checkedRows = null;
                 Import(header, file, form =>
                 {
-                    DataTable dt = (DataTable)Field(form, "dt");
+                    DataTable dt = Field<DataTable>(form, "dt");
                     Func<string[]> marked = () => dt.Rows.Cast<DataRow>().Where(r => !(bool)r["GrpHeader"] && (CheckState)r["Write"] == CheckState.Checked).Select(r => (string)r["Name"]).ToArray();
-                    ((Button)Field(form, "button_toggle_selection")).PerformClick();
+                    Field<Button>(form, "button_toggle_selection").PerformClick();
                     Assert.Equal(new[] { "Frequency" }, marked());
-                    ((Button)Field(form, "button_unselect_all")).PerformClick();
+                    Field<Button>(form, "button_unselect_all").PerformClick();
                     Assert.Empty(marked());
-                    ((Button)Field(form, "button_select_all")).PerformClick();
+                    Field<Button>(form, "button_select_all").PerformClick();
                     checkedRows = marked().ToList();
                 });
                 Assert.Contains("Gain", checkedRows);
@@ -172,36 +129,36 @@ namespace CYBERA.Tests
 
                 bool started = false;
                 Form_ParameterFactoryImport form = null;
-                answers.Add(file);
-                onTick.Add(() =>
+                ui.AnswerFileDialog(file);
+                ui.OnTick.Add(() =>
                 {
                     form = form ?? Application.OpenForms.OfType<Form_ParameterFactoryImport>().FirstOrDefault();
-                    if ((form == null) || (Field(form, "mode").ToString() == "undefined") || started)
+                    if ((form == null) || (Field<object>(form, "mode").ToString() == "undefined") || started)
                     {
-                        if (started && ((Label)Field(form, "labelStatus")).Text == StringTable.StringSlot1436())
+                        if (started && Field<Label>(form, "labelStatus").Text == StringTable.StringSlot1436())
                             form.Close();
                         return;
                     }
-                    CheckBox manual = (CheckBox)Field(form, "checkboxManualCodeInput");
+                    CheckBox manual = Field<CheckBox>(form, "checkboxManualCodeInput");
                     if (!manual.Checked)
                     {
                         manual.Checked = true;
-                        ((TextBox)Field(form, "TextBox_DeviceId")).Text = "4711";
-                        ((TextBox)Field(form, "TextBox_RS485_ID")).Text = "7";
-                        ((TextBox)Field(form, "TextBox_SeriernNumber")).Text = "123";
+                        Field<TextBox>(form, "TextBox_DeviceId").Text = "4711";
+                        Field<TextBox>(form, "TextBox_RS485_ID").Text = "7";
+                        Field<TextBox>(form, "TextBox_SeriernNumber").Text = "123";
                         // Its open dialog is answered by a later tick.
-                        form.BeginInvoke(new Action(((Button)Field(form, "buttonClose")).PerformClick));
+                        form.BeginInvoke(new Action(Field<Button>(form, "buttonClose").PerformClick));
                     }
-                    else if (((Button)Field(form, "buttonLoad")).Enabled)
+                    else if (Field<Button>(form, "buttonLoad").Enabled)
                     {
                         started = true;
-                        ((Button)Field(form, "buttonLoad")).PerformClick();
+                        Field<Button>(form, "buttonLoad").PerformClick();
                     }
                 });
                 MenuItem(main, "Form_ParameterFactoryImport").PerformClick();
-                onTick.Clear();
-                Assert.True(started, string.Join(", ", messages));
-                Assert.Empty(messages);
+                ui.OnTick.Clear();
+                Assert.True(started, string.Join(", ", ui.Messages));
+                Assert.Empty(ui.Messages);
 
                 Form_DevicePanel_Header header = OpenPanel(device.Port);
                 Assert.Equal("4711", ValueBox(header, "Device id").Text);
@@ -222,20 +179,20 @@ namespace CYBERA.Tests
             using (Form_ParameterSetEdit editor = new Form_ParameterSetEdit(file))
             {
                 editor.Show();
-                Assert.True(TestEnvironment.RunUntil(() => Field(editor, "rows") != null, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => Field<object>(editor, "rows") != null, 5000));
                 TextBox box = EditorBox(editor, "Gain");
                 Assert.Equal("1.50", box.Text);
                 box.Text = "2.75";
-                Invoke(editor, "OnTextBoxKeyDown", box, new KeyEventArgs(Keys.Enter));
-                answers.Add(saved);
-                ((Button)Field(editor, "btnSave")).PerformClick();
+                Call(editor, "OnTextBoxKeyDown", box, new KeyEventArgs(Keys.Enter));
+                ui.AnswerFileDialog(saved);
+                Field<Button>(editor, "btnSave").PerformClick();
             }
-            Assert.Empty(answers);
+            Assert.Empty(ui.UnansweredFiles);
             Assert.Equal(2.75f, ByName(Read(saved), "Gain").ValueF32);
             using (Form_ParameterSetEdit editor = new Form_ParameterSetEdit(saved))
             {
                 editor.Show();
-                Assert.True(TestEnvironment.RunUntil(() => Field(editor, "rows") != null, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => Field<object>(editor, "rows") != null, 5000));
                 Assert.Equal("2.75", EditorBox(editor, "Gain").Text);
                 Assert.Equal("20000", EditorBox(editor, "Frequency").Text);
             }
@@ -251,7 +208,7 @@ namespace CYBERA.Tests
             using (Form_ParameterCompare compare = new Form_ParameterCompare(left, right))
             {
                 compare.Show();
-                DataTable table = (DataTable)Field(compare, "compareTable");
+                DataTable table = Field<DataTable>(compare, "compareTable");
                 Assert.True(TestEnvironment.RunUntil(() => table.Rows.Count > 0, 5000));
                 Dictionary<string, string> state = table.Rows.Cast<DataRow>().Where(r => (string)r[3] != "").ToDictionary(r => (string)r[1], r => (string)r[3]);
                 Assert.Equal(SettingsParameter.CompareStateDiffValue, state["Frequency"]);
@@ -270,14 +227,14 @@ namespace CYBERA.Tests
             new TalmeroMPS().Save(file, false, Set("Other", 20000, 1.5f));
             Parameter[] device = Set(DevName, 20000, 1.5f).parameter;
             List<string> enums = new List<string>();
-            answers.Add(file);
+            ui.AnswerFileDialog(file);
             using (Form_ParameterSetImport form = new Form_ParameterSetImport(DevName, new TalmeroProtocol(), "/dev/ttyUSB59", Adr, ref device, ref enums, device.Length))
             {
                 form.Show();
-                Assert.True(TestEnvironment.RunUntil(() => messages.Count > 0, 5000));
-                Assert.Equal(Customize.ImportParametersTitle + "|" + Customize.ErrorDifferentDeviceType, messages.Single().Substring(0, Customize.ImportParametersTitle.Length + 1 + Customize.ErrorDifferentDeviceType.Length));
-                Assert.Equal(0, ((DataTable)Field(form, "dt")).Rows.Count);
-                Assert.False(((Button)Field(form, "button_ok")).Enabled);
+                Assert.True(TestEnvironment.RunUntil(() => ui.Messages.Count > 0, 5000));
+                Assert.Equal(Customize.ImportParametersTitle + "|" + Customize.ErrorDifferentDeviceType, ui.Messages.Single().Substring(0, Customize.ImportParametersTitle.Length + 1 + Customize.ErrorDifferentDeviceType.Length));
+                Assert.Equal(0, Field<DataTable>(form, "dt").Rows.Count);
+                Assert.False(Field<Button>(form, "button_ok").Enabled);
             }
         }
 
@@ -290,8 +247,8 @@ namespace CYBERA.Tests
             {
                 editor.Show();
                 TestEnvironment.RunUntil(() => false, 500);
-                Assert.Null(Field(editor, "rows"));
-                Assert.Equal(0, ((ListBox)Field(editor, "lbxParSetNodes")).Items.Count);
+                Assert.Null(Field<object>(editor, "rows"));
+                Assert.Equal(0, Field<ListBox>(editor, "lbxParSetNodes").Items.Count);
             }
         }
 
@@ -356,14 +313,14 @@ namespace CYBERA.Tests
             DeviceData dd = new DeviceData { comPort = port, adr = Adr, name = DevName, protocolType = PROTOCOL.TALMERO, paramAvailable = true, tabId = Adr };
             Form_DevicePanel_Header header = new Form_DevicePanel_Header(new Form_Main(new string[0]), dd);
             header.Show();
-            Assert.True(TestEnvironment.RunUntil(() => Field(header.fctForm, "taskRx").ToString() == "Polling", 15000), Field(header.fctForm, "taskRx") + string.Join(", ", messages));
+            Assert.True(TestEnvironment.RunUntil(() => Field<object>(header.fctForm, "taskRx").ToString() == "Polling", 15000), Field<object>(header.fctForm, "taskRx") + string.Join(", ", ui.Messages));
             return header;
         }
 
         private static TextBox ValueBox(Form_DevicePanel_Header header, string name)
         {
-            Parameter p = ((Parameter[])Field(header.fctForm, "parData")).First(x => x.parData.Name == name);
-            return ((TextBox[])Field(header.fctForm, "TextBox_Control"))[p.parData.ParIdx];
+            Parameter p = Field<Parameter[]>(header.fctForm, "parData").First(x => x.parData.Name == name);
+            return Field<TextBox[]>(header.fctForm, "TextBox_Control")[p.parData.ParIdx];
         }
 
         /// <summary>
@@ -373,7 +330,7 @@ namespace CYBERA.Tests
         {
             TextBox box = ValueBox(header, name);
             box.Text = value;
-            Invoke(header.fctForm, "TALMERO_OnKeyDown_TextBoxEvent", box, new KeyEventArgs(Keys.Enter));
+            Call(header.fctForm, "TALMERO_OnKeyDown_TextBoxEvent", box, new KeyEventArgs(Keys.Enter));
             TestEnvironment.RunUntil(() => false, 1000);
         }
 
@@ -383,11 +340,11 @@ namespace CYBERA.Tests
         private string Export(Form_DevicePanel_Header header, string name)
         {
             string file = Path.Combine(dir, name + StringTable.StringSlot208());
-            answers.Add(file);
+            ui.AnswerFileDialog(file);
             FctButton(header, FCT_MODE.PARAMETER_EXPORT).PerformClick();
-            Assert.Empty(answers);
-            Assert.Contains(StringTable.Q0s_saved() + file, messages.Last());
-            messages.Clear();
+            Assert.Empty(ui.UnansweredFiles);
+            Assert.Contains(StringTable.Q0s_saved() + file, ui.Messages.Last());
+            ui.Messages.Clear();
             return file;
         }
 
@@ -397,29 +354,29 @@ namespace CYBERA.Tests
         /// </summary>
         private void Import(Form_DevicePanel_Header header, string file, Action<Form_ParameterSetImport> select)
         {
-            answers.Add(file);
+            ui.AnswerFileDialog(file);
             bool started = false;
-            onTick.Add(() =>
+            ui.OnTick.Add(() =>
             {
                 Form_ParameterSetImport form = Application.OpenForms.OfType<Form_ParameterSetImport>().FirstOrDefault();
                 if (form == null)
                     return;
-                Button start = (Button)Field(form, "button_ok");
+                Button start = Field<Button>(form, "button_ok");
                 if (!started && start.Enabled)
                 {
                     started = true;
                     select(form);
                     start.PerformClick();
                 }
-                else if (messages.Count > 0)
+                else if (ui.Messages.Count > 0)
                     form.Close();
             });
             FctButton(header, FCT_MODE.PARAMETER_IMPORT).PerformClick();
-            onTick.Clear();
-            Assert.True(started, string.Join(", ", messages));
+            ui.OnTick.Clear();
+            Assert.True(started, string.Join(", ", ui.Messages));
             // The report: sent and unchanged counts, no errors.
-            Assert.StartsWith(Customize.ImportParametersTitle + "|" + Customize.ParameterSent, messages.Single());
-            Assert.DoesNotContain(Customize.ParameterError, messages.Single());
+            Assert.StartsWith(Customize.ImportParametersTitle + "|" + Customize.ParameterSent, ui.Messages.Single());
+            Assert.DoesNotContain(Customize.ParameterError, ui.Messages.Single());
         }
 
         private static Button FctButton(Form_DevicePanel_Header header, FCT_MODE mode)
@@ -429,40 +386,13 @@ namespace CYBERA.Tests
 
         private static TextBox EditorBox(Form_ParameterSetEdit editor, string name)
         {
-            object row = ((Array)Field(editor, "rows")).Cast<object>().First(r => ((Parameter)Field(r, "edited")).parData.Name == name);
-            return (TextBox)Field(row, "valueControl");
+            object row = Field<Array>(editor, "rows").Cast<object>().First(r => Field<Parameter>(r, "edited").parData.Name == name);
+            return Field<TextBox>(row, "valueControl");
         }
 
         private static ToolStripMenuItem MenuItem(Form_Main main, string name)
         {
             return main.MainMenuStrip.Items.Cast<ToolStripMenuItem>().SelectMany(i => i.DropDownItems.OfType<ToolStripMenuItem>()).First(i => i.Name == name);
-        }
-
-        private static IEnumerable<T> Find<T>(Control c)
-        {
-            foreach (Control child in c.Controls)
-            {
-                if (child is T t)
-                    yield return t;
-                foreach (T d in Find<T>(child))
-                    yield return d;
-            }
-        }
-
-        private static object Field(object o, string name)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-                if (f != null)
-                    return f.GetValue(o);
-            }
-            throw new MissingFieldException(o.GetType().Name, name);
-        }
-
-        private static object Invoke(object o, string name, params object[] args)
-        {
-            return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
         }
     }
 }

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using CYBERA;
 using Localization;
 using Xunit;
+using static CYBERA.Tests.FormAccess;
 
 namespace CYBERA.Tests
 {
@@ -20,9 +20,7 @@ namespace CYBERA.Tests
     public class PdfReportTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "pdftests-" + Guid.NewGuid().ToString("N"));
-        private readonly List<string> messages = new List<string>();
-        private readonly List<Action> onTick = new List<Action>();
-        private readonly Timer timer = new Timer { Interval = 100 };
+        private readonly UiDriver ui = new UiDriver(100, UiDriver.CaptionAndFields);
         private readonly Form_ApplicationSetting.UL_STATE plcState;
         private readonly UserLevel2 level;
         private readonly LOGLEVEL logLevel;
@@ -39,22 +37,11 @@ namespace CYBERA.Tests
             Form_ApplicationSetting.userDesc[UserLevel2.UL_P].State = Form_ApplicationSetting.UL_STATE.UNLOCKED;
             Settings.UserLevel = UserLevel2.UL_P;
             Settings.LogLevel = Settings.LogLevels.Debug;
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    messages.Add(f.Text + "|" + string.Join("|", f.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(f))));
-                    f.Close();
-                }
-                foreach (Action a in onTick.ToList())
-                    a();
-            };
-            timer.Start();
         }
 
         public void Dispose()
         {
-            timer.Dispose();
+            ui.Dispose();
             ComManager.Instance.CloseAllPorts();
             Form_ApplicationSetting.userDesc[UserLevel2.UL_P].State = plcState;
             Settings.UserLevel = level;
@@ -68,7 +55,6 @@ namespace CYBERA.Tests
         public void TheTalmeroPanelsPdfButtonWritesTheDeviceHeaderAndEachParameterWithRangeAndDefault()
         {
             string file = Path.Combine(dir, "talmero.pdf");
-            File.Delete("/dev/ttyUSB60");
             using (StandIn device = StandIn.Serial("talmero.py", 60, "--adr 1 --name Delta"))
             {
                 DeviceData dd = new DeviceData { comPort = device.Port, adr = 1, name = "Delta", protocolType = PROTOCOL.TALMERO, paramAvailable = true, tabId = 1 };
@@ -81,7 +67,7 @@ namespace CYBERA.Tests
                 header.Close();
             }
 
-            Assert.Empty(messages);
+            Assert.Empty(ui.Messages);
             Assert.Equal(1, Pages(file));
             string[] lines = Text(file, 1).Split('\n').Select(l => l.Trim()).ToArray();
             Assert.Contains(lines, l => l.StartsWith(StringTable.we()) && l.EndsWith("Delta"));
@@ -99,7 +85,6 @@ namespace CYBERA.Tests
         public void ThePD16ExportWritesItsPdfWithTheValuesReadFromTheDevice()
         {
             string file = Path.Combine(dir, "pd16" + StringTable.ExportExtensionCsv());
-            File.Delete("/dev/ttyUSB61");
             using (StandIn device = StandIn.Serial("pd16.py", 61, "2"))
             {
                 Device dev = Devices.Instance.GetDeviceInfo(device.Port, 2);
@@ -108,16 +93,15 @@ namespace CYBERA.Tests
                 DeviceData dd = new DeviceData { comPort = device.Port, adr = 2, name = "PD16 Stand-in", protocolType = PROTOCOL.PD16_485, paramAvailable = true, tabId = 2 };
                 Form_DevicePanel_Header header = new Form_DevicePanel_Header(new Form_Main(new string[0]), dd);
                 header.Show();
-                Assert.True(TestEnvironment.RunUntil(() => Field(header.fctForm, "pstate").ToString() == "CyclicPolling", 15000));
+                Assert.True(TestEnvironment.RunUntil(() => Field<object>(header.fctForm, "pstate").ToString() == "CyclicPolling", 15000));
 
-                SaveAs(file);
+                ui.AnswerFileDialog(file, "Save");
                 Find<Button>(header).Single(b => Equals(b.Tag, FCT_MODE.PARAMETER_EXPORT)).PerformClick();
-                onTick.Clear();
                 header.fctForm.Close();
                 header.Close();
             }
 
-            Assert.Contains(StringTable.csvSaved() + file, messages.Single());
+            Assert.Contains(StringTable.csvSaved() + file, ui.Messages.Single());
             Assert.Equal(1, Pages(file));
             string[] lines = Text(file, 1).Split('\n').Select(l => l.Trim()).ToArray();
             Assert.Contains(lines, l => l.StartsWith(StringTable.we()) && l.EndsWith("PD16 Stand-in"));
@@ -137,7 +121,7 @@ namespace CYBERA.Tests
 
             ExportThroughForm(form.Show, file);
 
-            Assert.Empty(messages);
+            Assert.Empty(ui.Messages);
             int pages = Pages(file);
             Assert.Equal(7, pages);
             List<string> names = new List<string>();
@@ -161,7 +145,7 @@ namespace CYBERA.Tests
 
             Assert.False(new App.ReportGenerator().GeneratePdf(data));
 
-            Assert.StartsWith(StringTable.SU() + "|", messages.Single());
+            Assert.StartsWith(StringTable.SU() + "|", ui.Messages.Single());
             Assert.False(Directory.Exists(Path.Combine(dir, "missing")));
         }
 
@@ -174,8 +158,8 @@ namespace CYBERA.Tests
         private void ExportThroughForm(Action open, string file)
         {
             bool pressed = false;
-            SaveAs(file);
-            onTick.Add(() =>
+            ui.AnswerFileDialog(file, "Save");
+            ui.OnTick.Add(() =>
             {
                 Form_ParameterPdfExport form = Application.OpenForms.OfType<Form_ParameterPdfExport>().FirstOrDefault();
                 if ((form == null) || !form.Visible)
@@ -194,24 +178,7 @@ namespace CYBERA.Tests
             });
             open();
             Assert.True(TestEnvironment.RunUntil(() => pressed && !Application.OpenForms.OfType<Form_ParameterPdfExport>().Any(), 20000));
-            onTick.Clear();
-        }
-
-        /// <summary>
-        /// Answers the next save dialog (Mono's own) with file.
-        /// </summary>
-        private void SaveAs(string file)
-        {
-            bool answered = false;
-            onTick.Add(() =>
-            {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm");
-                if (answered || (dialog == null))
-                    return;
-                answered = true;
-                Find<ComboBox>(dialog).Single(c => (c.GetType() == typeof(ComboBox)) && (c.DropDownStyle == ComboBoxStyle.DropDown)).Text = file;
-                Find<Button>(dialog).Single(b => b.Text == "Save").PerformClick();
-            });
+            ui.OnTick.Clear();
         }
 
         private static int Pages(string file)
@@ -234,22 +201,6 @@ namespace CYBERA.Tests
                 p.WaitForExit();
                 return output;
             }
-        }
-
-        private static IEnumerable<T> Find<T>(Control root) where T : Control
-        {
-            foreach (Control c in root.Controls)
-            {
-                if (c is T t)
-                    yield return t;
-                foreach (T inner in Find<T>(c))
-                    yield return inner;
-            }
-        }
-
-        private static object Field(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
     }
 }

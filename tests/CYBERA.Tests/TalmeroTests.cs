@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using CYBERA;
 using Xunit;
+using static CYBERA.Tests.FormAccess;
 
 namespace CYBERA.Tests
 {
@@ -14,24 +13,23 @@ namespace CYBERA.Tests
     /// Finding TALMERO devices and their panel, against stubs/devices/talmero.py on /dev/ttyUSB10-13
     /// and on 127.0.0.1:27102; and the frame rules of TalmeroProtocol.
     /// </summary>
-    public class TalmeroTests
+    public class TalmeroTests : IDisposable
     {
+        private readonly SavedSettings settings = new SavedSettings();
         /// <summary>
-        /// Only prot is scanned, at the addresses 1..adrMax.
+        /// While a panel is open, closes the message boxes it shows on a failed read, so that the
+        /// test fails instead of waiting; their captions are kept.
         /// </summary>
-        private static void ScanOnly(PROTOCOL prot, int adrMax)
+        private UiDriver boxes;
+
+        public void Dispose()
         {
-            Dictionary<PROTOCOL, ProtocolSettings> presets = Settings.ProtocolPreset();
-            foreach (ProtocolSettings p in presets.Values)
-                p.preset.active = p.preset.type == prot;
-            presets[prot].preset.adrMin = 1;
-            presets[prot].preset.adrMax = adrMax;
+            boxes?.Dispose();
+            settings.Dispose();
         }
 
         private static StandIn Serial(int tty, string args)
         {
-            // A link left by an earlier run would be taken for the new one before socat replaces it.
-            File.Delete("/dev/ttyUSB" + tty);
             return StandIn.Serial("talmero.py", tty, args);
         }
 
@@ -49,64 +47,36 @@ namespace CYBERA.Tests
             return found;
         }
 
-        private static IEnumerable<Control> All(Control c)
-        {
-            foreach (Control child in c.Controls)
-            {
-                yield return child;
-                foreach (Control d in All(child))
-                    yield return d;
-            }
-        }
-
         /// <summary>
         /// The value field of the parameter named name, once the panel has enabled it for writing.
         /// </summary>
-        private static TextBox WaitForValueBox(Form_DevicePanel_Header header, string name)
+        private TextBox WaitForValueBox(Form_DevicePanel_Header header, string name)
         {
             TextBox box = null;
             TestEnvironment.RunUntil(() =>
             {
-                Label label = All(header).OfType<Label>().FirstOrDefault(l => l.Text == name);
+                Label label = Find<Label>(header).FirstOrDefault(l => l.Text == name);
                 TableLayoutPanel page = label?.Parent as TableLayoutPanel;
                 box = page?.GetControlFromPosition(2, page.GetRow(label)) as TextBox;
                 return (box != null) && box.Enabled;
             }, 15000);
-            Assert.True((box != null) && box.Enabled, name + " " + string.Join(", ", Messages));
+            Assert.True((box != null) && box.Enabled, name + " " + string.Join(", ", boxes.Messages));
             return box;
         }
 
-        /// <summary>
-        /// Closes the message boxes the panel shows on a failed read, so that the test fails
-        /// instead of waiting; their captions are kept in Messages.
-        /// </summary>
-        private static readonly List<string> Messages = new List<string>();
-        private static readonly Timer MessageBoxCloser = new Timer { Interval = 200 };
-
-        private static Form_DevicePanel_Header OpenPanel(string port, byte adr, PROTOCOL prot)
+        private Form_DevicePanel_Header OpenPanel(string port, byte adr, PROTOCOL prot)
         {
-            if (!MessageBoxCloser.Enabled)
-            {
-                MessageBoxCloser.Tick += (s, e) =>
-                {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                    {
-                        Messages.Add(box.Text);
-                        box.Close();
-                    }
-                };
-                MessageBoxCloser.Start();
-            }
+            boxes = new UiDriver(200, UiDriver.Caption);
             DeviceData dd = new DeviceData { comPort = port, adr = adr, name = "Delta", protocolType = prot, paramAvailable = true, tabId = adr };
             Form_DevicePanel_Header header = new Form_DevicePanel_Header(new Form_Main(new string[0]), dd);
             header.Show();
             return header;
         }
 
-        private static void ClosePanel(Form_DevicePanel_Header header)
+        private void ClosePanel(Form_DevicePanel_Header header)
         {
-            MessageBoxCloser.Stop();
-            Assert.Empty(Messages);
+            boxes.Dispose();
+            Assert.Empty(boxes.Messages);
             header.fctForm.Close();
             header.Close();
         }
@@ -115,7 +85,7 @@ namespace CYBERA.Tests
         public void ScanListsEachStandInAddressOnItsPortWithItsName()
         {
             TestEnvironment.Init();
-            ScanOnly(PROTOCOL.TALMERO, 3);
+            settings.ScanOnly(PROTOCOL.TALMERO, 1, 3);
             using (StandIn a = Serial(10, "--adr 1 2 --name Alpha"))
             using (StandIn b = Serial(11, "--adr 3 --name Beta"))
             {
@@ -132,7 +102,7 @@ namespace CYBERA.Tests
         public void ScanWithoutStandInEndsWithAnEmptyList()
         {
             TestEnvironment.Init();
-            ScanOnly(PROTOCOL.TALMERO, 2);
+            settings.ScanOnly(PROTOCOL.TALMERO, 1, 2);
 
             Assert.Empty(Scan());
         }
@@ -141,25 +111,17 @@ namespace CYBERA.Tests
         public void TcpScanFindsTheStandInAtTheSettingsAddressAndItsPanelShowsItsValues()
         {
             TestEnvironment.Init();
-            UserLevel2 level = Settings.UserLevel;
             Settings.UserLevel = UserLevel2.UL_EXPERT;
-            try
+            settings.ScanOnly(PROTOCOL.TALMERO_TCP, 1, 2);
+            Settings.IpAddress(PROTOCOL.TALMERO_TCP, "127.0.0.1");
+            using (StandIn s = StandIn.Tcp("talmero.py", "--tcp --adr 1 --name Gamma"))
             {
-                ScanOnly(PROTOCOL.TALMERO_TCP, 2);
-                Settings.IpAddress(PROTOCOL.TALMERO_TCP, "127.0.0.1");
-                using (StandIn s = StandIn.Tcp("talmero.py", "--tcp --adr 1 --name Gamma"))
-                {
-                    DeviceData dd = Assert.Single(Scan());
-                    Assert.Equal("127.0.0.1 1 Gamma TALMERO_TCP", dd.comPort + " " + dd.adr + " " + dd.name + " " + dd.protocolType);
+                DeviceData dd = Assert.Single(Scan());
+                Assert.Equal("127.0.0.1 1 Gamma TALMERO_TCP", dd.comPort + " " + dd.adr + " " + dd.name + " " + dd.protocolType);
 
-                    Form_DevicePanel_Header header = OpenPanel(dd.comPort, dd.adr, dd.protocolType);
-                    Assert.Equal("1.50", WaitForValueBox(header, "Gain").Text);
-                    ClosePanel(header);
-                }
-            }
-            finally
-            {
-                Settings.UserLevel = level;
+                Form_DevicePanel_Header header = OpenPanel(dd.comPort, dd.adr, dd.protocolType);
+                Assert.Equal("1.50", WaitForValueBox(header, "Gain").Text);
+                ClosePanel(header);
             }
         }
 
@@ -167,7 +129,6 @@ namespace CYBERA.Tests
         public void PanelClampsAWriteAboveTheMaximumAndTheStandInKeepsIt()
         {
             TestEnvironment.Init();
-            MethodInfo keyDown = typeof(Form_DevicePanel_TALMERO).GetMethod("TALMERO_OnKeyDown_TextBoxEvent", BindingFlags.NonPublic | BindingFlags.Instance);
             using (StandIn s = Serial(12, "--adr 4"))
             {
                 Form_DevicePanel_Header header = OpenPanel(s.Port, 4, PROTOCOL.TALMERO);
@@ -175,7 +136,7 @@ namespace CYBERA.Tests
                 Assert.Equal("20000", box.Text);
 
                 box.Text = "30000";
-                keyDown.Invoke(header.fctForm, new object[] { box, new KeyEventArgs(Keys.Enter) });
+                Call(header.fctForm, "TALMERO_OnKeyDown_TextBoxEvent", box, new KeyEventArgs(Keys.Enter));
                 TestEnvironment.RunUntil(() => false, 1000);
                 Assert.Equal(DeviceState.NONE, header.fctForm.GetStatus());
                 ClosePanel(header);

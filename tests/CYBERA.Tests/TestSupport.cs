@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using CYBERA;
@@ -44,8 +47,8 @@ namespace CYBERA.Tests
         }
 
         /// <summary>
-        /// Runs the UI loop until done() or the time is up; message boxes that open meanwhile are
-        /// closed and their text is kept in Messages.
+        /// Runs the UI loop until done() or the time is up; returns done(). Message boxes that open
+        /// meanwhile are left to a UiDriver, if one runs.
         /// </summary>
         public static bool RunUntil(Func<bool> done, int milliseconds)
         {
@@ -73,13 +76,23 @@ namespace CYBERA.Tests
             Port = port;
         }
 
+        /// <summary>
+        /// The stand-in on a pty linked as /dev/ttyUSB(tty); throws if the link does not appear.
+        /// </summary>
         public static StandIn Serial(string script, int tty, string args = "")
         {
             string port = "/dev/ttyUSB" + tty;
+            // A link left by an earlier run would be taken for the new one before socat replaces it.
+            File.Delete(port);
             string exec = "python3 " + TestEnvironment.RepoPath("stubs/devices/" + script) + " " + args;
             Process p = Process.Start(new ProcessStartInfo("socat", $"PTY,link={port},raw,echo=0 \"EXEC:{exec}\"") { UseShellExecute = false });
-            TestEnvironment.RunUntil(() => File.Exists(port), 5000);
-            return new StandIn(p, port);
+            StandIn standIn = new StandIn(p, port);
+            if (!TestEnvironment.RunUntil(() => File.Exists(port), 5000))
+            {
+                standIn.Dispose();
+                throw new InvalidOperationException("socat made no link " + port + " for " + script);
+            }
+            return standIn;
         }
 
         public static StandIn Tcp(string script, string args = "")
@@ -95,6 +108,177 @@ namespace CYBERA.Tests
             // socat killed leaves its link behind.
             if (Port.StartsWith("/dev/"))
                 File.Delete(Port);
+        }
+    }
+
+    /// <summary>
+    /// Reaching into the program's forms as their tests need: a field of any visibility (of the
+    /// object's type or a base type), a method called, the controls under a control.
+    /// </summary>
+    public static class FormAccess
+    {
+        public static T Field<T>(object o, string name)
+        {
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+                if (f != null)
+                    return (T)f.GetValue(o);
+            }
+            throw new MissingFieldException(o.GetType().Name, name);
+        }
+
+        public static object Call(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
+        }
+
+        /// <summary>
+        /// The controls of type T under root, each before the controls under it.
+        /// </summary>
+        public static IEnumerable<T> Find<T>(Control root)
+        {
+            foreach (Control c in root.Controls)
+            {
+                if (c is T t)
+                    yield return t;
+                foreach (T inner in Find<T>(c))
+                    yield return inner;
+            }
+        }
+
+        /// <summary>
+        /// The first control of type T under root with the given name.
+        /// </summary>
+        public static T Find<T>(Control root, string name) where T : Control
+        {
+            return Find<T>(root).First(c => c.Name == name);
+        }
+    }
+
+    /// <summary>
+    /// Does on a UI timer what a user at the screen would: closes each message box as it opens and
+    /// keeps it in Messages (in the form record gives), answers a file dialog with the next of the
+    /// paths given to AnswerFileDialog, then runs each of OnTick.
+    /// </summary>
+    public sealed class UiDriver : IDisposable
+    {
+        public readonly List<string> Messages = new List<string>();
+        public readonly List<Action> OnTick = new List<Action>();
+        private readonly List<Tuple<string, string>> answers = new List<Tuple<string, string>>();
+        private readonly System.Windows.Forms.Timer timer;
+
+        /// <summary>
+        /// A message box kept as its caption.
+        /// </summary>
+        public static string Caption(Form box) => box.Text;
+
+        /// <summary>
+        /// A message box kept as "caption: text".
+        /// </summary>
+        public static string CaptionAndText(Form box) => box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(box);
+
+        /// <summary>
+        /// A message box kept as its caption and its string fields (the text first), joined by "|".
+        /// </summary>
+        public static string CaptionAndFields(Form box) => box.Text + "|" + string.Join("|", box.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(box)));
+
+        public UiDriver(int interval, Func<Form, string> record)
+        {
+            timer = new System.Windows.Forms.Timer { Interval = interval };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    Messages.Add(record(box));
+                    box.Close();
+                }
+                Form dialog = (answers.Count > 0) ? Application.OpenForms.Cast<Form>().FirstOrDefault(f => (f.GetType().Name == "DialogForm") && f.Visible) : null;
+                if (dialog != null)
+                {
+                    Tuple<string, string> answer = answers[0];
+                    answers.RemoveAt(0);
+                    dialog.Controls.OfType<ComboBox>().Single(c => (c.GetType() == typeof(ComboBox)) && (c.DropDownStyle == ComboBoxStyle.DropDown)).Text = answer.Item1;
+                    dialog.Controls.OfType<Button>().Single(b => (answer.Item2 == null) ? ((b.Text == "Open") || (b.Text == "Save")) : (b.Text == answer.Item2)).PerformClick();
+                }
+                foreach (Action a in OnTick.ToList())
+                    a();
+            };
+            timer.Start();
+        }
+
+        /// <summary>
+        /// The next file dialog (Mono's own) is answered as a user does: path typed as the file
+        /// name, then the dialog's button pressed (Open or Save, or the one named).
+        /// </summary>
+        public void AnswerFileDialog(string path, string button = null)
+        {
+            answers.Add(Tuple.Create(path, button));
+        }
+
+        /// <summary>
+        /// The paths given to AnswerFileDialog that no dialog has taken yet.
+        /// </summary>
+        public IEnumerable<string> UnansweredFiles => answers.Select(a => a.Item1).ToList();
+
+        public void Dispose()
+        {
+            timer.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The protocol presets (active, address range, scan), Settings.UserLevel and
+    /// Settings.PD32Visible as they are at its start, put back on Dispose; ScanOnly sets the
+    /// presets a test's scan needs.
+    /// </summary>
+    public sealed class SavedSettings : IDisposable
+    {
+        private readonly List<Tuple<ProtPreset, bool, int, int, bool>> presets = new List<Tuple<ProtPreset, bool, int, int, bool>>();
+        private readonly UserLevel2 userLevel;
+        private readonly bool pd32Visible;
+
+        public SavedSettings()
+        {
+            TestEnvironment.Init();
+            foreach (ProtocolSettings p in Settings.ProtocolPreset().Values)
+                presets.Add(Tuple.Create(p.preset, p.preset.active, p.preset.adrMin, p.preset.adrMax, p.preset.scan));
+            userLevel = Settings.UserLevel;
+            pd32Visible = Settings.PD32Visible;
+        }
+
+        /// <summary>
+        /// Only prot is active (with activate false none is, for a test that turns prot on as a
+        /// user does).
+        /// </summary>
+        public void ScanOnly(PROTOCOL prot, bool activate = true)
+        {
+            foreach (KeyValuePair<PROTOCOL, ProtocolSettings> p in Settings.ProtocolPreset())
+                p.Value.preset.active = activate && (p.Key == prot);
+        }
+
+        /// <summary>
+        /// As ScanOnly(prot, activate), with prot scanned at the addresses adrMin..adrMax.
+        /// </summary>
+        public void ScanOnly(PROTOCOL prot, int adrMin, int adrMax, bool activate = true)
+        {
+            ScanOnly(prot, activate);
+            ProtPreset preset = Settings.ProtocolPreset(prot).preset;
+            preset.adrMin = adrMin;
+            preset.adrMax = adrMax;
+        }
+
+        public void Dispose()
+        {
+            foreach (Tuple<ProtPreset, bool, int, int, bool> p in presets)
+            {
+                p.Item1.active = p.Item2;
+                p.Item1.adrMin = p.Item3;
+                p.Item1.adrMax = p.Item4;
+                p.Item1.scan = p.Item5;
+            }
+            Settings.UserLevel = userLevel;
+            Settings.PD32Visible = pd32Visible;
         }
     }
 }

@@ -11,6 +11,7 @@ using Serilog;
 using Serilog.Core;
 using Serilog.Events;
 using Xunit;
+using static CYBERA.Tests.FormAccess;
 
 namespace CYBERA.Tests
 {
@@ -22,28 +23,9 @@ namespace CYBERA.Tests
         /// <summary>
         /// Closes the message boxes that open while it lives and keeps their captions.
         /// </summary>
-        private sealed class MessageBoxes : IDisposable
+        private static UiDriver MessageBoxes()
         {
-            public readonly List<string> Captions = new List<string>();
-            private readonly Timer timer = new Timer { Interval = 100 };
-
-            public MessageBoxes()
-            {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToList())
-                    {
-                        Captions.Add(box.Text);
-                        box.Close();
-                    }
-                };
-                timer.Start();
-            }
-
-            public void Dispose()
-            {
-                timer.Dispose();
-            }
+            return new UiDriver(100, UiDriver.Caption);
         }
 
         private sealed class LogLines : ILogEventSink
@@ -54,11 +36,6 @@ namespace CYBERA.Tests
             {
                 Lines.Add(logEvent.Level + " " + logEvent.RenderMessage());
             }
-        }
-
-        private static T Get<T>(object form, string field)
-        {
-            return (T)form.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
         private static void Press(Control control, Keys key)
@@ -78,45 +55,41 @@ namespace CYBERA.Tests
         [Fact]
         public void SettingsChangedInTheDialogTakeEffectInTheRunningProgram()
         {
-            TestEnvironment.Init();
-            Settings.ProtocolPreset();
-            ProtPreset talmero = Settings.ProtocolPreset(PROTOCOL.TALMERO).preset;
-            ProtPreset pd16 = Settings.ProtocolPreset(PROTOCOL.PD16).preset;
-            int adrMax = talmero.adrMax;
-            bool pd16Active = pd16.active;
+            SavedSettings settings = new SavedSettings();
+            bool pd16Active = Settings.ProtocolPreset(PROTOCOL.PD16).preset.active;
             string ipAddress = Settings.IpAddress(PROTOCOL.TALMERO_TCP);
             List<string> akfPaths = Settings.AkfPathList();
             Settings.AkfPathList(new List<string> { "/akf/one", "/akf/two" });
             Settings.ScopePresets("scope", new ScopePreset { wndName = "scope", device = "dev" });
             try
             {
-                using (MessageBoxes boxes = new MessageBoxes())
+                using (UiDriver boxes = MessageBoxes())
                 using (Form_ApplicationSetting form = new Form_ApplicationSetting())
                 {
                     form.Show();
-                    Get<NumericUpDown>(form, "TalmeroAdrMax").Value = 3;
-                    Get<CheckBox>(form, "checkbox_PD16").Checked = !pd16Active;
-                    Get<ComboBox>(form, "comboBox1").SelectedIndex = 3;
-                    Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "tabPage2");
-                    Get<ListBox>(form, "listBox1").SelectedIndex = 0;
-                    Get<Button>(form, "DeleteFolderButton").PerformClick();
-                    Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "tabPage5");
-                    Get<Button>(form, "ClearScopeListButton").PerformClick();
+                    Field<NumericUpDown>(form, "TalmeroAdrMax").Value = 3;
+                    Field<CheckBox>(form, "checkbox_PD16").Checked = !pd16Active;
+                    Field<ComboBox>(form, "comboBox1").SelectedIndex = 3;
+                    Field<TabControl>(form, "tabControl1").SelectedTab = Field<TabPage>(form, "tabPage2");
+                    Field<ListBox>(form, "listBox1").SelectedIndex = 0;
+                    Field<Button>(form, "DeleteFolderButton").PerformClick();
+                    Field<TabControl>(form, "tabControl1").SelectedTab = Field<TabPage>(form, "tabPage5");
+                    Field<Button>(form, "ClearScopeListButton").PerformClick();
 
-                    TextBox ip = Get<TextBox>(form, "Settings_IpAdr");
+                    TextBox ip = Field<TextBox>(form, "Settings_IpAdr");
                     ip.Text = "127.0.0.2";
                     Press(ip, Keys.Return);
                     ip.Text = "127.0.0.256";
                     Press(ip, Keys.Return);
 
-                    Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "tabPage7");
-                    TextBox password = Get<TextBox>(form, "textBox5");
+                    Field<TabControl>(form, "tabControl1").SelectedTab = Field<TabPage>(form, "tabPage7");
+                    TextBox password = Field<TextBox>(form, "textBox5");
                     password.Text = "wrong";
                     Press(password, Keys.Return);
                     password.Text = Form_ApplicationSetting.userDesc[UserLevel2.UL_E].Password;
                     Press(password, Keys.Return);
-                    Get<Button>(form, "button1").PerformClick();
-                    TestEnvironment.RunUntil(() => boxes.Captions.Count >= 2, 3000);
+                    Field<Button>(form, "button1").PerformClick();
+                    TestEnvironment.RunUntil(() => boxes.Messages.Count >= 2, 3000);
                     form.Close();
 
                     Assert.Equal(3, Settings.ProtocolPreset(PROTOCOL.TALMERO).preset.adrMax);
@@ -126,20 +99,19 @@ namespace CYBERA.Tests
                     Assert.Null(Settings.ScopePresets("scope").device);
                     Assert.Equal("127.0.0.2", Settings.IpAddress(PROTOCOL.TALMERO_TCP));
                     Assert.Equal(UserLevel2.UL_E, Settings.UserLevel);
-                    Assert.Equal(new[] { "Error: Bad IP", "Error : Logon" }, boxes.Captions);
+                    Assert.Equal(new[] { "Error: Bad IP", "Error : Logon" }, boxes.Messages);
                 }
                 using (Form_ApplicationSetting form = new Form_ApplicationSetting())
                 {
                     form.Show();
-                    Get<RadioButton>(form, "radioButton5").Checked = true;
+                    Field<RadioButton>(form, "radioButton5").Checked = true;
                     form.Close();
                     Assert.Equal(UserLevel2.UL_R, Settings.UserLevel);
                 }
             }
             finally
             {
-                talmero.adrMax = adrMax;
-                pd16.active = pd16Active;
+                settings.Dispose();
                 Settings.IpAddress(PROTOCOL.TALMERO_TCP, ipAddress);
                 Settings.AkfPathList(akfPaths);
                 Settings.TmpUserLevel = UserLevel2.UL_NUL;
@@ -160,8 +132,8 @@ namespace CYBERA.Tests
             using (Form_ApplicationSetting form = new Form_ApplicationSetting())
             {
                 form.Show();
-                Get<CheckBox>(form, "checkBox1").Checked = true;
-                Get<ComboBox>(form, "comboBox1").SelectedIndex = 3;
+                Field<CheckBox>(form, "checkBox1").Checked = true;
+                Field<ComboBox>(form, "comboBox1").SelectedIndex = 3;
                 form.Close();
             }
             Logger2.Debug("debug line 42");
@@ -175,8 +147,8 @@ namespace CYBERA.Tests
             using (Form_ApplicationSetting form = new Form_ApplicationSetting())
             {
                 form.Show();
-                Get<CheckBox>(form, "checkBox1").Checked = false;
-                Get<ComboBox>(form, "comboBox1").SelectedIndex = 0;
+                Field<CheckBox>(form, "checkBox1").Checked = false;
+                Field<ComboBox>(form, "comboBox1").SelectedIndex = 0;
                 form.Close();
             }
             Settings.TmpUserLevel = UserLevel2.UL_NUL;
@@ -197,11 +169,11 @@ namespace CYBERA.Tests
                 using (Form_LogfileViewer viewer = new Form_LogfileViewer(file))
                 {
                     viewer.Show();
-                    RichTextBox text = Get<RichTextBox>(viewer, "richTextBox1");
+                    RichTextBox text = Field<RichTextBox>(viewer, "richTextBox1");
                     Assert.True(TestEnvironment.RunUntil(() => text.Text.Contains("info line 44"), 3000));
                     Assert.Contains("debug line 42", text.Text);
                     Assert.Contains("verbose line 43", text.Text);
-                    Assert.Equal(file, Get<Label>(viewer, "label_FilePath").Text);
+                    Assert.Equal(file, Field<Label>(viewer, "label_FilePath").Text);
                 }
             }
             finally
@@ -214,7 +186,7 @@ namespace CYBERA.Tests
         public void LogViewerByUserLevelWritesADecryptedCopyShowsTheRawFileOrSaysThereIsNoFile()
         {
             TestEnvironment.Init();
-            using (MessageBoxes boxes = new MessageBoxes())
+            using (UiDriver boxes = MessageBoxes())
             {
                 try
                 {
@@ -230,8 +202,8 @@ namespace CYBERA.Tests
                     window.Close();
 
                     Assert.False(new Form_LogfileViewer(string.Empty).Form_CheckShow());
-                    TestEnvironment.RunUntil(() => boxes.Captions.Count >= 2, 3000);
-                    Assert.Equal(new[] { StringTable.StringSlot1123(), StringTable.StringSlot1123() }, boxes.Captions);
+                    TestEnvironment.RunUntil(() => boxes.Messages.Count >= 2, 3000);
+                    Assert.Equal(new[] { StringTable.StringSlot1123(), StringTable.StringSlot1123() }, boxes.Messages);
                 }
                 finally
                 {
@@ -253,12 +225,12 @@ namespace CYBERA.Tests
             using (Form_MFW_Encryptor form = new Form_MFW_Encryptor())
             {
                 form.Show();
-                Get<Button>(form, "btnImport").PerformClick();
+                Field<Button>(form, "btnImport").PerformClick();
                 string encrypted = Path.Combine(dir, "fw" + StringTable.StringSlot1169());
                 Assert.DoesNotContain(lines[1], File.ReadAllText(encrypted, Encoding.GetEncoding("iso-8859-1")));
 
-                Get<Button>(form, "btnValidation").PerformClick();
-                string[] result = Get<ListBox>(form, "lbResult").Items.Cast<string>().ToArray();
+                Field<Button>(form, "btnValidation").PerformClick();
+                string[] result = Field<ListBox>(form, "lbResult").Items.Cast<string>().ToArray();
                 Assert.Contains(StringTable.StringSlot1173() + encrypted, result);
                 Assert.Contains("StringSlot1179 3", result);
                 Assert.Contains(StringTable.StringSlot1180() + broken, result);
@@ -293,9 +265,9 @@ namespace CYBERA.Tests
             using (Form_ElfSFileChecker form = new Form_ElfSFileChecker())
             {
                 form.Show();
-                Get<TextBox>(form, "textBox_Path").Text = folder;
-                Get<Button>(form, "button_Sarch").PerformClick();
-                return Get<ListBox>(form, "listBox").Items.Cast<string>().ToArray();
+                Field<TextBox>(form, "textBox_Path").Text = folder;
+                Field<Button>(form, "button_Sarch").PerformClick();
+                return Field<ListBox>(form, "listBox").Items.Cast<string>().ToArray();
             }
         }
 
@@ -345,44 +317,44 @@ namespace CYBERA.Tests
             File.Delete(csv);
             try
             {
-                using (MessageBoxes boxes = new MessageBoxes())
+                using (UiDriver boxes = MessageBoxes())
                 using (Form_MacPool form = new Form_MacPool())
                 {
                     form.Show();
-                    ListBox list = Get<ListBox>(form, "listBox_Mac");
+                    ListBox list = Field<ListBox>(form, "listBox_Mac");
                     string[] summary = list.Items.Cast<string>().ToArray();
                     Assert.Contains(StringTable.StringSlot1751() + poolFile, summary);
                     Assert.Contains("StringSlot1754 4 2 2", summary);
                     Assert.Contains("StringSlot1729 00-11-22-33-44-01 1001", summary);
 
-                    TextBox pcb = Get<TextBox>(form, "textBox_AddMac");
+                    TextBox pcb = Field<TextBox>(form, "textBox_AddMac");
                     pcb.Text = "1001";
-                    Get<Button>(form, "button_AddMacPoolFile").PerformClick();
+                    Field<Button>(form, "button_AddMacPoolFile").PerformClick();
                     Assert.Equal(new[] { "StringSlot1733 1001", "StringSlot1734 2", "StringSlot1735 1 00-11-22-33-44-00", "StringSlot1735 2 00-11-22-33-44-01",
                         StringTable.StringSlot1736() + "LK-1" }, list.Items.Cast<string>().Take(5));
                     pcb.Text = "7";
-                    Get<Button>(form, "button_AddMacPoolFile").PerformClick();
+                    Field<Button>(form, "button_AddMacPoolFile").PerformClick();
                     Assert.Equal(new[] { StringTable.StringSlot1743() }, list.Items.Cast<string>());
                     pcb.Text = "x";
-                    Get<Button>(form, "button_AddMacPoolFile").PerformClick();
+                    Field<Button>(form, "button_AddMacPoolFile").PerformClick();
                     Assert.Equal(new[] { "不正なデータ入力エラーエラー" }, list.Items.Cast<string>());
 
-                    Get<Button>(form, "button_UpdateMacPoolFile").PerformClick();
+                    Field<Button>(form, "button_UpdateMacPoolFile").PerformClick();
                     string[] rows = File.ReadAllLines(csv);
                     Assert.Equal(2, rows.Length);
                     Assert.Equal(string.Join(StringTable.StringSlot326(), "LK-1", "1001", "FW7", "Main board", "1.2",
                         "00-11-22-33-44-00" + StringTable.StringSlot1746() + "00-11-22-33-44-01" + StringTable.StringSlot1746(), "lab-bench", "2026-12-01 10:00"), rows[1]);
-                    Assert.Equal(new[] { StringTable.StringSlot1748() }, boxes.Captions);
+                    Assert.Equal(new[] { StringTable.StringSlot1748() }, boxes.Messages);
                 }
 
                 File.Delete(poolFile);
-                using (MessageBoxes boxes = new MessageBoxes())
+                using (UiDriver boxes = MessageBoxes())
                 using (Form_MacPool form = new Form_MacPool())
                 {
-                    TestEnvironment.RunUntil(() => boxes.Captions.Count > 0, 1000);
-                    Assert.Equal(new[] { "エラー" }, boxes.Captions);
-                    Assert.False(Get<Button>(form, "button_UpdateMacPoolFile").Enabled);
-                    Assert.Empty(Get<ListBox>(form, "listBox_Mac").Items);
+                    TestEnvironment.RunUntil(() => boxes.Messages.Count > 0, 1000);
+                    Assert.Equal(new[] { "エラー" }, boxes.Messages);
+                    Assert.False(Field<Button>(form, "button_UpdateMacPoolFile").Enabled);
+                    Assert.Empty(Field<ListBox>(form, "listBox_Mac").Items);
                 }
             }
             finally
@@ -411,15 +383,15 @@ namespace CYBERA.Tests
             using (Form_CustomizeInfo form = new Form_CustomizeInfo())
             {
                 Customize.GetInfo(out List<string> lines);
-                Assert.Equal(lines, Get<ListBox>(form, "dK").Items.Cast<string>());
+                Assert.Equal(lines, Field<ListBox>(form, "dK").Items.Cast<string>());
                 Assert.Contains(StringTable.GL() + Customize.ID, lines);
             }
             using (AboutForm form = new AboutForm())
             {
                 Version version = typeof(Customize).Assembly.GetName().Version;
-                Assert.Equal("StringSlot001 " + version, Get<Label>(form, "labelVersion").Text);
-                Assert.Equal(Customize.Copyright, Get<Label>(form, "labelCopyright").Text);
-                Assert.Equal(Customize.CompanyMail, Get<LinkLabel>(form, "linkLabelMail").Text);
+                Assert.Equal("StringSlot001 " + version, Field<Label>(form, "labelVersion").Text);
+                Assert.Equal(Customize.Copyright, Field<Label>(form, "labelCopyright").Text);
+                Assert.Equal(Customize.CompanyMail, Field<LinkLabel>(form, "linkLabelMail").Text);
             }
             LogLines log = new LogLines();
             Log.Logger = new LoggerConfiguration().MinimumLevel.Verbose().WriteTo.Sink(log).CreateLogger();
@@ -427,14 +399,14 @@ namespace CYBERA.Tests
             Settings.LogLevel = LOGLEVEL.INFORMATION;
             try
             {
-                using (MessageBoxes boxes = new MessageBoxes())
+                using (UiDriver boxes = MessageBoxes())
                 using (Form_CtrlTest form = new Form_CtrlTest())
                 {
                     form.Show();
-                    Assert.Equal(new[] { "lb_MonoCTRLState", "bt_monoctrl", "cb_SP_RF" }, new[] { "dh", "di", "dI" }.Select(c => Get<Control>(form, c).Name));
-                    Click(Get<Button>(form, "di"));
-                    TestEnvironment.RunUntil(() => boxes.Captions.Count > 0, 2000);
-                    Assert.Equal(new[] { nameof(KeyNotFoundException) }, boxes.Captions);
+                    Assert.Equal(new[] { "lb_MonoCTRLState", "bt_monoctrl", "cb_SP_RF" }, new[] { "dh", "di", "dI" }.Select(c => Field<Control>(form, c).Name));
+                    Click(Field<Button>(form, "di"));
+                    TestEnvironment.RunUntil(() => boxes.Messages.Count > 0, 2000);
+                    Assert.Equal(new[] { nameof(KeyNotFoundException) }, boxes.Messages);
                     Assert.True(form.Visible);
                 }
             }
