@@ -116,6 +116,7 @@ namespace CYBERA.Tests
         public void SavingWritesThePngOfTheChartAndTheCsvOfTheSamplesIntoTheDesktopFolderItCreates()
         {
             string desktop = Path.Combine(Path.GetTempPath(), "datarec-" + Guid.NewGuid().ToString("N"), "Desktop");
+            string saved = Environment.GetEnvironmentVariable("XDG_DESKTOP_DIR");
             Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desktop);
             Settings.ScopePngPath = "";
             Settings.ScopeCsvPath = "";
@@ -153,7 +154,7 @@ namespace CYBERA.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", null);
+                Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", saved);
                 Directory.Delete(Path.GetDirectoryName(desktop), true);
             }
         }

@@ -27,6 +27,14 @@ namespace CYBERA.Tests
             {
                 if (started)
                     return;
+                // The program's settings, log and Desktop (where its dialogs start) in a folder of the
+                // run's own, never the user's; Mono reads these for LocalApplicationData, its own
+                // config and DesktopDirectory.
+                string home = Path.Combine(Path.GetTempPath(), "CYBERA.Tests." + Process.GetCurrentProcess().Id);
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "config"));
+                Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Directory.CreateDirectory(Path.Combine(home, "Desktop")).FullName);
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(home, true); } catch (IOException) { } };
                 Settings.Create(new Customize("StringSlot339"));
                 Action<string, byte[], int, int, PROTOCOL> write = ComManager.Instance.Write;
                 new TalmeroProtocol().SetComWriteHandler(write);

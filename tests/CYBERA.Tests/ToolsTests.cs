@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -119,6 +120,36 @@ namespace CYBERA.Tests
             }
         }
 
+        [Fact]
+        public void SettingsSavedByOneInstanceAreReadByTheNext()
+        {
+            TestEnvironment.Init();
+            FieldInfo current = typeof(Settings).GetField("settingParameter", BindingFlags.NonPublic | BindingFlags.Static);
+            object saved = current.GetValue(null);
+            ProtPreset talmero = Settings.ProtocolPreset(PROTOCOL.TALMERO).preset;
+            int adrMax = talmero.adrMax;
+            Rectangle bounds = new Rectangle(40, 30, 900, 640);
+            try
+            {
+                talmero.adrMax = adrMax + 5;
+                Settings.Bounds(WndType.Main, "Form_Main", bounds, FormWindowState.Normal);
+                Settings.ReOpen("panel", true);
+                Settings.Save();
+                typeof(Settings).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(Customize) }, null).Invoke(new object[] { new Customize("StringSlot339") });
+                Assert.NotSame(saved, current.GetValue(null));
+                Assert.Equal(adrMax + 5, Settings.ProtocolPreset(PROTOCOL.TALMERO).preset.adrMax);
+                Assert.Equal(bounds, Settings.Bounds(WndType.Main, "Form_Main", out FormWindowState state));
+                Assert.True(Settings.ReOpen("panel"));
+            }
+            finally
+            {
+                talmero.adrMax = adrMax;
+                current.SetValue(null, saved);
+                Settings.ReOpen("panel", false);
+                Settings.Save();
+            }
+        }
+
         /// <summary>
         /// Turns the log file on in the settings dialog at the Verbose level, as a user does, and
         /// writes a Debug, a Verbose and an Information line; returns the log file.
@@ -195,8 +226,10 @@ namespace CYBERA.Tests
                     Assert.False(new Form_LogfileViewer(file).Form_CheckShow());
                     Assert.Contains("debug line 42", File.ReadAllText(file + StringTable.StringSlot1128()));
 
+                    // The menu item hands the viewer the log the program writes now.
                     Settings.TmpUserLevel = UserLevel2.UL_R;
-                    Assert.False(new Form_LogfileViewer(file).Form_CheckShow());
+                    using (Form_Main main = new Form_Main(new string[0]))
+                        main.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripItem>()).Single(i => i.Name == "Form_LogfileViewer").PerformClick();
                     Form window = Application.OpenForms.Cast<Form>().Single(f => f.Text == StringTable.StringSlot1120());
                     Assert.Contains(Logger2.GetLogPrefix(), window.Controls.OfType<TextBox>().Single().Text);
                     window.Close();

@@ -92,6 +92,7 @@ namespace CYBERA
             statusTimer.Tick += (s, e) => ShowDeviceStates();
             Shown += (s, e) => { statusTimer.Start(); OpenFiles(startArgs); RefreshDevices(); };
             FormClosing += Form_Main_FormClosing;
+            Logger2.Info((Settings.StatusMessage.Length == 0) ? "Settings read from " + Settings.GetSettingsFileName() : Settings.StatusMessage);
             Logger2.Info("Main window created");
         }
 
@@ -148,9 +149,14 @@ namespace CYBERA
                 viewer.Show();
         }
 
+        /// <summary>
+        /// The viewer on the log the program writes now, the newest in the log folder (none yet: empty).
+        /// </summary>
         private void OpenLogfileViewer()
         {
-            OpenLogfileViewer(string.Empty);
+            DirectoryInfo logDir = new DirectoryInfo(Settings.GetLogPath());
+            FileInfo log = logDir.Exists ? logDir.GetFiles("*" + Settings.TALMERO_LOGFILE_EXT).OrderBy(f => f.LastWriteTimeUtc).LastOrDefault() : null;
+            OpenLogfileViewer((log != null) ? log.FullName : string.Empty);
         }
 
         private void OpenManual(string manual)

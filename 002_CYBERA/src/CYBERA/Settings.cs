@@ -241,7 +241,7 @@ namespace CYBERA
         {
             try
             {
-                var key = new UTF8Encoding().GetBytes("KEY-PLACEHOLDER");       // init static string part of key
+                var key = new UTF8Encoding().GetBytes("00000000");              // init static string part of key
                 var iv = new UTF8Encoding().GetBytes(keyStr);                   // init individual part of settings file key
                 ICryptoTransform ct = new DESCryptoServiceProvider().CreateEncryptor(key, iv);
 
@@ -264,7 +264,7 @@ namespace CYBERA
         {
             try
             {
-                var key = new UTF8Encoding().GetBytes("KEY-PLACEHOLDER");       // init static string part of key
+                var key = new UTF8Encoding().GetBytes("00000000");              // init static string part of key
                 var iv = new UTF8Encoding().GetBytes(keyStr);                   // init individual part of settings file key
                 ICryptoTransform ct = new DESCryptoServiceProvider().CreateDecryptor(key, iv);
 
