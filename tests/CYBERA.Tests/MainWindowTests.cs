@@ -37,7 +37,7 @@ namespace CYBERA.Tests
             {
                 Assert.NotEqual(System.IntPtr.Zero, main.Handle);
                 main.ReceiveCmdlineFromOtherInstance(new[] { file });
-                Assert.True(TestEnvironment.RunUntil(() => Application.OpenForms.OfType<Form_ParameterSetEdit>().Any(), 5000));
+                Assert.True(TestEnvironment.RunUntil(() => Application.OpenForms.OfType<Form_ParameterSetEdit>().Any(), TestEnvironment.Patience));
                 foreach (Form form in Application.OpenForms.OfType<Form_ParameterSetEdit>().ToList())
                     form.Close();
             }

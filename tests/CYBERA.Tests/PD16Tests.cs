@@ -89,7 +89,7 @@ namespace CYBERA.Tests
                 EnterValue(panel, 20, "123456");
 
                 Import(panel, device.Port, file);
-                TestEnvironment.RunUntil(() => (State(panel) == "CyclicPolling") && (ValueBox(panel, 10).Text == "1500"), 10000);
+                TestEnvironment.RunUntil(() => (State(panel) == "CyclicPolling") && (ValueBox(panel, 10).Text == "1500"), TestEnvironment.Patience);
                 Assert.Equal("1500", ValueBox(panel, 10).Text);
                 Assert.Equal("70000", ValueBox(panel, 20).Text);
                 main.Close();
@@ -113,7 +113,7 @@ namespace CYBERA.Tests
             using (Form_ParameterSetImport_PD16 form = new Form_ParameterSetImport_PD16(AkfName, new PD16Protocol(), "/dev/ttyUSB29", Adr, ref none, 0, new AkfReader(129000700u)))
             {
                 form.Show();
-                Assert.True(TestEnvironment.RunUntil(() => ui.Messages.Count > 0, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => ui.Messages.Count > 0, TestEnvironment.Patience));
                 Assert.Contains(StringTable.StringSlot1428(), ui.Messages[0]);
                 Assert.Equal(0, Field<DataTable>(form, "paramTable").Rows.Count);
                 Assert.False(Field<Button>(form, "buttonImport").Enabled);
@@ -129,7 +129,7 @@ namespace CYBERA.Tests
             using (Form_ParameterSetEdit editor = new Form_ParameterSetEdit(file))
             {
                 editor.Show();
-                Assert.True(TestEnvironment.RunUntil(() => Field<object>(editor, "rows") != null, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => Field<object>(editor, "rows") != null, TestEnvironment.Patience));
                 Control box = EditorBox(editor, 20);
                 Assert.Equal("70000", box.Text);
                 box.Text = "80000";
@@ -171,7 +171,7 @@ namespace CYBERA.Tests
             {
                 compare.Show();
                 SortedList<int, ParameterCompareData> list = Field<SortedList<int, ParameterCompareData>>(compare, "compareList");
-                Assert.True(TestEnvironment.RunUntil(() => list.Count > 0, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => list.Count > 0, TestEnvironment.Patience));
                 ParameterCompareData position = list.Values.Single(c => c.parCompAddr == 20);
                 Assert.Equal(ParImpCompare.DIFF_VALUE, position.parImpCompState);
                 Assert.Equal(new[] { "70000", "80000" }, position.parData.Select(d => d.value).ToArray());
@@ -285,10 +285,10 @@ namespace CYBERA.Tests
         {
             if (!main.Visible)
                 main.Show();
-            Assert.True(TestEnvironment.RunUntil(() => DeviceButton(main, port) != null, 20000));
+            Assert.True(TestEnvironment.RunUntil(() => DeviceButton(main, port) != null, TestEnvironment.Patience));
             DeviceButton(main, port).PerformClick();
             Form panel = null;
-            Assert.True(TestEnvironment.RunUntil(() => ((panel = Find<Form_DevicePanel_PD16>(main).FirstOrDefault()) != null) && (State(panel) == "CyclicPolling"), 10000));
+            Assert.True(TestEnvironment.RunUntil(() => ((panel = Find<Form_DevicePanel_PD16>(main).FirstOrDefault()) != null) && (State(panel) == "CyclicPolling"), TestEnvironment.Patience));
             return panel;
         }
 
@@ -296,7 +296,7 @@ namespace CYBERA.Tests
         {
             ToolStripMenuItem close = main.MainMenuStrip.Items.Cast<ToolStripMenuItem>().SelectMany(i => i.DropDownItems.OfType<ToolStripMenuItem>()).First(i => i.Name == "CloseTab");
             close.PerformClick();
-            Assert.True(TestEnvironment.RunUntil(() => !Find<Form_DevicePanel_PD16>(main).Any(), 5000));
+            Assert.True(TestEnvironment.RunUntil(() => !Find<Form_DevicePanel_PD16>(main).Any(), TestEnvironment.Patience));
             return OpenPanel(main, port);
         }
 
@@ -308,7 +308,7 @@ namespace CYBERA.Tests
             TextBox box = ValueBox(panel, parAdr);
             box.Text = value;
             Call(panel, "ctrlText_KeyDown", box, new KeyEventArgs(Keys.Return));
-            Assert.True(TestEnvironment.RunUntil(() => Field<PD16Data>(panel, "txData").parAdr == 0, 5000));
+            Assert.True(TestEnvironment.RunUntil(() => Field<PD16Data>(panel, "txData").parAdr == 0, TestEnvironment.Patience));
             Assert.Equal(value, box.Text);
         }
 

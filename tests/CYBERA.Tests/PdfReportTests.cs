@@ -60,7 +60,7 @@ namespace CYBERA.Tests
                 DeviceData dd = new DeviceData { comPort = device.Port, adr = 1, name = "Delta", protocolType = PROTOCOL.TALMERO, paramAvailable = true, tabId = 1 };
                 Form_DevicePanel_Header header = new Form_DevicePanel_Header(new Form_Main(new string[0]), dd);
                 header.Show();
-                Assert.True(TestEnvironment.RunUntil(() => Find<TextBox>(header).Any(b => b.Enabled && (b.Text == "20000")), 15000));
+                Assert.True(TestEnvironment.RunUntil(() => Find<TextBox>(header).Any(b => b.Enabled && (b.Text == "20000")), TestEnvironment.Patience));
 
                 ExportThroughForm(Find<Button>(header).Single(b => Equals(b.Tag, FCT_MODE.PARAMETER_PDF_EXPORT)).PerformClick, file);
                 header.fctForm.Close();
@@ -93,7 +93,7 @@ namespace CYBERA.Tests
                 DeviceData dd = new DeviceData { comPort = device.Port, adr = 2, name = "PD16 Stand-in", protocolType = PROTOCOL.PD16_485, paramAvailable = true, tabId = 2 };
                 Form_DevicePanel_Header header = new Form_DevicePanel_Header(new Form_Main(new string[0]), dd);
                 header.Show();
-                Assert.True(TestEnvironment.RunUntil(() => Field<object>(header.fctForm, "pstate").ToString() == "CyclicPolling", 15000));
+                Assert.True(TestEnvironment.RunUntil(() => Field<object>(header.fctForm, "pstate").ToString() == "CyclicPolling", TestEnvironment.Patience));
 
                 ui.AnswerFileDialog(file, "Save");
                 Find<Button>(header).Single(b => Equals(b.Tag, FCT_MODE.PARAMETER_EXPORT)).PerformClick();
@@ -177,7 +177,7 @@ namespace CYBERA.Tests
                     form.Close();
             });
             open();
-            Assert.True(TestEnvironment.RunUntil(() => pressed && !Application.OpenForms.OfType<Form_ParameterPdfExport>().Any(), 20000));
+            Assert.True(TestEnvironment.RunUntil(() => pressed && !Application.OpenForms.OfType<Form_ParameterPdfExport>().Any(), TestEnvironment.Patience));
             ui.OnTick.Clear();
         }
 

@@ -41,7 +41,7 @@ namespace CYBERA.Tests
             Form_Main main = new Form_Main(new string[0]);
             ToolStripItem status = main.Controls.OfType<StatusStrip>().First().Items[0];
             main.Show();
-            Assert.True(TestEnvironment.RunUntil(() => status.Text.Contains("found"), 60000), status.Text);
+            Assert.True(TestEnvironment.RunUntil(() => status.Text.Contains("found"), TestEnvironment.Patience), status.Text);
             List<DeviceData> found = main.Controls.OfType<FlowLayoutPanel>().First().Controls.OfType<Button>().Select(b => (DeviceData)b.Tag).ToList();
             main.Close();
             return found;
@@ -59,7 +59,7 @@ namespace CYBERA.Tests
                 TableLayoutPanel page = label?.Parent as TableLayoutPanel;
                 box = page?.GetControlFromPosition(2, page.GetRow(label)) as TextBox;
                 return (box != null) && box.Enabled;
-            }, 15000);
+            }, TestEnvironment.Patience);
             Assert.True((box != null) && box.Enabled, name + " " + string.Join(", ", boxes.Messages));
             return box;
         }
@@ -137,7 +137,8 @@ namespace CYBERA.Tests
 
                 box.Text = "30000";
                 Call(header.fctForm, "TALMERO_OnKeyDown_TextBoxEvent", box, new KeyEventArgs(Keys.Enter));
-                TestEnvironment.RunUntil(() => false, 1000);
+                // the panel waits for the write's reply before it polls again
+                Assert.True(TestEnvironment.RunUntil(() => !Field<TimeoutClass>(header.fctForm, "taskWritePara").IsRunning(), TestEnvironment.Patience));
                 Assert.Equal(DeviceState.NONE, header.fctForm.GetStatus());
                 ClosePanel(header);
 

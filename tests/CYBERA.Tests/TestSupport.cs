@@ -46,6 +46,12 @@ namespace CYBERA.Tests
             }
         }
 
+        /// <summary>
+        /// How long a test waits for a device reply, a scan or a redraw: wide enough for a busy
+        /// machine, as each wait ends as soon as its condition holds.
+        /// </summary>
+        public const int Patience = 120000;
+
         public static string RepoPath(string relative)
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
@@ -95,18 +101,43 @@ namespace CYBERA.Tests
             string exec = "python3 " + TestEnvironment.RepoPath("stubs/devices/" + script) + " " + args;
             Process p = Process.Start(new ProcessStartInfo("socat", $"PTY,link={port},raw,echo=0 \"EXEC:{exec}\"") { UseShellExecute = false });
             StandIn standIn = new StandIn(p, port);
-            if (!TestEnvironment.RunUntil(() => File.Exists(port), 5000))
+            // A scan started before the stand-in reads its input would miss one slow to start on a
+            // busy machine.
+            if (!TestEnvironment.RunUntil(() => File.Exists(port) && Reading(p.Id), TestEnvironment.Patience))
             {
                 standIn.Dispose();
-                throw new InvalidOperationException("socat made no link " + port + " for " + script);
+                throw new InvalidOperationException("socat made no link " + port + " or no reading " + script);
             }
             return standIn;
         }
 
+        /// <summary>
+        /// Whether python, socat's child, waits on its input (fd 0): read(0, ...) or select with fd 0
+        /// (x86-64 system calls 0, and 23 or 270 with one descriptor).
+        /// </summary>
+        private static bool Reading(int socat)
+        {
+            try
+            {
+                foreach (string child in File.ReadAllText($"/proc/{socat}/task/{socat}/children").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    string[] call = File.ReadAllText($"/proc/{child}/syscall").Split(' ');
+                    if (((call[0] == "0") && (call[1] == "0x0")) || (((call[0] == "23") || (call[0] == "270")) && (call[1] == "0x1")))
+                        return true;
+                }
+            }
+            catch (IOException) { }
+            return false;
+        }
+
+        /// <summary>
+        /// The stand-in on TCP, once it accepts connections on its default port, 27102.
+        /// </summary>
         public static StandIn Tcp(string script, string args = "")
         {
             Process p = Process.Start(new ProcessStartInfo("python3", TestEnvironment.RepoPath("stubs/devices/" + script) + " " + args) { UseShellExecute = false });
-            Thread.Sleep(1000);
+            if (!TestEnvironment.RunUntil(() => { try { using (new System.Net.Sockets.TcpClient("127.0.0.1", 27102)) return true; } catch (System.Net.Sockets.SocketException) { return false; } }, TestEnvironment.Patience))
+                throw new InvalidOperationException(script + " does not listen on 127.0.0.1:27102");
             return new StandIn(p, "127.0.0.1");
         }
 

@@ -90,7 +90,7 @@ namespace CYBERA.Tests
                     password.Text = Form_ApplicationSetting.userDesc[UserLevel2.UL_E].Password;
                     Press(password, Keys.Return);
                     Field<Button>(form, "button1").PerformClick();
-                    TestEnvironment.RunUntil(() => boxes.Messages.Count >= 2, 3000);
+                    TestEnvironment.RunUntil(() => boxes.Messages.Count >= 2, TestEnvironment.Patience);
                     form.Close();
 
                     Assert.Equal(3, Settings.ProtocolPreset(PROTOCOL.TALMERO).preset.adrMax);
@@ -201,7 +201,7 @@ namespace CYBERA.Tests
                 {
                     viewer.Show();
                     RichTextBox text = Field<RichTextBox>(viewer, "richTextBox1");
-                    Assert.True(TestEnvironment.RunUntil(() => text.Text.Contains("info line 44"), 3000));
+                    Assert.True(TestEnvironment.RunUntil(() => text.Text.Contains("info line 44"), TestEnvironment.Patience));
                     Assert.Contains("debug line 42", text.Text);
                     Assert.Contains("verbose line 43", text.Text);
                     Assert.Equal(file, Field<Label>(viewer, "label_FilePath").Text);
@@ -235,7 +235,7 @@ namespace CYBERA.Tests
                     window.Close();
 
                     Assert.False(new Form_LogfileViewer(string.Empty).Form_CheckShow());
-                    TestEnvironment.RunUntil(() => boxes.Messages.Count >= 2, 3000);
+                    TestEnvironment.RunUntil(() => boxes.Messages.Count >= 2, TestEnvironment.Patience);
                     Assert.Equal(new[] { StringTable.StringSlot1123(), StringTable.StringSlot1123() }, boxes.Messages);
                 }
                 finally
@@ -384,7 +384,7 @@ namespace CYBERA.Tests
                 using (UiDriver boxes = MessageBoxes())
                 using (Form_MacPool form = new Form_MacPool())
                 {
-                    TestEnvironment.RunUntil(() => boxes.Messages.Count > 0, 1000);
+                    TestEnvironment.RunUntil(() => boxes.Messages.Count > 0, TestEnvironment.Patience);
                     Assert.Equal(new[] { "エラー" }, boxes.Messages);
                     Assert.False(Field<Button>(form, "button_UpdateMacPoolFile").Enabled);
                     Assert.Empty(Field<ListBox>(form, "listBox_Mac").Items);
@@ -438,7 +438,7 @@ namespace CYBERA.Tests
                     form.Show();
                     Assert.Equal(new[] { "lb_MonoCTRLState", "bt_monoctrl", "cb_SP_RF" }, new[] { "dh", "di", "dI" }.Select(c => Field<Control>(form, c).Name));
                     Click(Field<Button>(form, "di"));
-                    TestEnvironment.RunUntil(() => boxes.Messages.Count > 0, 2000);
+                    TestEnvironment.RunUntil(() => boxes.Messages.Count > 0, TestEnvironment.Patience);
                     Assert.Equal(new[] { nameof(KeyNotFoundException) }, boxes.Messages);
                     Assert.True(form.Visible);
                 }
