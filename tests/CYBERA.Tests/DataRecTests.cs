@@ -15,7 +15,7 @@ namespace CYBERA.Tests
 {
     /// <summary>
     /// The scope (Form_DataRec) opened from the TALMERO panel against stubs/devices/talmero.py on
-    /// /dev/ttyUSB73-77. The stand-in's parameter idx records 10*idx * sin(pi*idx*t): Frequency
+    /// /dev/ttyUSB73-78. The stand-in's parameter idx records 10*idx * sin(pi*idx*t): Frequency
     /// (idx 1, U32, lifted by 10), Offset (idx 2, I32, rounded) and Gain (idx 3, F32), t being a
     /// sample's time word (ms since the start). A poll still in flight at a stop may add samples
     /// after a gap, so values are checked at the samples' times, not their indices.
@@ -126,7 +126,10 @@ namespace CYBERA.Tests
                     Form_DataRec rec = OpenScope(s.Port);
                     Record(rec, DATA_REC_MODE.AUTO, 0, 12, "Gain", "Offset");
                     Chart chart = Find<Chart>(rec).Single();
-                    Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 101, 5000));
+                    Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 101 && Samples(rec).Count >= 2000, 60000));
+                    // The CSV is saved while the samples keep arriving.
+                    int recorded = Samples(rec).Count;
+                    Click(rec, StringTable.StringSlot1047());
                     Click(rec, StringTable.StringSlot1060());
                     TestEnvironment.RunUntil(() => false, 500);
 
@@ -138,11 +141,10 @@ namespace CYBERA.Tests
                         Assert.Contains(Color.Yellow.ToArgb(), Enumerable.Range(0, image.Width * image.Height).Select(i => image.GetPixel(i % image.Width, i / image.Width).ToArgb()));
                     }
 
-                    Click(rec, StringTable.StringSlot1047());
                     string[] lines = File.ReadAllLines(Directory.GetFiles(desktop, "*" + StringTable.StringSlot977()).Single());
                     string[][] samples = lines.Skip(4).Select(l => l.Split(';')).ToArray();
-                    Assert.Equal(Samples(rec).Select(r => r.time.ToString()), samples.Select(f => f[0]));
-                    Assert.True(samples.Length >= 101);
+                    Assert.InRange(samples.Length, recorded, Samples(rec).Count);
+                    Assert.Equal(Samples(rec).GetRange(0, samples.Length).Select(r => r.time.ToString()), samples.Select(f => f[0]));
                     foreach (string[] f in samples)
                     {
                         uint t = uint.Parse(f[0]);
@@ -159,6 +161,21 @@ namespace CYBERA.Tests
         }
 
         // ---- the rules they rest on ----
+
+        [Fact]
+        public void StartRightAfterOpeningRecordsInTheModeTheFormShows()
+        {
+            using (StandIn s = Serial(78))
+            {
+                Form_DataRec rec = OpenScope(s.Port);
+                Assert.Equal(SystemColors.ActiveCaption, Find<Button>(rec, StringTable.StringSlot1061()).BackColor);     // AUTO
+                Find<CheckBox>(rec, "chkBox_CH0").Checked = true;
+                Find<ComboBox>(rec, "comboBox_CH0").SelectedIndex = ParameterIndex(rec, "Gain");
+                Click(rec, StringTable.StringSlot1060());
+                Assert.True(TestEnvironment.RunUntil(() => Samples(rec).Count > 0, 60000));
+                Assert.Empty(ui.Messages);
+            }
+        }
 
         [Fact]
         public void AReopenedScopeHasTheSettingsTheClosedOneStored()

@@ -88,7 +88,7 @@ namespace CYBERA.Tests
                 EnterValue(panel, 10, "2000");
                 EnterValue(panel, 20, "123456");
 
-                Import(panel, device.Port, file);
+                Import(panel, device.Port, file, 2);
                 TestEnvironment.RunUntil(() => (State(panel) == "CyclicPolling") && (ValueBox(panel, 10).Text == "1500"), 10000);
                 Assert.Equal("1500", ValueBox(panel, 10).Text);
                 Assert.Equal("70000", ValueBox(panel, 20).Text);
@@ -324,9 +324,9 @@ namespace CYBERA.Tests
 
         /// <summary>
         /// The panel's Import button with the file remembered for this device: start, wait for the
-        /// result, close.
+        /// result (written values written), close.
         /// </summary>
-        private void Import(Form panel, string port, string file)
+        private void Import(Form panel, string port, string file, int written)
         {
             string key = string.Join(StringTable.StringSlot133(), port, Adr, AkfName);
             Settings.ParameterFile(key, file);
@@ -350,7 +350,7 @@ namespace CYBERA.Tests
             Call(panel, "DataImportHandler", null, EventArgs.Empty);
             ui.OnTick.Clear();
             Assert.True(started);
-            Assert.Contains(StringTable.StringSlot1616(), ui.Messages.Single());
+            Assert.Contains(string.Format(StringTable.StringSlot1616(), written), ui.Messages.Single());
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace CYBERA.Tests
                 EnterValue(header, "Comment", "changed");
 
                 List<string> checkedRows = null;
-                Import(header, file, form =>
+                Import(header, file, 3, form =>
                 {
                     DataTable dt = Field<DataTable>(form, "dt");
                     Func<string[]> marked = () => dt.Rows.Cast<DataRow>().Where(r => !(bool)r["GrpHeader"] && (CheckState)r["Write"] == CheckState.Checked).Select(r => (string)r["Name"]).ToArray();
@@ -350,9 +350,9 @@ namespace CYBERA.Tests
 
         /// <summary>
         /// The panel's Import button, answering its open dialog: select, start, wait for the
-        /// report, close.
+        /// report (sent values sent), close.
         /// </summary>
-        private void Import(Form_DevicePanel_Header header, string file, Action<Form_ParameterSetImport> select)
+        private void Import(Form_DevicePanel_Header header, string file, int sent, Action<Form_ParameterSetImport> select)
         {
             ui.AnswerFileDialog(file);
             bool started = false;
@@ -374,8 +374,8 @@ namespace CYBERA.Tests
             FctButton(header, FCT_MODE.PARAMETER_IMPORT).PerformClick();
             ui.OnTick.Clear();
             Assert.True(started, string.Join(", ", ui.Messages));
-            // The report: sent and unchanged counts, no errors.
-            Assert.StartsWith(Customize.ImportParametersTitle + "|" + Customize.ParameterSent, ui.Messages.Single());
+            // The report: the count sent first, no errors.
+            Assert.StartsWith(Customize.ImportParametersTitle + "|" + string.Format(Customize.ParameterSent, sent) + Environment.NewLine, ui.Messages.Single());
             Assert.DoesNotContain(Customize.ParameterError, ui.Messages.Single());
         }
 

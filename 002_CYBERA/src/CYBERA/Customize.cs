@@ -180,9 +180,9 @@ namespace CYBERA
         public static string ParameterImpMismatch => StringTable.StringSlot1581();
         public static string ParameterImportDone => nameof(ParameterImportDone);
         public static string ParameterOK => nameof(ParameterOK);
-        public static string ParameterSent => nameof(ParameterSent);
+        public static string ParameterSent => "ParameterSent {0}";
         public static string ParameterSuccessfullySent => nameof(ParameterSuccessfullySent);
-        public static string ParameterUnchanged => nameof(ParameterUnchanged);
+        public static string ParameterUnchanged => "ParameterUnchanged {0}";
         public static string ParameterWriteErr => nameof(ParameterWriteErr);
         public static string ParameterWriteErrUnknown => nameof(ParameterWriteErrUnknown);
         public static string RememberFile => StringTable.StringSlot1594();

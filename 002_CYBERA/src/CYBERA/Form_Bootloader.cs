@@ -226,7 +226,6 @@ namespace CYBERA
         private void Form_Bootloader_Load(object d, EventArgs e)
         {
             m_cyberaInfoToolTip.AutoPopDelay = 10000;
-            m_cyberaInfoToolTip.AutomaticDelay = 0;
             m_cyberaInfoToolTip.InitialDelay = TIMEOUT_CONNECT_TO_DEVICE;
             m_cyberaInfoToolTip.ReshowDelay = 0;
             m_cyberaInfoToolTip.ShowAlways = false;

@@ -931,9 +931,9 @@ namespace CYBERA
             }
             lblCommentExport.Text = csvFileHandler.BeginFile(fileName, tbCommentExport.Text, chParName, chParDec);
 
-            // The manual export writes the whole recording in one pass and opens and closes its
-            // own file.
-            foreach (RecDataSample rec in dataList)
+            // The manual export writes the samples recorded up to the click in one pass and opens
+            // and closes its own file: a copy of them, as the communication thread keeps adding.
+            foreach (RecDataSample rec in dataList.GetRange(0, dataList.Count))
             {
                 csvFileHandler.WriteSample(rec);
             }

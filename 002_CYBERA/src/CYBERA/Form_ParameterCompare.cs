@@ -875,7 +875,7 @@ namespace CYBERA
 
     public static class SettingsTextProcessing
     {
-        public static string CmdFormat => nameof(CmdFormat);
+        public static string CmdFormat => "0";
     }
 
     public static class SettingsNumber

@@ -1135,7 +1135,7 @@ namespace CYBERA
         public int triggerPos;
         public int triggerSource;
         public float triggerLevel;
-        public byte mode;
+        public byte mode = (byte)DATA_REC_MODE.AUTO;
         public int[] vDiv = new int[8];
         public int[] vOfs = new int[8];
         public bool[] channelEnable = new bool[0];

@@ -48,7 +48,7 @@ namespace Localization
         public static string FO() => nameof(FO);
         public static string FP() => nameof(FP);
         public static string FQ() => nameof(FQ);
-        public static string FileDateStampExport() => nameof(FileDateStampExport);
+        public static string FileDateStampExport() => "yyyyMMddHHmmss";
         public static string FileDateTimeStamp() => nameof(FileDateTimeStamp);
         public static string FileExtensionAPFextExport() => "|FileExtensionAPFextExport|*.*";
         public static string FileExtensionExport() => "FileExtensionExport|*.*";
@@ -414,7 +414,7 @@ namespace Localization
         public static string StringSlot532() => nameof(StringSlot532);
         public static string StringSlot537() => nameof(StringSlot537);
         public static string StringSlot557() => "/";
-        public static string StringSlot559() => nameof(StringSlot559);
+        public static string StringSlot559() => "0";
         public static string StringSlot570() => nameof(StringSlot570);
         public static string StringSlot571() => nameof(StringSlot571);
         public static string StringSlot592() => nameof(StringSlot592);
@@ -422,7 +422,7 @@ namespace Localization
         public static string StringSlot624() => nameof(StringSlot624);
         public static string StringSlot626() => nameof(StringSlot626);
         public static string StringSlot635() => nameof(StringSlot635);
-        public static string StringSlot637() => nameof(StringSlot637);
+        public static string StringSlot637() => "0";
         public static string StringSlot639() => nameof(StringSlot639);
         public static string StringSlot653() => nameof(StringSlot653);
         public static string StringSlot668() => nameof(StringSlot668);
@@ -647,7 +647,7 @@ namespace Localization
         public static string StringSlot967() => nameof(StringSlot967);
         public static string StringSlot968() => nameof(StringSlot968);
         public static string StringSlot969() => nameof(StringSlot969);
-        public static string StringSlot970() => nameof(StringSlot970);
+        public static string StringSlot970() => "yyyyMMddHHmmss";
         public static string StringSlot971() => ".StringSlot971";
         public static string StringSlot972() => nameof(StringSlot972);
         public static string StringSlot973() => nameof(StringSlot973);
@@ -1195,7 +1195,7 @@ namespace Localization
         public static string StringSlot1545() => nameof(StringSlot1545);
         public static string StringSlot1546() => nameof(StringSlot1546);
         public static string StringSlot1555() => nameof(StringSlot1555);
-        public static string StringSlot1563() => nameof(StringSlot1563);
+        public static string StringSlot1563() => "0";
         public static string StringSlot1565() => nameof(StringSlot1565);
         public static string StringSlot1566() => nameof(StringSlot1566);
         public static string StringSlot1567() => nameof(StringSlot1567);
@@ -1237,8 +1237,8 @@ namespace Localization
         public static string StringSlot1613() => nameof(StringSlot1613);
         public static string StringSlot1614() => nameof(StringSlot1614);
         public static string StringSlot1615() => nameof(StringSlot1615);
-        public static string StringSlot1616() => nameof(StringSlot1616);
-        public static string StringSlot1617() => nameof(StringSlot1617);
+        public static string StringSlot1616() => "StringSlot1616 {0}";
+        public static string StringSlot1617() => "StringSlot1617 {0}";
         public static string StringSlot1618() => nameof(StringSlot1618);
         public static string StringSlot1619() => nameof(StringSlot1619);
         public static string StringSlot1620() => nameof(StringSlot1620);
@@ -1770,7 +1770,7 @@ namespace Localization
         public static string hg() => nameof(hg);
         public static string iN() => "00";
         public static string modAdrSeparator() => nameof(modAdrSeparator);
-        public static string ng() => nameof(ng);
+        public static string ng() => "0";
         public static string nk() => nameof(nk);
         public static string of() => nameof(of);
         public static string oi() => nameof(oi);
