@@ -56,16 +56,16 @@ namespace CYBERA.Tests
                 using (Form_Main main = new Form_Main(new string[0]))
                 {
                     main.Show();
-                    Assert.True(TestEnvironment.RunUntil(() => (found = Find<Button>(main).Select(b => b.Tag as DeviceData).FirstOrDefault(dd => dd?.comPort == s.Port)) != null, 60000));
+                    Assert.True(TestEnvironment.RunUntil(() => (found = Find<Button>(main).Select(b => b.Tag as DeviceData).FirstOrDefault(dd => dd?.comPort == s.Port)) != null, TestEnvironment.Patience));
                     main.Close();
                 }
                 Form_DataRec rec = OpenScope(s.Port, found.state);
 
                 Record(rec, DATA_REC_MODE.AUTO, 0, 12, "Gain", "Offset");    // 1 ms, 10 ms per division: 101 samples
                 Chart chart = Find<Chart>(rec).Single();
-                Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 101, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 101, TestEnvironment.Patience));
                 Click(rec, StringTable.StringSlot1060());                    // stop
-                TestEnvironment.RunUntil(() => false, 500);
+                AwaitStopped(rec);
                 int start = PageStart(rec);
                 uint[] time = Samples(rec).Select(r => r.time).ToArray();
                 Assert.Equal(Enumerable.Range(start, 101).Select(i => 20000 * Gain(time[i])), Ys(chart.Series[0]), new Near());
@@ -73,10 +73,10 @@ namespace CYBERA.Tests
 
                 // Channel 1 at 5 per division, then 5 ms per division: the last 51 samples.
                 Find<VScrollBar>(rec, "VScroll_VertDiv_0").Value = 11;
-                Assert.True(TestEnvironment.RunUntil(() => Math.Abs(Ys(chart.Series[0])[20] - 40000 * Gain(time[start + 20])) < 1, 2000));
+                Assert.True(TestEnvironment.RunUntil(() => Math.Abs(Ys(chart.Series[0])[20] - 40000 * Gain(time[start + 20])) < 1, TestEnvironment.Patience));
                 Assert.Equal(Enumerable.Range(start, 101).Select(i => 40000 * Gain(time[i])), Ys(chart.Series[0]), new Near());
                 Find<HScrollBar>(rec, StringTable.StringSlot948()).Value = 13;
-                Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 51, 2000));
+                Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 51, TestEnvironment.Patience));
                 Assert.Equal(start + 50, PageStart(rec));
                 Assert.Equal(Enumerable.Range(start + 50, 51).Select(i => 40000 * Gain(time[i])), Ys(chart.Series[0]), new Near());
                 Assert.Empty(ui.Messages);
@@ -98,10 +98,9 @@ namespace CYBERA.Tests
                 Record(rec, DATA_REC_MODE.NORMAL, 3, 9, "Frequency");
                 Chart chart = Find<Chart>(rec).Single();
 
-                TestEnvironment.RunUntil(() => false, 1500);
-                Assert.Equal(StringTable.StringSlot997(), Find<Button>(rec, StringTable.StringSlot1060()).Text);   // armed
+                Assert.True(TestEnvironment.RunUntil(() => Find<Button>(rec, StringTable.StringSlot1060()).Text == StringTable.StringSlot997(), TestEnvironment.Patience));   // armed
                 Assert.DoesNotContain(Ys(chart.Series[0]), y => !double.IsNaN(y));
-                Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 101, 3000));
+                Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 101, TestEnvironment.Patience));
                 List<double> trace = Ys(chart.Series[0]);
                 Assert.True(trace[49] < 20000 * 15, trace[49].ToString());
                 Assert.True(trace[50] >= 20000 * 15, trace[50].ToString());
@@ -127,12 +126,12 @@ namespace CYBERA.Tests
                     Form_DataRec rec = OpenScope(s.Port);
                     Record(rec, DATA_REC_MODE.AUTO, 0, 12, "Gain", "Offset");
                     Chart chart = Find<Chart>(rec).Single();
-                    Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 101 && Samples(rec).Count >= 2000, 60000));
+                    Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 101 && Samples(rec).Count >= 2000, TestEnvironment.Patience));
                     // The CSV is saved while the samples keep arriving.
                     int recorded = Samples(rec).Count;
                     Click(rec, StringTable.StringSlot1047());
                     Click(rec, StringTable.StringSlot1060());
-                    TestEnvironment.RunUntil(() => false, 500);
+                    AwaitStopped(rec);
 
                     Click(rec, StringTable.StringSlot1046());
                     string png = Directory.GetFiles(desktop, "*" + StringTable.StringSlot971()).Single();
@@ -173,7 +172,7 @@ namespace CYBERA.Tests
                 Find<CheckBox>(rec, "chkBox_CH0").Checked = true;
                 Find<ComboBox>(rec, "comboBox_CH0").SelectedIndex = ParameterIndex(rec, "Gain");
                 Click(rec, StringTable.StringSlot1060());
-                Assert.True(TestEnvironment.RunUntil(() => Samples(rec).Count > 0, 60000));
+                Assert.True(TestEnvironment.RunUntil(() => Samples(rec).Count > 0, TestEnvironment.Patience));
                 Assert.Empty(ui.Messages);
             }
         }
@@ -194,7 +193,7 @@ namespace CYBERA.Tests
                 Find<TextBox>(rec, StringTable.StringSlot1023()).Text = "12.5";
                 Click(rec, StringTable.StringSlot1065());     // SINGLE
                 rec.Close();
-                TestEnvironment.RunUntil(() => false, 300);
+                Assert.True(TestEnvironment.RunUntil(() => !Application.OpenForms.OfType<Form_DataRec>().Any(), TestEnvironment.Patience));
 
                 rec = ClickScope(Application.OpenForms.OfType<Form_DevicePanel_Header>().Single());
                 Assert.True(Find<CheckBox>(rec, "chkBox_CH1").Checked);
@@ -217,13 +216,13 @@ namespace CYBERA.Tests
             {
                 Form_DataRec rec = OpenScope(s.Port);
                 ProgressBar buffer = Find<ProgressBar>(rec, StringTable.StringSlot1089());
-                Assert.True(TestEnvironment.RunUntil(() => buffer.Maximum == 2000, 2000));
+                Assert.True(TestEnvironment.RunUntil(() => buffer.Maximum == 2000, TestEnvironment.Patience));
                 MsgData reply = new MsgData { protocolType = PROTOCOL.TALMERO };
                 reply.talmero.ftype = TalmeroProtocol.FTYPE.FTYPE_REC_CFG;
                 reply.talmero.src = 1;
                 reply.talmero.payloadLength = 2;
                 rec.ScopeComRxHandler(s.Port, reply);
-                TestEnvironment.RunUntil(() => false, 300);
+                Assert.True(TestEnvironment.RunUntil(() => Field<Queue<MsgData>>(rec, "tsRxMsgQ").Count == 0, TestEnvironment.Patience));
                 Assert.Equal(2000, buffer.Maximum);
             }
         }
@@ -253,11 +252,10 @@ namespace CYBERA.Tests
         private static Form_DataRec ClickScope(Control panel)
         {
             Button scope = null;
-            Assert.True(TestEnvironment.RunUntil(() => (scope = Find<Button>(panel).FirstOrDefault(b => (b.Tag is FCT_MODE m) && (m == FCT_MODE.SCOPE))) != null, 15000));
+            Assert.True(TestEnvironment.RunUntil(() => (scope = Find<Button>(panel).FirstOrDefault(b => (b.Tag is FCT_MODE m) && (m == FCT_MODE.SCOPE))) != null, TestEnvironment.Patience));
             scope.PerformClick();
             Form_DataRec rec = null;
-            Assert.True(TestEnvironment.RunUntil(() => (rec = Application.OpenForms.OfType<Form_DataRec>().FirstOrDefault()) != null, 5000));
-            TestEnvironment.RunUntil(() => false, 300);
+            Assert.True(TestEnvironment.RunUntil(() => ((rec = Application.OpenForms.OfType<Form_DataRec>().FirstOrDefault()) != null) && (Find<ComboBox>(rec, "comboBox_CH0").Items.Count > 0), TestEnvironment.Patience));
             return rec;
         }
 
@@ -276,6 +274,16 @@ namespace CYBERA.Tests
             Find<HScrollBar>(rec, StringTable.StringSlot948()).Value = timeBase;
             Click(rec, (mode == DATA_REC_MODE.AUTO) ? StringTable.StringSlot1061() : StringTable.StringSlot1058());
             Click(rec, StringTable.StringSlot1060());
+        }
+
+        /// <summary>
+        /// After Stop: the stop is sent, no sample poll is outstanding and the last samples are
+        /// drawn, so nothing changes any more.
+        /// </summary>
+        private static void AwaitStopped(Form_DataRec rec)
+        {
+            SharedData sv = Field<SharedData>(rec, "sv");
+            Assert.True(TestEnvironment.RunUntil(() => !sv.waitSendRecCfg && (sv.waitFtypeResponse != 64) && (sv.waitFtypeResponse != 65) && (Field<int>(rec, "chartUpdate") == 0), TestEnvironment.Patience));
         }
 
         private static double Gain(uint ms)
