@@ -1978,9 +1978,7 @@ namespace CYBERA
                             case CommandStep.ReadAsciiName:
                                 if (m_pd16Prot.RecvAsciiResponse(m_port, out asciiData, new Func<string, MsgData>(Receive)) == 1)
                                 {
-                                    // info still holds the empty default here, so m_btlName
-                                    // becomes empty.
-                                    m_btlName = info;
+                                    m_btlName = asciiData.answer;
                                     m_btlIdText = StringTable.StringSlot494() + asciiData.answer + StringTable.StringSlot326();
                                     m_btlIdText += StringTable.StringSlot2378();
                                     m_pd16Prot.SendAsciiCmd(m_port, ApplAdr, StringTable.StringSlot111(), StringTable.StringSlot113(), 300);

@@ -22,6 +22,16 @@ using CYBERA;
 ///   "\n".
 /// - Text reply (ASCII and bootloader): the line "address:text\n"; a bootloader reply's text is
 ///   "state text", its state a decimal number.
+/// - MBTL01 bootloader (Form_Bootloader, device ids of the MBTL table): ASCII and bootloader
+///   commands go to address 1, ASCII ones also to 0 (every device). ASCII: StringSlot111 with
+///   StringSlot112 or StringSlot113 is answered with the name or the version text; StringSlot392
+///   with StringSlot2385 restarts the device into its bootloader; StringSlot392 with StringSlot995
+///   (after it) and StringSlot2367 (back at 9600) get no answer read. Bootloader commands: 1 ping (no
+///   data; the text up to a '(' is the bootloader's info), 2 device check (the firmware file's
+///   device name), 3 erase (no data), 4 write (the block number, 4 bytes little-endian, then the
+///   block: the file's Intel-HEX records as bytes), 5 complete (the block count, 4 bytes
+///   little-endian). Their reply's state is the command; the text of 2 to 5 holds StringSlot444 when
+///   done, else "Error: code" with a TalmeroProtocol.BTL_* code as its second word.
 /// </summary>
 public class PD16Protocol
 {

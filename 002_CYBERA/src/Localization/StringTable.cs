@@ -409,7 +409,7 @@ namespace Localization
         public static string StringSlot490() => nameof(StringSlot490);
         public static string StringSlot491() => nameof(StringSlot491);
         public static string StringSlot494() => StringSlot2058() + "=";
-        public static string StringSlot495() => nameof(StringSlot495);
+        public static string StringSlot495() => nameof(StringSlot495) + "=";
         public static string StringSlot531() => "*";
         public static string StringSlot532() => nameof(StringSlot532);
         public static string StringSlot537() => nameof(StringSlot537);
@@ -1663,7 +1663,7 @@ namespace Localization
         public static string StringSlot2387() => nameof(StringSlot2387);
         public static string StringSlot2388() => nameof(StringSlot2388);
         public static string StringSlot2389() => nameof(StringSlot2389);
-        public static string StringSlot2390() => nameof(StringSlot2390);
+        public static string StringSlot2390() => nameof(StringSlot2390) + "=;";
         public static string StringSlot2391() => nameof(StringSlot2391);
         public static string StringSlot2392() => nameof(StringSlot2392);
         public static string Su() => nameof(Su);
