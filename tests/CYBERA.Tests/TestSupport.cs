@@ -34,7 +34,10 @@ namespace CYBERA.Tests
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "config"));
                 Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Directory.CreateDirectory(Path.Combine(home, "Desktop")).FullName);
-                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(home, true); } catch (IOException) { } };
+                // The test host ends without ProcessExit: an earlier run's folder goes here.
+                foreach (string old in Directory.GetDirectories(Path.GetTempPath(), "CYBERA.Tests.*"))
+                    if (!Directory.Exists("/proc/" + Path.GetExtension(old).TrimStart('.')))
+                        Directory.Delete(old, true);
                 Settings.Create(new Customize("StringSlot339"));
                 Action<string, byte[], int, int, PROTOCOL> write = ComManager.Instance.Write;
                 new TalmeroProtocol().SetComWriteHandler(write);
