@@ -29,8 +29,9 @@ params = {
     (2, 0): [235, "Temperature"],
 }
 
-# operation unit state: keys pressed, light switch mode, key LED mode, LCD lines, power-on data
-ou = {"keys": 0x01, "light": 0x00, "led": 0x00}
+# operation unit state: keys held (DIM1), light switch mode (command 2), key LEDs lit (command 3, by
+# number 1-12) and digital outputs set (command 5, by number 1-4); 0 as a number means all of them
+ou = {"keys": 0x01, "light": 0x00, "leds": set(), "outputs": set()}
 type_plate = [OU_ECOB, 4711, 3, 105, 12, 20240101, 1200]
 
 # recorder: two recorded channels of 16 bits each, samples computed (a ramp and a sine)
@@ -142,17 +143,34 @@ def paradesk(data):
     return None
 
 
+def ecob_status():
+    """The ECOB's 22 input bits: keys DIM1-7 (bits 0-6), the clock, court and coin indicators (7-9),
+    court light inputs CLI4..CLI0 (10-14), coin inputs COI3..COI0 (15-18), start (19, 20), power on
+    (21). The light switch mode k (0-4) is read back on court light input k, digital output n on
+    coin input n-1; the indicators show a key LED lit, the light switch on, an output set."""
+    mode = (ou["light"] >> 3) & 0x07
+    status = ou["keys"] | (1 << (14 - mode)) | (1 << 21)
+    for n in ou["outputs"]:
+        status |= 1 << (19 - n)
+    return status | (0x80 if ou["leds"] else 0) | (0x100 if mode else 0) | (0x200 if ou["outputs"] else 0)
+
+
+def switch(which, number, on, count):
+    """Command 3 or 5: one LED or output (or all, number 0) on or off."""
+    numbers = set(range(1, count + 1)) if number == 0 else {number}
+    ou[which] = (ou[which] | numbers) if on else (ou[which] - numbers)
+
+
 def operation_unit(data):
     req = data[0]
-    if req == 1:                               # cyclic: keys, light state (bits 4-5), LED on (bit 6)
-        mode = ou["light"] & 0x38
-        lights = 0x00 if mode == 0 else (0x20 if mode == 0x08 else 0x10)
-        leds = 0x40 if (ou["led"] & 0x70) else 0x00
-        return bytes([1, OU_ECOB]) + struct.pack("<I", ou["keys"] | lights | leds)[:3]
+    if req == 1:                               # cyclic: the ECOB status, 3 bytes
+        return bytes([1, OU_ECOB]) + struct.pack("<I", ecob_status())[:3]
     if req == 2:
         ou["light"] = data[1]
-    elif req == 3:
-        ou["led"] = data[1]
+    elif req == 3:                             # [LED number | mode 0x10-0x40]
+        switch("leds", data[1] & 0x0F, data[1] & 0x70, 12)
+    elif req == 5:                             # [output number | on 0x10]
+        switch("outputs", data[1] & 0x0F, data[1] & 0x10, 4)
     elif req == 6:
         field = data[1]
         values = type_plate if field == 0 else [type_plate[field - 1]]

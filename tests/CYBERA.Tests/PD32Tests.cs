@@ -241,13 +241,19 @@ namespace CYBERA.Tests
                 Form_OperationUnit_PD32 ou = Application.OpenForms.OfType<Form_OperationUnit_PD32>().Single();
                 Label type = Field<Label>(ou, "Label_OpUnitType");
                 Assert.True(TestEnvironment.RunUntil(() => type.Text == new PD32Protocol().OpUnitType2String[PD32Protocol.OperationUnitType.OUT_ECOB], 5000));
-                Assert.True(TestEnvironment.RunUntil(() => Field<Button>(ou, "Btn_OnOff").BackColor == System.Drawing.Color.LimeGreen, 3000));
-                Assert.NotEqual(System.Drawing.Color.LimeGreen, Field<Button>(ou, "Btn_Lights").BackColor);
+                // the ECOB page shows the stand-in's status bit by bit: key DIM1 held, power on, light mode 0
+                Func<string, bool> lit = name => Field<Button>(ou, name).BackColor == System.Drawing.Color.LimeGreen;
+                Assert.True(TestEnvironment.RunUntil(() => lit("Btn_DIM1") && lit("Btn_PowOn") && lit("Btn_CLI0"), 5000));
+                Assert.False(lit("Btn_EcobIndClock"));
 
                 Field<ComboBox>(ou, "comboBox_ECOB_LsMode").SelectedIndex = 1;
-                Field<ComboBox>(ou, "comboBox_LSM_LED6").SelectedIndex = 1;
-                Assert.True(TestEnvironment.RunUntil(() => Field<Button>(ou, "Btn_Lights").BackColor == System.Drawing.Color.LimeGreen, 3000));
-                Assert.True(TestEnvironment.RunUntil(() => Field<Button>(ou, "Btn_DiaLock").BackColor == System.Drawing.Color.LimeGreen, 3000));
+                // a click sets CheckState (Mono raises CheckStateChanged for it, not for Checked)
+                Field<CheckBox>(ou, "checkBox_CYC_DO4").CheckState = CheckState.Checked;
+                foreach (string key in new[] { "L", "U", "R", "M", "O", "6" })
+                    foreach (string led in new[] { "comboBox_LSM_LED", "comboBox_CYC_LigthLed" })
+                        Field<ComboBox>(ou, led + key).SelectedIndex = 1;
+                Assert.True(TestEnvironment.RunUntil(() => lit("Btn_CLI1") && lit("Btn_COI3") && lit("Btn_EcobIndCoin") && lit("Btn_EcobIndClock"), 5000));
+                Assert.False(lit("Btn_CLI0"));
                 ou.Close();
                 Assert.Empty(ui.Messages);
                 main.Close();

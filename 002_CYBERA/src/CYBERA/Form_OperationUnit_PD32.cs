@@ -615,7 +615,7 @@ namespace CYBERA
 								break;
 
 							case PD32Protocol.OperationUnitType.OUT_ECOB:
-								this.ProcessKeyStatus((byte)this.OpUnitData.cycEcob.keyCode);
+								this.ProcessDigInStatus(this.OpUnitData.cycEcob.keyCode);
 								break;
 						}
 						break;
