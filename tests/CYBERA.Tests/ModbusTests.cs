@@ -146,51 +146,64 @@ namespace CYBERA.Tests
             return int.Parse(lines.Single(l => l.StartsWith("StringSlot1198 " + name + " ")).Split(' ').Last());
         }
 
+        /// <summary>
+        /// The diagnostics dialog opened with the buttons clicked in turn: the list after each button.
+        /// </summary>
+        private static List<string[]> Diagnose(Button diagnostic, params string[] buttons)
+        {
+            List<string[]> lists = new List<string[]>();
+            string[] last = null;
+            int clicked = 0;
+            Stopwatch still = Stopwatch.StartNew(), total = Stopwatch.StartNew();
+            using (Timer timer = new Timer { Interval = 20 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    Form_ModbusDiagnostic diag = Application.OpenForms.OfType<Form_ModbusDiagnostic>().FirstOrDefault();
+                    if ((diag == null) || (clicked > buttons.Length))
+                        return;
+                    string[] lines = Find<ListBox>(diag).Single().Items.Cast<string>().ToArray();
+                    if ((last == null) || !lines.SequenceEqual(last))
+                    {
+                        last = lines;
+                        still.Restart();
+                    }
+                    // a step is over when the list has not changed for 500 ms
+                    if ((still.ElapsedMilliseconds < 500) && (total.ElapsedMilliseconds < 20000))
+                        return;
+                    if (clicked > 0)
+                        lists.Add(lines);
+                    if ((clicked < buttons.Length) && (total.ElapsedMilliseconds < 20000))
+                        Find<Button>(diag).Single(b => b.Text == buttons[clicked]).PerformClick();
+                    else
+                        diag.Close();
+                    clicked++;
+                    still.Restart();
+                };
+                timer.Start();
+                diagnostic.PerformClick();
+            }
+            Assert.Equal(buttons.Length, lists.Count);
+            return lists;
+        }
+
         [Fact]
         public void DiagnosticsReadTheCountersClearThemAndShowTheIllegalFunctionException()
         {
             WithScannedMain(44, (main, port) =>
             {
                 Form_DevicePanel_MBUS panel = OpenPanel(main, port);
-                // the panel polls once it has entered monitoring; the dialog pauses that
-                Assert.True(TestEnvironment.RunUntil(() => Field<bool>(panel, "watchUpdateActive"), 5000));
                 Button diagnostic = null;
                 Assert.True(TestEnvironment.RunUntil(() => (diagnostic = Find<Button>(main).FirstOrDefault(b => Equals(b.Tag, FCT_MODE.MODBUS_DIAG))) != null, 5000));
-                // read all, clear, read all, illegal function: the list after each button
-                string[] buttons = { StringTable.StringSlot1204(), StringTable.StringSlot1206(), StringTable.StringSlot1204(), StringTable.StringSlot1216() };
-                List<string[]> lists = new List<string[]>();
-                string[] last = null;
-                int clicked = 0;
-                Stopwatch still = Stopwatch.StartNew(), total = Stopwatch.StartNew();
-                using (Timer timer = new Timer { Interval = 20 })
+                // opened while a poll of the monitoring panel waits for its reply, the dialog reads
+                // its own counters
+                for (int i = 0; i < 9; i++)
                 {
-                    timer.Tick += (s, e) =>
-                    {
-                        Form_ModbusDiagnostic diag = Application.OpenForms.OfType<Form_ModbusDiagnostic>().FirstOrDefault();
-                        if ((diag == null) || (clicked > buttons.Length))
-                            return;
-                        string[] lines = Find<ListBox>(diag).Single().Items.Cast<string>().ToArray();
-                        if ((last == null) || !lines.SequenceEqual(last))
-                        {
-                            last = lines;
-                            still.Restart();
-                        }
-                        // a step is over when the list has not changed for 500 ms
-                        if ((still.ElapsedMilliseconds < 500) && (total.ElapsedMilliseconds < 20000))
-                            return;
-                        if (clicked > 0)
-                            lists.Add(lines);
-                        if ((clicked < buttons.Length) && (total.ElapsedMilliseconds < 20000))
-                            Find<Button>(diag).Single(b => b.Text == buttons[clicked]).PerformClick();
-                        else
-                            diag.Close();
-                        clicked++;
-                        still.Restart();
-                    };
-                    timer.Start();
-                    diagnostic.PerformClick();
+                    Assert.True(TestEnvironment.RunUntil(() => Field<bool>(panel, "watchUpdateActive") && Field<TimeoutClass>(panel, "sendParameterTimeout").IsRunning(), 5000));
+                    Assert.Equal(ModbusProtocol.diagCntList.Values.Select(name => "StringSlot1198 " + name), Diagnose(diagnostic, StringTable.StringSlot1204())[0].Select(l => l.Substring(0, l.LastIndexOf(' '))));
                 }
-                Assert.Equal(buttons.Length, lists.Count);
+                // read all, clear, read all, illegal function
+                List<string[]> lists = Diagnose(diagnostic, StringTable.StringSlot1204(), StringTable.StringSlot1206(), StringTable.StringSlot1204(), StringTable.StringSlot1216());
                 string[] before = lists[0], cleared = lists[1], after = lists[2], exception = lists[3];
                 Assert.Equal(ModbusProtocol.diagCntList.Count, before.Length);
                 Assert.True(Counter(before, "Bus Message Count") > 8);

@@ -208,7 +208,11 @@ namespace CYBERA
 
         public void ModbusDiagnosticRxHandler(string comPort, MsgData msgData)
         {
-            rxQueue.Enqueue(msgData);
+            // Only the reply to the dialog's own request: it waits for one and nothing is queued
+            // behind the request answered (a poll of the panel pending at the dialog's start is
+            // answered while the dialog's request still waits in the queue).
+            if ((state == DiagnosticState.AwaitResponse) && comManager.IsTxQueueEmpty(comPort))
+                rxQueue.Enqueue(msgData);
         }
         private MsgData GetMsgData(string port) // Func 형으로 - ModbusDiagnosticForm에서 매개변수를 받아서.. 어떤 형을 리턴 하는것 - MsgData
         {
