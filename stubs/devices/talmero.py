@@ -36,7 +36,7 @@ U32, I32, F32, BOOL, ENUM, STRING, HEADLINE = 1, 2, 3, 4, 5, 6, 7
 LABEL, TEXTBOX, DROPDOWN, CHECKBOX = 0, 1, 2, 3
 
 MODE_USE_ADDR, MODE_USE_ENUMSTR = 0x01, 0x02
-CYCLIC = 0x01
+CYCLIC, DEFAULT_IMPORT = 0x01, 0x02   # property flags: polled, a factory default (the factory import writes it)
 RW_ALL, READ_ALL = 0xFFFF, 0x5555     # two access bits per user level: 1 read, 2 write
 MAX_STRING = 32
 MAX_PAYLOAD = 200                     # multi-entry replies are cut to this many bytes
@@ -109,9 +109,9 @@ def new_table():
         return d
     return [
         p(HEADLINE, 'Setup', 1, LABEL, READ_ALL, 0),
-        p(U32, 'Frequency', 100, TEXTBOX, unit='Hz', value=20000, default=20000, min=18000, max=22000),
+        p(U32, 'Frequency', 100, TEXTBOX, flags=CYCLIC | DEFAULT_IMPORT, unit='Hz', value=20000, default=20000, min=18000, max=22000),
         p(I32, 'Offset', 101, TEXTBOX, unit='mm', value=-5, default=0, min=-100, max=100),
-        p(F32, 'Gain', 102, TEXTBOX, unit='%', dec=2, value=1.5, default=1.0, min=0.0, max=10.0),
+        p(F32, 'Gain', 102, TEXTBOX, flags=CYCLIC | DEFAULT_IMPORT, unit='%', dec=2, value=1.5, default=1.0, min=0.0, max=10.0),
         p(ENUM, 'Mode', 103, DROPDOWN, value=1, default=0, enums=[0, 1, 2]),
         p(BOOL, 'Enable', 104, CHECKBOX, value=True, default=False),
         p(HEADLINE, 'Info', 2, LABEL, READ_ALL, 0),

@@ -76,11 +76,8 @@ namespace CYBERA.Tests
             using (StandIn device = Serial(51))
             {
                 Form_DevicePanel_Header header = OpenPanel(device.Port);
+                // The file's default selection: the stand-in's defaults, Frequency and Gain.
                 string file = Export(header, "import");
-                // The file's default selection: Frequency only.
-                GenParameterSet set = Read(file);
-                ByName(set, "Frequency").DefaultImport = true;
-                new TalmeroMPS().Save(file, false, set);
                 EnterValue(header, "Frequency", "21000");
                 EnterValue(header, "Gain", "2.25");
                 EnterValue(header, "Comment", "changed");
@@ -91,7 +88,7 @@ namespace CYBERA.Tests
                     DataTable dt = Field<DataTable>(form, "dt");
                     Func<string[]> marked = () => dt.Rows.Cast<DataRow>().Where(r => !(bool)r["GrpHeader"] && (CheckState)r["Write"] == CheckState.Checked).Select(r => (string)r["Name"]).ToArray();
                     Field<Button>(form, "button_toggle_selection").PerformClick();
-                    Assert.Equal(new[] { "Frequency" }, marked());
+                    Assert.Equal(new[] { "Frequency", "Gain" }, marked());
                     Field<Button>(form, "button_unselect_all").PerformClick();
                     Assert.Empty(marked());
                     Field<Button>(form, "button_select_all").PerformClick();
@@ -119,15 +116,22 @@ namespace CYBERA.Tests
                 Assert.True(TestEnvironment.RunUntil(() => main.Controls.OfType<StatusStrip>().First().Items[0].Text.Contains("found"), 60000));
                 // Other stand-ins on this machine may answer the scan too.
                 Devices.Instance.devices.RemoveAll(d => d.com != device.Port);
-                // The defaults: Frequency and Gain; Offset is not one.
-                GenParameterSet set = Set(DevName, 19000, 3.5f);
-                ByName(set, "Frequency").DefaultImport = true;
-                ByName(set, "Gain").DefaultImport = true;
-                ByName(set, "Offset").ValueI32 = 50;
-                string file = Path.Combine(dir, "defaults" + StringTable.StringSlot208());
-                new TalmeroMPS().Save(file, false, set);
+                // The file: an export of a second stand-in with other values. Its defaults are
+                // Frequency and Gain; Offset is not one.
+                string file;
+                using (StandIn source = Serial(53))
+                {
+                    Form_DevicePanel_Header panel = OpenPanel(source.Port);
+                    EnterValue(panel, "Frequency", "19000");
+                    EnterValue(panel, "Gain", "3.5");
+                    EnterValue(panel, "Offset", "50");
+                    file = Export(panel, "defaults");
+                    panel.fctForm.Close();
+                    panel.Close();
+                }
 
                 bool started = false;
+                int ticks = 0;
                 Form_ParameterFactoryImport form = null;
                 ui.AnswerFileDialog(file);
                 ui.OnTick.Add(() =>
@@ -154,6 +158,9 @@ namespace CYBERA.Tests
                         started = true;
                         Field<Button>(form, "buttonLoad").PerformClick();
                     }
+                    // a file it refuses leaves Load disabled: closed after a minute
+                    else if (++ticks > 1200)
+                        form.Close();
                 });
                 MenuItem(main, "Form_ParameterFactoryImport").PerformClick();
                 ui.OnTick.Clear();
