@@ -70,7 +70,7 @@ namespace CYBERA.Tests
         {
             WithScannedMain(41, (main, port) =>
             {
-                Assert.True(TestEnvironment.RunUntil(() => DeviceButton(main, port) != null, 15000));
+                Assert.True(TestEnvironment.RunUntil(() => DeviceButton(main, port) != null, TestEnvironment.Patience));
                 Device found = Devices.Instance.devices.First(d => d.com == port);
                 Assert.Equal(1, found.adr);
                 Assert.Equal(PROTOCOL.MODBUS, found.protocolType);
@@ -90,12 +90,12 @@ namespace CYBERA.Tests
 
         private static Form_DevicePanel_MBUS OpenPanel(Form_Main main, string port)
         {
-            Assert.True(TestEnvironment.RunUntil(() => DeviceButton(main, port) != null, 15000));
+            Assert.True(TestEnvironment.RunUntil(() => DeviceButton(main, port) != null, TestEnvironment.Patience));
             DeviceButton(main, port).PerformClick();
             Form_DevicePanel_MBUS panel = null;
-            Assert.True(TestEnvironment.RunUntil(() => (panel = Find<Form_DevicePanel_MBUS>(main).FirstOrDefault(p => Field<string>(p, "comPort") == port)) != null, 5000));
+            Assert.True(TestEnvironment.RunUntil(() => (panel = Find<Form_DevicePanel_MBUS>(main).FirstOrDefault(p => Field<string>(p, "comPort") == port)) != null, TestEnvironment.Patience));
             // the panel enables its edit controls once every value is read
-            Assert.True(TestEnvironment.RunUntil(() => Value(panel, "Speed setpoint")?.Enabled == true, 10000));
+            Assert.True(TestEnvironment.RunUntil(() => Value(panel, "Speed setpoint")?.Enabled == true, TestEnvironment.Patience));
             return panel;
         }
 
@@ -122,7 +122,7 @@ namespace CYBERA.Tests
                 Assert.Equal("Pump 1", Value(panel, "Device tag").Text);
                 // the stand-in computes the polled actual speed from the setpoint it holds
                 Enter(panel, "Speed setpoint", "2000");
-                Assert.True(TestEnvironment.RunUntil(() => Value(panel, "Actual speed").Text == "2000", 5000));
+                Assert.True(TestEnvironment.RunUntil(() => Value(panel, "Actual speed").Text == "2000", TestEnvironment.Patience));
                 Assert.Equal("2000", Value(panel, "Speed setpoint").Text);
             });
         }
@@ -135,7 +135,7 @@ namespace CYBERA.Tests
                 Form_DevicePanel_MBUS panel = OpenPanel(main, port);
                 // 3000 is the maximum the stand-in reports; it answers 5000 with an exception
                 Enter(panel, "Speed setpoint", "5000");
-                Assert.True(TestEnvironment.RunUntil(() => Value(panel, "Actual speed").Text == "3000", 5000));
+                Assert.True(TestEnvironment.RunUntil(() => Value(panel, "Actual speed").Text == "3000", TestEnvironment.Patience));
                 Assert.Equal("3000", Value(panel, "Speed setpoint").Text);
                 Assert.Equal(DeviceState.NONE, panel.GetStatus());
             });
@@ -147,14 +147,15 @@ namespace CYBERA.Tests
         }
 
         /// <summary>
-        /// The diagnostics dialog opened with the buttons clicked in turn: the list after each button.
+        /// The diagnostics dialog opened with the buttons clicked in turn: the list after each
+        /// button, once it shows the button's whole result (every counter, the cleared note, the
+        /// exception).
         /// </summary>
         private static List<string[]> Diagnose(Button diagnostic, params string[] buttons)
         {
             List<string[]> lists = new List<string[]>();
-            string[] last = null;
             int clicked = 0;
-            Stopwatch still = Stopwatch.StartNew(), total = Stopwatch.StartNew();
+            Stopwatch total = Stopwatch.StartNew();
             using (Timer timer = new Timer { Interval = 20 })
             {
                 timer.Tick += (s, e) =>
@@ -163,28 +164,33 @@ namespace CYBERA.Tests
                     if ((diag == null) || (clicked > buttons.Length))
                         return;
                     string[] lines = Find<ListBox>(diag).Single().Items.Cast<string>().ToArray();
-                    if ((last == null) || !lines.SequenceEqual(last))
-                    {
-                        last = lines;
-                        still.Restart();
-                    }
-                    // a step is over when the list has not changed for 500 ms
-                    if ((still.ElapsedMilliseconds < 500) && (total.ElapsedMilliseconds < 20000))
+                    bool patient = total.ElapsedMilliseconds < TestEnvironment.Patience;
+                    // the dialog takes a button once it waits for one
+                    bool ready = (Field<object>(diag, "state").ToString() == "Dispatch") && (Field<object>(diag, "step").ToString() == "None");
+                    if ((!ready || ((clicked > 0) && !Shows(buttons[clicked - 1], lines))) && patient)
                         return;
                     if (clicked > 0)
                         lists.Add(lines);
-                    if ((clicked < buttons.Length) && (total.ElapsedMilliseconds < 20000))
+                    if ((clicked < buttons.Length) && patient)
                         Find<Button>(diag).Single(b => b.Text == buttons[clicked]).PerformClick();
                     else
                         diag.Close();
                     clicked++;
-                    still.Restart();
                 };
                 timer.Start();
                 diagnostic.PerformClick();
             }
             Assert.Equal(buttons.Length, lists.Count);
             return lists;
+        }
+
+        private static bool Shows(string button, string[] lines)
+        {
+            if (button == StringTable.StringSlot1204())
+                return lines.Length == ModbusProtocol.diagCntList.Count;
+            if (button == StringTable.StringSlot1206())
+                return lines.LastOrDefault() == StringTable.StringSlot1197();
+            return lines.LastOrDefault()?.Contains("exception") == true;
         }
 
         [Fact]
@@ -194,12 +200,12 @@ namespace CYBERA.Tests
             {
                 Form_DevicePanel_MBUS panel = OpenPanel(main, port);
                 Button diagnostic = null;
-                Assert.True(TestEnvironment.RunUntil(() => (diagnostic = Find<Button>(main).FirstOrDefault(b => Equals(b.Tag, FCT_MODE.MODBUS_DIAG))) != null, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => (diagnostic = Find<Button>(main).FirstOrDefault(b => Equals(b.Tag, FCT_MODE.MODBUS_DIAG))) != null, TestEnvironment.Patience));
                 // opened while a poll of the monitoring panel waits for its reply, the dialog reads
                 // its own counters
                 for (int i = 0; i < 9; i++)
                 {
-                    Assert.True(TestEnvironment.RunUntil(() => Field<bool>(panel, "watchUpdateActive") && Field<TimeoutClass>(panel, "sendParameterTimeout").IsRunning(), 5000));
+                    Assert.True(TestEnvironment.RunUntil(() => Field<bool>(panel, "watchUpdateActive") && Field<TimeoutClass>(panel, "sendParameterTimeout").IsRunning(), TestEnvironment.Patience));
                     Assert.Equal(ModbusProtocol.diagCntList.Values.Select(name => "StringSlot1198 " + name), Diagnose(diagnostic, StringTable.StringSlot1204())[0].Select(l => l.Substring(0, l.LastIndexOf(' '))));
                 }
                 // read all, clear, read all, illegal function

@@ -37,12 +37,12 @@ namespace CYBERA.Tests
         {
             List<DeviceData> devices = Field<List<DeviceData>>(main, "devices");
             DeviceData dd = null;
-            Assert.True(TestEnvironment.RunUntil(() => (dd = devices.FirstOrDefault(d => d.comPort == port)) != null, 30000));
+            Assert.True(TestEnvironment.RunUntil(() => (dd = devices.FirstOrDefault(d => d.comPort == port)) != null, TestEnvironment.Patience));
             Assert.Equal(PROTOCOL.PD32, dd.protocolType);
             Assert.Equal(0x0484, dd.state);
             dd.btnDevice.PerformClick();
             Form_DevicePanel_PD32 panel = (Form_DevicePanel_PD32)dd.deviceForm.fctForm;
-            Assert.True(TestEnvironment.RunUntil(() => Field<object>(panel, "pd32State").ToString() == "CyclicLoop", 15000));
+            Assert.True(TestEnvironment.RunUntil(() => Field<object>(panel, "pd32State").ToString() == "CyclicLoop", TestEnvironment.Patience));
             return panel;
         }
 
@@ -70,7 +70,7 @@ namespace CYBERA.Tests
             TextBox box = ValueBox(panel, name);
             box.Text = value;
             Call(panel, "NEWevtTXT_PARA_KeyDown", box, new KeyEventArgs(Keys.Enter));
-            Assert.True(TestEnvironment.RunUntil(() => !Field<PD32Protocol.PD32Data>(panel, "SET_pd32").request && !Field<TimeoutClass>(panel, "setParaValueTimeout").IsRunning(), 5000));
+            Assert.True(TestEnvironment.RunUntil(() => !Field<PD32Protocol.PD32Data>(panel, "SET_pd32").request && !Field<TimeoutClass>(panel, "setParaValueTimeout").IsRunning(), TestEnvironment.Patience));
         }
 
         /// <summary>
@@ -240,10 +240,10 @@ namespace CYBERA.Tests
                 ((Button)HeaderButton(panel, FCT_MODE.OP_UNIT)).PerformClick();
                 Form_OperationUnit_PD32 ou = Application.OpenForms.OfType<Form_OperationUnit_PD32>().Single();
                 Label type = Field<Label>(ou, "Label_OpUnitType");
-                Assert.True(TestEnvironment.RunUntil(() => type.Text == new PD32Protocol().OpUnitType2String[PD32Protocol.OperationUnitType.OUT_ECOB], 5000));
+                Assert.True(TestEnvironment.RunUntil(() => type.Text == new PD32Protocol().OpUnitType2String[PD32Protocol.OperationUnitType.OUT_ECOB], TestEnvironment.Patience));
                 // the ECOB page shows the stand-in's status bit by bit: key DIM1 held, power on, light mode 0
                 Func<string, bool> lit = name => Field<Button>(ou, name).BackColor == System.Drawing.Color.LimeGreen;
-                Assert.True(TestEnvironment.RunUntil(() => lit("Btn_DIM1") && lit("Btn_PowOn") && lit("Btn_CLI0"), 5000));
+                Assert.True(TestEnvironment.RunUntil(() => lit("Btn_DIM1") && lit("Btn_PowOn") && lit("Btn_CLI0"), TestEnvironment.Patience));
                 Assert.False(lit("Btn_EcobIndClock"));
 
                 Field<ComboBox>(ou, "comboBox_ECOB_LsMode").SelectedIndex = 1;
@@ -252,7 +252,7 @@ namespace CYBERA.Tests
                 foreach (string key in new[] { "L", "U", "R", "M", "O", "6" })
                     foreach (string led in new[] { "comboBox_LSM_LED", "comboBox_CYC_LigthLed" })
                         Field<ComboBox>(ou, led + key).SelectedIndex = 1;
-                Assert.True(TestEnvironment.RunUntil(() => lit("Btn_CLI1") && lit("Btn_COI3") && lit("Btn_EcobIndCoin") && lit("Btn_EcobIndClock"), 5000));
+                Assert.True(TestEnvironment.RunUntil(() => lit("Btn_CLI1") && lit("Btn_COI3") && lit("Btn_EcobIndCoin") && lit("Btn_EcobIndClock"), TestEnvironment.Patience));
                 Assert.False(lit("Btn_CLI0"));
                 ou.Close();
                 Assert.Empty(ui.Messages);
@@ -331,7 +331,7 @@ namespace CYBERA.Tests
                 WriteValue(panel, "Gain", "3.5");
                 Assert.True(Import(panel, file), string.Join(" / ", ui.Messages));
                 panel = (Form_DevicePanel_PD32)Field<Form_DevicePanel_Header>(panel, "hooper").fctForm;
-                Assert.True(TestEnvironment.RunUntil(() => (Field<object>(panel, "pd32State").ToString() == "CyclicLoop") && (ValueBox(panel, "Speed").Text == "1500"), 10000));
+                Assert.True(TestEnvironment.RunUntil(() => (Field<object>(panel, "pd32State").ToString() == "CyclicLoop") && (ValueBox(panel, "Speed").Text == "1500"), TestEnvironment.Patience));
                 Assert.Equal("2.5", ValueBox(panel, "Gain").Text);
 
                 string other = Path.Combine(dir, "other.StringSlot209");
@@ -353,7 +353,7 @@ namespace CYBERA.Tests
             {
                 edit.Show();
                 Array rows = null;
-                Assert.True(TestEnvironment.RunUntil(() => (rows = Field<Array>(edit, "rows")) != null, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => (rows = Field<Array>(edit, "rows")) != null, TestEnvironment.Patience));
                 object speed = rows.Cast<object>().Single(r => Field<Parameter>(r, "edited").parData.Name == "Speed");
                 TextBox box = (TextBox)Field<Control>(speed, "valueControl");
                 Assert.Equal("1500", box.Text);
@@ -377,7 +377,7 @@ namespace CYBERA.Tests
                 // The result list: Mono's check list box keeps only one of the view options'
                 // equal items checked, so the grid shows the differences only after a user ticks them.
                 SortedList<int, ParameterCompareData> result = null;
-                Assert.True(TestEnvironment.RunUntil(() => (result = Field<SortedList<int, ParameterCompareData>>(compare, "compareList")).Count > 0, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => (result = Field<SortedList<int, ParameterCompareData>>(compare, "compareList")).Count > 0, TestEnvironment.Patience));
                 ParameterCompareData speed = result.Values.Single(r => r.parData[0].name == "Speed");
                 Assert.Equal(ParImpCompare.DIFF_VALUE, speed.parImpCompState);
                 Assert.Equal(new[] { "1500", "1800" }, speed.parData.Select(d => d.value));

@@ -113,7 +113,7 @@ namespace CYBERA.Tests
             using (Form_Main main = new Form_Main(new string[0]))
             {
                 main.Show();
-                Assert.True(TestEnvironment.RunUntil(() => main.Controls.OfType<StatusStrip>().First().Items[0].Text.Contains("found"), 60000));
+                Assert.True(TestEnvironment.RunUntil(() => main.Controls.OfType<StatusStrip>().First().Items[0].Text.Contains("found"), TestEnvironment.Patience));
                 // Other stand-ins on this machine may answer the scan too.
                 Devices.Instance.devices.RemoveAll(d => d.com != device.Port);
                 // The file: an export of a second stand-in with other values. Its defaults are
@@ -186,7 +186,7 @@ namespace CYBERA.Tests
             using (Form_ParameterSetEdit editor = new Form_ParameterSetEdit(file))
             {
                 editor.Show();
-                Assert.True(TestEnvironment.RunUntil(() => Field<object>(editor, "rows") != null, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => Field<object>(editor, "rows") != null, TestEnvironment.Patience));
                 TextBox box = EditorBox(editor, "Gain");
                 Assert.Equal("1.50", box.Text);
                 box.Text = "2.75";
@@ -199,7 +199,7 @@ namespace CYBERA.Tests
             using (Form_ParameterSetEdit editor = new Form_ParameterSetEdit(saved))
             {
                 editor.Show();
-                Assert.True(TestEnvironment.RunUntil(() => Field<object>(editor, "rows") != null, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => Field<object>(editor, "rows") != null, TestEnvironment.Patience));
                 Assert.Equal("2.75", EditorBox(editor, "Gain").Text);
                 Assert.Equal("20000", EditorBox(editor, "Frequency").Text);
             }
@@ -216,7 +216,7 @@ namespace CYBERA.Tests
             {
                 compare.Show();
                 DataTable table = Field<DataTable>(compare, "compareTable");
-                Assert.True(TestEnvironment.RunUntil(() => table.Rows.Count > 0, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => table.Rows.Count > 0, TestEnvironment.Patience));
                 Dictionary<string, string> state = table.Rows.Cast<DataRow>().Where(r => (string)r[3] != "").ToDictionary(r => (string)r[1], r => (string)r[3]);
                 Assert.Equal(SettingsParameter.CompareStateDiffValue, state["Frequency"]);
                 Assert.Equal(SettingsParameter.CompareStateDiffValue, state["Gain"]);
@@ -238,7 +238,7 @@ namespace CYBERA.Tests
             using (Form_ParameterSetImport form = new Form_ParameterSetImport(DevName, new TalmeroProtocol(), "/dev/ttyUSB59", Adr, ref device, ref enums, device.Length))
             {
                 form.Show();
-                Assert.True(TestEnvironment.RunUntil(() => ui.Messages.Count > 0, 5000));
+                Assert.True(TestEnvironment.RunUntil(() => ui.Messages.Count > 0, TestEnvironment.Patience));
                 Assert.Equal(Customize.ImportParametersTitle + "|" + Customize.ErrorDifferentDeviceType, ui.Messages.Single().Substring(0, Customize.ImportParametersTitle.Length + 1 + Customize.ErrorDifferentDeviceType.Length));
                 Assert.Equal(0, Field<DataTable>(form, "dt").Rows.Count);
                 Assert.False(Field<Button>(form, "button_ok").Enabled);
@@ -320,7 +320,7 @@ namespace CYBERA.Tests
             DeviceData dd = new DeviceData { comPort = port, adr = Adr, name = DevName, protocolType = PROTOCOL.TALMERO, paramAvailable = true, tabId = Adr };
             Form_DevicePanel_Header header = new Form_DevicePanel_Header(new Form_Main(new string[0]), dd);
             header.Show();
-            Assert.True(TestEnvironment.RunUntil(() => Field<object>(header.fctForm, "taskRx").ToString() == "Polling", 15000), Field<object>(header.fctForm, "taskRx") + string.Join(", ", ui.Messages));
+            Assert.True(TestEnvironment.RunUntil(() => Field<object>(header.fctForm, "taskRx").ToString() == "Polling", TestEnvironment.Patience), Field<object>(header.fctForm, "taskRx") + string.Join(", ", ui.Messages));
             return header;
         }
 
@@ -338,7 +338,7 @@ namespace CYBERA.Tests
             TextBox box = ValueBox(header, name);
             box.Text = value;
             Call(header.fctForm, "TALMERO_OnKeyDown_TextBoxEvent", box, new KeyEventArgs(Keys.Enter));
-            TestEnvironment.RunUntil(() => false, 1000);
+            Assert.True(TestEnvironment.RunUntil(() => !Field<TimeoutClass>(header.fctForm, "taskWritePara").IsRunning(), TestEnvironment.Patience));
         }
 
         /// <summary>
