@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
@@ -277,13 +278,19 @@ namespace CYBERA.Tests
         }
 
         /// <summary>
-        /// After Stop: the stop is sent, no sample poll is outstanding and the last samples are
-        /// drawn, so nothing changes any more.
+        /// After Stop: the stop is sent and answered, then an idle ping is sent (its stopwatch
+        /// restarts) and answered, so a sample reply still on its way has come before; and the
+        /// last samples are drawn. Nothing changes any more.
         /// </summary>
         private static void AwaitStopped(Form_DataRec rec)
         {
             SharedData sv = Field<SharedData>(rec, "sv");
-            Assert.True(TestEnvironment.RunUntil(() => !sv.waitSendRecCfg && (sv.waitFtypeResponse != 64) && (sv.waitFtypeResponse != 65) && (Field<int>(rec, "chartUpdate") == 0), TestEnvironment.Patience));
+            Stopwatch ping = Field<Stopwatch>(rec, "swComTime");
+            Assert.True(TestEnvironment.RunUntil(() => !sv.waitSendRecCfg && !sv.dataRecRun && (sv.waitFtypeResponse != 64) && (sv.waitFtypeResponse != 65), TestEnvironment.Patience));
+            long last = ping.ElapsedMilliseconds;
+            bool restarted = false;
+            Assert.True(TestEnvironment.RunUntil(() => { long now = ping.ElapsedMilliseconds; restarted |= now < last; last = now; return restarted; }, TestEnvironment.Patience));
+            Assert.True(TestEnvironment.RunUntil(() => (sv.waitFtypeResponse == 255) && (Field<int>(rec, "chartUpdate") == 0), TestEnvironment.Patience));
         }
 
         private static double Gain(uint ms)
