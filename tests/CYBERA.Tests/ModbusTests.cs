@@ -48,7 +48,7 @@ namespace CYBERA.Tests
                     job(main, dev.Port);
                     // closed as a user closes it, so that the next main window does not reopen it
                     while (main.Controls.OfType<TabControl>().Single().TabCount > 0)
-                        main.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).Single(m => m.Name == "CloseTab").PerformClick();
+                        MenuItem(main, "CloseTab").PerformClick();
                     main.Close();
                 }
             }

@@ -294,8 +294,7 @@ namespace CYBERA.Tests
 
         private Form Reopen(Form_Main main, string port)
         {
-            ToolStripMenuItem close = main.MainMenuStrip.Items.Cast<ToolStripMenuItem>().SelectMany(i => i.DropDownItems.OfType<ToolStripMenuItem>()).First(i => i.Name == "CloseTab");
-            close.PerformClick();
+            MenuItem(main, "CloseTab").PerformClick();
             Assert.True(TestEnvironment.RunUntil(() => !Find<Form_DevicePanel_PD16>(main).Any(), TestEnvironment.Patience));
             return OpenPanel(main, port);
         }

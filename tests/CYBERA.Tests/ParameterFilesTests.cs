@@ -396,10 +396,5 @@ namespace CYBERA.Tests
             object row = Field<Array>(editor, "rows").Cast<object>().First(r => Field<Parameter>(r, "edited").parData.Name == name);
             return Field<TextBox>(row, "valueControl");
         }
-
-        private static ToolStripMenuItem MenuItem(Form_Main main, string name)
-        {
-            return main.MainMenuStrip.Items.Cast<ToolStripMenuItem>().SelectMany(i => i.DropDownItems.OfType<ToolStripMenuItem>()).First(i => i.Name == name);
-        }
     }
 }

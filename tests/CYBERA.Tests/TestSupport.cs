@@ -190,6 +190,14 @@ namespace CYBERA.Tests
         }
 
         /// <summary>
+        /// The item of a main-menu drop-down with the given name.
+        /// </summary>
+        public static ToolStripMenuItem MenuItem(Form_Main main, string name)
+        {
+            return main.MainMenuStrip.Items.Cast<ToolStripMenuItem>().SelectMany(i => i.DropDownItems.OfType<ToolStripMenuItem>()).First(i => i.Name == name);
+        }
+
+        /// <summary>
         /// The first control of type T under root with the given name.
         /// </summary>
         public static T Find<T>(Control root, string name) where T : Control

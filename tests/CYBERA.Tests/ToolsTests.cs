@@ -229,7 +229,7 @@ namespace CYBERA.Tests
                     // The menu item hands the viewer the log the program writes now.
                     Settings.TmpUserLevel = UserLevel2.UL_R;
                     using (Form_Main main = new Form_Main(new string[0]))
-                        main.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripItem>()).Single(i => i.Name == "Form_LogfileViewer").PerformClick();
+                        MenuItem(main, "Form_LogfileViewer").PerformClick();
                     Form window = Application.OpenForms.Cast<Form>().Single(f => f.Text == StringTable.StringSlot1120());
                     Assert.Contains(Logger2.GetLogPrefix(), window.Controls.OfType<TextBox>().Single().Text);
                     window.Close();
