@@ -32,7 +32,10 @@ params = {
 # operation unit state: keys held (DIM1), light switch mode (command 2), key LEDs lit (command 3, by
 # number 1-12) and digital outputs set (command 5, by number 1-4); 0 as a number means all of them
 ou = {"keys": 0x01, "light": 0x00, "leds": set(), "outputs": set()}
-type_plate = [OU_ECOB, 4711, 3, 105, 12, 20240101, 1200]
+type_plate = [OU_ECOB, 4711, 3, 105, 12]
+# the clock that set date and set time write (parameter module 0x0A, addresses 7 and 6), reported in
+# the type plate's check date and check time fields (6 and 7)
+clock = {(0x0A, 7): [20240101, "Check date"], (0x0A, 6): [1200, "Check time"]}
 
 # recorder: two recorded channels of 16 bits each, samples computed (a ramp and a sine)
 REC_SAMPLES = 50
@@ -134,7 +137,7 @@ def paradesk(data):
         return out
     if len(data) >= 8:
         mod, adr = struct.unpack_from("<HH", data, 4)
-        p = params.get((mod, adr))
+        p = params.get((mod, adr)) or clock.get((mod, adr))
         if len(data) >= 12 and data[0] == 0x00 and p:    # write
             p[0] = struct.unpack_from("<I", data, 8)[0]
         error = 0 if p else 2
@@ -173,7 +176,8 @@ def operation_unit(data):
         switch("outputs", data[1] & 0x0F, data[1] & 0x10, 4)
     elif req == 6:
         field = data[1]
-        values = type_plate if field == 0 else [type_plate[field - 1]]
+        plate = type_plate + [clock[(0x0A, 7)][0], clock[(0x0A, 6)][0]]
+        values = plate if field == 0 else [plate[field - 1]]
         return bytes([6, OU_ECOB, field]) + b"".join(struct.pack("<I", v) for v in values)
     elif req == 7:
         return bytes([7, 1])

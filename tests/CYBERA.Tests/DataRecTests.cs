@@ -152,6 +152,14 @@ namespace CYBERA.Tests
                         Assert.InRange(double.Parse(f[3], CultureInfo.InvariantCulture) - Gain(t), -0.0051, 0.0051);      // 2 decimals
                         Assert.Equal(Math.Round(20 * Math.Sin(2 * Math.PI * t / 1000)), double.Parse(f[4], CultureInfo.InvariantCulture));
                     }
+
+                    // A second CSV of the same samples, a second later (a new file name), has the
+                    // same rows: writing leaves the samples' modes as recorded.
+                    DateTime first = DateTime.Now;
+                    TestEnvironment.RunUntil(() => DateTime.Now.Second != first.Second, TestEnvironment.Patience);
+                    Click(rec, StringTable.StringSlot1047());
+                    string second = Directory.GetFiles(desktop, "*" + StringTable.StringSlot977()).OrderBy(n => n).Last();
+                    Assert.Equal(lines.Skip(4), File.ReadAllLines(second).Skip(4).Take(samples.Length));
                 }
             }
             finally

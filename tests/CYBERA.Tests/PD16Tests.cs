@@ -97,6 +97,28 @@ namespace CYBERA.Tests
         }
 
         [Fact]
+        public void TheScopeOfThePanelRecordsTheUnsignedSpeed()
+        {
+            using (StandIn device = StandIn.Serial("pd16.py", 23, "2"))
+            using (Form_Main main = new Form_Main(new string[0]))
+            {
+                OpenPanel(main, device.Port);
+                Find<Button>(main).Single(b => (b.Tag is FCT_MODE m) && (m == FCT_MODE.SCOPE)).PerformClick();
+                Form_DataRec rec = null;
+                Assert.True(TestEnvironment.RunUntil(() => ((rec = Application.OpenForms.OfType<Form_DataRec>().FirstOrDefault()) != null) && (Find<ComboBox>(rec, "comboBox_CH0").Items.Count > 0), TestEnvironment.Patience));
+                ComboBox channel = Find<ComboBox>(rec, "comboBox_CH0");
+                channel.SelectedIndex = channel.Items.Cast<ChParam>().ToList().FindIndex(p => p.parName == "Speed");
+                Find<CheckBox>(rec, "chkBox_CH0").Checked = true;
+                Find<Button>(rec, StringTable.StringSlot1060()).PerformClick();
+                List<RecDataSample> samples = Field<List<RecDataSample>>(rec, "dataList");
+                Assert.True(TestEnvironment.RunUntil(() => (samples.Count >= 5) || (ui.Messages.Count > 0), TestEnvironment.Patience));
+                Assert.Empty(ui.Messages);
+                Assert.Equal(1500, samples[4].channels[0]);
+                main.Close();
+            }
+        }
+
+        [Fact]
         public void TheImportRefusesAFileOfAnotherDevice()
         {
             string file = Path.Combine(dir, "other" + StringTable.StringSlot207());

@@ -219,10 +219,12 @@ namespace CYBERA.Tests
                 Assert.Equal("2.5", ValueBox(panel, "Gain").Text);
 
                 WriteValue(panel, "Speed", "1600");
+                WriteValue(panel, "Gain", "0.3");      // factor 0.1: 3 digits, not 2.999... cut to 2
 
                 Call(main, "CloseTab", main.Controls.OfType<TabControl>().Single().SelectedTab);
                 panel = OpenPanel(main, dev.Port);
                 Assert.Equal("1600", ValueBox(panel, "Speed").Text);
+                Assert.Equal("0.3", ValueBox(panel, "Gain").Text);
                 Assert.Empty(ui.Messages);
                 main.Close();
             }
@@ -254,6 +256,36 @@ namespace CYBERA.Tests
                         Field<ComboBox>(ou, led + key).SelectedIndex = 1;
                 Assert.True(TestEnvironment.RunUntil(() => lit("Btn_CLI1") && lit("Btn_COI3") && lit("Btn_EcobIndCoin") && lit("Btn_EcobIndClock"), TestEnvironment.Patience));
                 Assert.False(lit("Btn_CLI0"));
+                ou.Close();
+                Assert.Empty(ui.Messages);
+                main.Close();
+            }
+        }
+
+        [Fact]
+        public void SetTimeAndSetDateAreReadBackFromTheTypePlate()
+        {
+            Start();
+            using (StandIn dev = Device())
+            using (Form_Main main = new Form_Main(new string[0]))
+            {
+                main.Show();
+                Form_DevicePanel_PD32 panel = OpenPanel(main, dev.Port);
+                ((Button)HeaderButton(panel, FCT_MODE.OP_UNIT)).PerformClick();
+                Form_OperationUnit_PD32 ou = Application.OpenForms.OfType<Form_OperationUnit_PD32>().Single();
+                Label type = Field<Label>(ou, "Label_OpUnitType");
+                Assert.True(TestEnvironment.RunUntil(() => type.Text == new PD32Protocol().OpUnitType2String[PD32Protocol.OperationUnitType.OUT_ECOB], TestEnvironment.Patience));
+                Field<TabControl>(ou, "tabControl_Main").SelectedTab = Field<TabPage>(ou, "tabPage_TypePlate");
+                DateTime before = DateTime.Now;
+                Field<Button>(ou, "Btn_CLcdOUSetDefaultValues").PerformClick();     // set time
+                Field<Button>(ou, "Btn_StartStopCyclicRequests").PerformClick();    // set date
+                DateTime after = DateTime.Now;
+                Field<Button>(ou, "Btn_ReadTypePlateAll").PerformClick();
+                Label date = Field<Label>(ou, "Label_DateCheckResponse"), time = Field<Label>(ou, "Label_TimeCheckResponse");
+                Assert.True(TestEnvironment.RunUntil(() => int.TryParse(time.Text, out int t), TestEnvironment.Patience));
+                Assert.Contains(date.Text, new[] { before.ToString("yyyyMMdd"), after.ToString("yyyyMMdd") });
+                DateTime set = before.Date.Add(TimeSpan.ParseExact(int.Parse(time.Text).ToString("000000"), "hhmmss", null));
+                Assert.InRange(set, before.AddSeconds(-1), after);
                 ou.Close();
                 Assert.Empty(ui.Messages);
                 main.Close();

@@ -55,9 +55,9 @@ namespace App
                     case 3: modeText = StringTable.StringSlot333(); break;
                     case 4: modeText = StringTable.StringSlot334(); break;
                 }
-                sample.mode /= 10;
-                if ( sample.mode > 0 ) {
-                    string prefix = modeText; modeValue = sample.mode; modeText = prefix + modeValue.ToString();
+                int tens = sample.mode / 10;
+                if ( tens > 0 ) {
+                    string prefix = modeText; modeValue = tens; modeText = prefix + modeValue.ToString();
                 }
                 line = string.Format( StringTable.StringSlot335() , sample.time , sample.trigger ? StringTable.StringSlot336() : StringTable.StringSlot174() , modeText );
                 for( int i = 0 ; i < 8 ; i++ ) { line = line + NumberFormatter.FormatDoubleDigits( sample.channels[i] , this.channelDigits[i] ) + StringTable.StringSlot326(); }

@@ -172,7 +172,7 @@ namespace CYBERA
         public static string NoFileSelected => StringTable.StringSlot1467();
         public static string Noauthorization => nameof(Noauthorization);
         public static string ParameterAdrError => nameof(ParameterAdrError);
-        public static string ParameterError => nameof(ParameterError);
+        public static string ParameterError => "ParameterError {0}";
         public static string ParameterIdentical => nameof(ParameterIdentical);
         public static string ParameterImpCompNOly => StringTable.StringSlot1578();
         public static string ParameterImpCompToro => StringTable.StringSlot1580();

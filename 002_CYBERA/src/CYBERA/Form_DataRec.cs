@@ -1224,6 +1224,7 @@ namespace CYBERA
                 switch (chRecParams[(int)pdData.parAdr].parSet.DataType)
                 {
                     case DType.Bool:
+                    case DType.U32:
                     case DType.I32:
                     case DType.F32:
                         akfData.Digits2Value(chRecParams[(int)pdData.parAdr].parSet.ParAddr,
@@ -1268,6 +1269,7 @@ namespace CYBERA
                     switch (chRecParams[pollPD32DataRdRsp.parId].parDtype)
                     {
                         case DType.Bool:
+                        case DType.U32:
                         case DType.I32:
                         case DType.F32:
                             mcgData.Digits2Value(pollPD32DataRdRsp.parId,

@@ -781,7 +781,7 @@ namespace CYBERA
                             if (val < parSet[parNr].minValue)
                             val = parSet[parNr].minValue;
 
-                        digits = (uint)val;
+                        digits = (uint)Math.Round(val, 0);
                         bRetVal = true;
                     }
                 }

@@ -12,7 +12,7 @@ namespace Localization
         public static string BlockFirstByte() => nameof(BlockFirstByte);
         public static string Bootloaders() => nameof(Bootloaders);
         public static string BtlPingCaption() => nameof(BtlPingCaption);
-        public static string BtlPingFtypeFormat() => nameof(BtlPingFtypeFormat);
+        public static string BtlPingFtypeFormat() => "X2";
         public static string ComWriteHandlerSet() => nameof(ComWriteHandlerSet);
         public static string CrcTable00() => "0000";
         public static string CrcTable01() => "1021";
@@ -38,7 +38,7 @@ namespace Localization
         public static string DiagAna_12() => nameof(DiagAna_12);
         public static string DiagIO_12() => nameof(DiagIO_12);
         public static string ECHO_correct() => nameof(ECHO_correct);
-        public static string Ek() => nameof(Ek);
+        public static string Ek() => "X";
         public static string ExportExtensionCsv() => ".ExportExtensionCsv";
         public static string FJ() => nameof(FJ);
         public static string FK() => nameof(FK);
@@ -49,7 +49,7 @@ namespace Localization
         public static string FP() => nameof(FP);
         public static string FQ() => nameof(FQ);
         public static string FileDateStampExport() => "yyyyMMddHHmmss";
-        public static string FileDateTimeStamp() => nameof(FileDateTimeStamp);
+        public static string FileDateTimeStamp() => "yyyyMMddHHmmss";
         public static string FileExtensionAPFextExport() => "|FileExtensionAPFextExport|*.*";
         public static string FileExtensionExport() => "FileExtensionExport|*.*";
         public static string FileExtensionExportPD32() => nameof(FileExtensionExportPD32) + "|*.*";
@@ -113,7 +113,7 @@ namespace Localization
         public static string Gx() => nameof(Gx);
         public static string Gy() => nameof(Gy);
         public static string Gz() => nameof(Gz);
-        public static string Hex4Format() => nameof(Hex4Format);
+        public static string Hex4Format() => "X4";
         public static string I() => nameof(I);
         public static string IconQuaternaryResourceKey() => nameof(IconQuaternaryResourceKey);
         public static string IconResourceKey() => nameof(IconResourceKey);
@@ -137,7 +137,7 @@ namespace Localization
         public static string OperatingJxC() => nameof(OperatingJxC);
         public static string OperatingSxC() => nameof(OperatingSxC);
         public static string PWM_0__1() => nameof(PWM_0__1);
-        public static string Pb() => nameof(Pb);
+        public static string Pb() => "0";
         public static string PipeNameSuffix() => nameof(PipeNameSuffix);
         public static string Q0s_saved() => nameof(Q0s_saved);
         public static string QA() => ".QA";
@@ -420,7 +420,7 @@ namespace Localization
         public static string StringSlot592() => nameof(StringSlot592);
         public static string StringSlot594() => "";
         public static string StringSlot624() => nameof(StringSlot624);
-        public static string StringSlot626() => nameof(StringSlot626);
+        public static string StringSlot626() => "0";
         public static string StringSlot635() => nameof(StringSlot635);
         public static string StringSlot637() => "0";
         public static string StringSlot639() => nameof(StringSlot639);
@@ -902,8 +902,8 @@ namespace Localization
         public static string StringSlot1240() => nameof(StringSlot1240);
         public static string StringSlot1241() => nameof(StringSlot1241);
         public static string StringSlot1242() => nameof(StringSlot1242);
-        public static string StringSlot1243() => nameof(StringSlot1243);
-        public static string StringSlot1244() => nameof(StringSlot1244);
+        public static string StringSlot1243() => "HHmmss";
+        public static string StringSlot1244() => "yyyyMMdd";
         public static string StringSlot1245() => nameof(StringSlot1245);
         public static string StringSlot1246() => nameof(StringSlot1246);
         public static string StringSlot1247() => nameof(StringSlot1247);
@@ -1162,7 +1162,7 @@ namespace Localization
         public static string StringSlot1501() => nameof(StringSlot1501);
         public static string StringSlot1502() => nameof(StringSlot1502);
         public static string StringSlot1503() => nameof(StringSlot1503);
-        public static string StringSlot1504() => nameof(StringSlot1504);
+        public static string StringSlot1504() => "yyyyMMdd";
         public static string StringSlot1505() => ".StringSlot1505";
         public static string StringSlot1506() => nameof(StringSlot1506);
         public static string StringSlot1507() => "StringSlot1507|*.*";
@@ -1263,7 +1263,7 @@ namespace Localization
         public static string StringSlot1723() => nameof(StringSlot1723);
         public static string StringSlot1724() => nameof(StringSlot1724);
         public static string StringSlot1725() => nameof(StringSlot1725);
-        public static string StringSlot1726() => nameof(StringSlot1726);
+        public static string StringSlot1726() => "yyyyMMddHHmmss";
         public static string StringSlot1727() => nameof(StringSlot1727);
         public static string StringSlot1728() => nameof(StringSlot1728);
         public static string StringSlot1729() => "StringSlot1729 {0} {1}";
@@ -1584,7 +1584,7 @@ namespace Localization
         public static string StringSlot2203() => nameof(StringSlot2203);
         public static string StringSlot2204() => nameof(StringSlot2204);
         public static string StringSlot2205() => nameof(StringSlot2205);
-        public static string StringSlot2206() => nameof(StringSlot2206);
+        public static string StringSlot2206() => "G";
         public static string StringSlot2207() => nameof(StringSlot2207);
         public static string StringSlot2208() => nameof(StringSlot2208);
         public static string StringSlot2209() => nameof(StringSlot2209);
