@@ -231,7 +231,7 @@ namespace CYBERA.Tests
         }
     
         [Fact]
-        public void OperationUnitKeyLedAndLightSwitchReachTheDeviceAndItsRepliesShow()
+        public void OperationUnitKeyLedLightSwitchAndClockReachTheDeviceAndItsRepliesShow()
         {
             Start();
             using (StandIn dev = Device())
@@ -256,25 +256,8 @@ namespace CYBERA.Tests
                         Field<ComboBox>(ou, led + key).SelectedIndex = 1;
                 Assert.True(TestEnvironment.RunUntil(() => lit("Btn_CLI1") && lit("Btn_COI3") && lit("Btn_EcobIndCoin") && lit("Btn_EcobIndClock"), TestEnvironment.Patience));
                 Assert.False(lit("Btn_CLI0"));
-                ou.Close();
-                Assert.Empty(ui.Messages);
-                main.Close();
-            }
-        }
 
-        [Fact]
-        public void SetTimeAndSetDateAreReadBackFromTheTypePlate()
-        {
-            Start();
-            using (StandIn dev = Device())
-            using (Form_Main main = new Form_Main(new string[0]))
-            {
-                main.Show();
-                Form_DevicePanel_PD32 panel = OpenPanel(main, dev.Port);
-                ((Button)HeaderButton(panel, FCT_MODE.OP_UNIT)).PerformClick();
-                Form_OperationUnit_PD32 ou = Application.OpenForms.OfType<Form_OperationUnit_PD32>().Single();
-                Label type = Field<Label>(ou, "Label_OpUnitType");
-                Assert.True(TestEnvironment.RunUntil(() => type.Text == new PD32Protocol().OpUnitType2String[PD32Protocol.OperationUnitType.OUT_ECOB], TestEnvironment.Patience));
+                // set time and set date on the type plate page, read back as its check time and date
                 Field<TabControl>(ou, "tabControl_Main").SelectedTab = Field<TabPage>(ou, "tabPage_TypePlate");
                 DateTime before = DateTime.Now;
                 Field<Button>(ou, "Btn_CLcdOUSetDefaultValues").PerformClick();     // set time
