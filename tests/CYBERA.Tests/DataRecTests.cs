@@ -258,7 +258,7 @@ namespace CYBERA.Tests
         /// <summary>
         /// The panel's SCOPE button, once it has read the parameters, and the scope it opens.
         /// </summary>
-        private static Form_DataRec ClickScope(Control panel)
+        internal static Form_DataRec ClickScope(Control panel)
         {
             Button scope = null;
             Assert.True(TestEnvironment.RunUntil(() => (scope = Find<Button>(panel).FirstOrDefault(b => (b.Tag is FCT_MODE m) && (m == FCT_MODE.SCOPE))) != null, TestEnvironment.Patience));
@@ -306,7 +306,7 @@ namespace CYBERA.Tests
             return (float)(30 * Math.Sin(3 * Math.PI * ms / 1000));
         }
 
-        private static int ParameterIndex(Form_DataRec rec, string name)
+        internal static int ParameterIndex(Form_DataRec rec, string name)
         {
             return Find<ComboBox>(rec, "comboBox_CH0").Items.Cast<ChParam>().ToList().FindIndex(p => p.parName == name);
         }

@@ -103,11 +103,8 @@ namespace CYBERA.Tests
             using (Form_Main main = new Form_Main(new string[0]))
             {
                 OpenPanel(main, device.Port);
-                Find<Button>(main).Single(b => (b.Tag is FCT_MODE m) && (m == FCT_MODE.SCOPE)).PerformClick();
-                Form_DataRec rec = null;
-                Assert.True(TestEnvironment.RunUntil(() => ((rec = Application.OpenForms.OfType<Form_DataRec>().FirstOrDefault()) != null) && (Find<ComboBox>(rec, "comboBox_CH0").Items.Count > 0), TestEnvironment.Patience));
-                ComboBox channel = Find<ComboBox>(rec, "comboBox_CH0");
-                channel.SelectedIndex = channel.Items.Cast<ChParam>().ToList().FindIndex(p => p.parName == "Speed");
+                Form_DataRec rec = DataRecTests.ClickScope(main);
+                Find<ComboBox>(rec, "comboBox_CH0").SelectedIndex = DataRecTests.ParameterIndex(rec, "Speed");
                 Find<CheckBox>(rec, "chkBox_CH0").Checked = true;
                 Find<Button>(rec, StringTable.StringSlot1060()).PerformClick();
                 List<RecDataSample> samples = Field<List<RecDataSample>>(rec, "dataList");
