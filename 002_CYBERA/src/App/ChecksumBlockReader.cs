@@ -103,7 +103,7 @@ namespace App
         {
             int finehit = -1;
 
-            for(int i = 0; i < bytes.Length; i += 16) 
+            for(int i = 0; i + 6 <= bytes.Length; i += 16) 
             {
                 if(BitConverter.ToUInt32(bytes, i) == BlockMagic && BitConverter.ToUInt16(bytes, i + 4) == 15696)
                 {
