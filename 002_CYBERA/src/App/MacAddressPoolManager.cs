@@ -27,7 +27,8 @@ namespace App
             if (FileExistsWithTimeout(_poolFile))
             {
                 LoadPool(_poolFile);
-                BuildMacTable();
+                if (_pool != null)
+                    BuildMacTable();
             }
         }
         //has a MAC adress pool 
