@@ -93,7 +93,7 @@ namespace App
             // Reads the scale from bits 16-20 of the decimal's flags word, the number of
             // fractional digits: 1.25 gives 2. The decimal conversion throws for values outside
             // the decimal range, NaN or infinity.
-            int decimalDigits = decimal.GetBits((decimal)value)[3] >> 16 & 15;
+            int decimalDigits = decimal.GetBits((decimal)value)[3] >> 16 & 31;
             var nfi = new NumberFormatInfo() { NumberDecimalDigits = decimalDigits, NumberDecimalSeparator = StringTable.StringSlot069() };
             return string.Format(nfi, StringTable.fx(), value);
         }
@@ -161,10 +161,9 @@ namespace App
                     break;
                 case CYBERA.DType.Hex32:
                     uint hex = parameter.parData.ValueU32;
-                    // Digit width follows the maximum value: MaxValueU32 0xFFFF gives log2 16, so
-                    // four hex digits. The 1ul addition avoids overflow at uint.MaxValue.
-                    double log2Val2 = Math.Log(parameter.parData.MaxValueU32 + 1ul, 2);
-                    parValString = hex.ToString(StringTable.Ek() + (log2Val2 / 4).ToString());
+                    // Digit width follows the maximum value: MaxValueU32 0xFFFF has four hex
+                    // digits, so values print with four.
+                    parValString = hex.ToString(StringTable.Ek() + parameter.parData.MaxValueU32.ToString(StringTable.Ek()).Length.ToString());
                     break;
                 case CYBERA.DType.Bin32:
                     uint bin = parameter.parData.ValueU32;
