@@ -353,6 +353,7 @@ namespace App
                 string[] array = File.ReadAllLines(path, Encoding.GetEncoding(StringTable.rj()));
                 currentSection = StringTable.RX();
                 sectionLine = 0;
+                computedChecksum = 0;
 
                 foreach (string lineitem in array)
                 {
@@ -598,7 +599,14 @@ namespace App
                 // ".epmf" Datei
                 else if (extension == StringTable.Fo())
                 {
-                    WriteEpmfFile(fileName, parameterSet, useStoredDigits);
+                    try
+                    {
+                        WriteEpmfFile(fileName, parameterSet, useStoredDigits);
+                    }
+                    catch (Exception ex)
+                    {
+                        return ex.Message;
+                    }
                 }
                 else
                 {
@@ -805,6 +813,7 @@ namespace App
             catch (Exception ex)
             {
                 Logger2.Error(StringTable.LT() + ex.Message);
+                throw;
             }
         }
 
