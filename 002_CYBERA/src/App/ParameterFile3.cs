@@ -97,8 +97,13 @@ namespace App
 				if(ParseSelectedFile(out error))
 				{
 					// The first two list entries carry the version digits: key 0 is group 0 index
-					// 0 and key 1 is group 0 index 1, so both must be present or this lookup
-					// throws. Digits 2 and 5 give 2*1000000 + 5*100 = 2000500.
+					// 0 and key 1 is group 0 index 1, so a file without both is refused. Digits 2
+					// and 5 give 2*1000000 + 5*100 = 2000500.
+					if(!paramInfos.ContainsKey(0) || !paramInfos.ContainsKey(1))
+					{
+						TalmeroMessageBox.Show(Localization.StringTable.StringSlot1892(), Localization.StringTable.StringSlot1838(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						return DialogResult.Cancel;
+					}
 					UInt32 version = paramInfos[0].Digits * 1000000 + paramInfos[1].Digits * 100;
 					Device = new McgFileReader(version);
 					string openError;
@@ -171,6 +176,7 @@ namespace App
 				string[] lines = File.ReadAllLines(path, Encoding.GetEncoding(Localization.StringTable.StringSlot1839()));
 				currentSection = Localization.StringTable.StringSlot1814();
 				sectionLine = 0;
+				computedChecksum = 0;
 				foreach(string line in lines)
 				{
 					UpdateSection(line);
