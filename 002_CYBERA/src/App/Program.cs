@@ -98,7 +98,10 @@ namespace App {
         }
 
         private static void ForwardArgs(string[] args) {
-            MainForm.ReceiveCmdlineFromOtherInstance(args);
+            Form_Main form = MainForm;
+            if (form != null) {
+                form.ReceiveCmdlineFromOtherInstance(args);
+            }
         }
 
     }
