@@ -397,6 +397,11 @@ namespace CYBERA
         public bool Open(int akfLangIdx)
         {
             parSet.Clear();
+            languages.Clear();
+            groupList.Clear();
+            pFiles.Clear();
+            helpSection = null;
+            groupSection = null;
             if (akfFilePath != null)
             {
                 if (this.IniFileOpen(akfFilePath, akfLangIdx) == true)
@@ -495,8 +500,8 @@ namespace CYBERA
                     }
                     else if (section.StartsWith(helpSectionPrefix))
                     {
-                        // Unlike nameSection, helpSection and groupSection are never reset here,
-                        // so a reused reader keeps the language chosen on its first open.
+                        // Unlike nameSection, helpSection and groupSection are not reset here;
+                        // Open resets them before each read.
                         if (helpSection == null)
                         {
                             if (langIdx >= languages.Count())
