@@ -1334,7 +1334,7 @@ namespace CYBERA
                             }
                             break;
                         default:
-                            if (m_guiProtType == PROTOCOL.PD16 && m_devProperties[StringTable.StringSlot376()] == StringTable.StringSlot392())
+                            if (m_guiProtType == PROTOCOL.PD16 && m_devProperties.ContainsKey(StringTable.StringSlot376()) && m_devProperties[StringTable.StringSlot376()] == StringTable.StringSlot392())
                             {
                                 SendToInfoList(StringTable.StringSlot2070());
                                 TalmeroMessageBox.Show(StringTable.StringSlot2071(), StringTable.StringSlot2072(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
