@@ -492,7 +492,7 @@ namespace CYBERA
               Logger2.Debug(string.Format(StringTable.StringSlot2110(), requestInfo.rdStartAdr));
               // Pending frames are dropped before each request so an older reply cannot be taken
               // for this one.
-              mbMsgQueue.Clear();
+              lock (thisLock) { mbMsgQueue.Clear(); }
               mb.SendReadParaValue(comPort, busAdr, requestInfo, (int)COOLANT_TIMEOUT_DEFAULT_SIT0);
               sendParameterTimeout.Set(100);
               switchStep = PollState.AwaitParameterValue;
@@ -557,7 +557,8 @@ namespace CYBERA
                 Logger2.Debug(StringTable.StringSlot413());
                 break;
             }
-            UpdateParameter(ParameterArray[watchCounter]);
+            if (ParameterArray[watchCounter].viewPermission)
+              UpdateParameter(ParameterArray[watchCounter]);
             watchCounter++;
             switchStep = PollState.ReadParameterValues;
           }
@@ -852,7 +853,8 @@ namespace CYBERA
 
     private void SelectedIndexChanged(object sender, EventArgs e)
     {
-      GroupSelection_ShowParameter(listbox.SelectedIndex);
+      if (listbox.SelectedIndex >= 0)
+        GroupSelection_ShowParameter(listbox.SelectedIndex);
     }
 
     // Functions for Cylic Request -----------------------------------------------------------------
@@ -1641,7 +1643,7 @@ namespace CYBERA
       {
         watchUpdateActive = true;
       }
-      mbMsgQueue.Clear();
+      lock (thisLock) { mbMsgQueue.Clear(); }
     }
     #endregion
 
