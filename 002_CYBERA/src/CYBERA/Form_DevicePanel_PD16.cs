@@ -114,7 +114,7 @@ namespace CYBERA
 		private bool toolTipModified;
 		private SortedList<int, ErrorEntry> errorEntries = new SortedList<int, ErrorEntry>();
 
-		private static bool reinit;
+		private bool reinit;
         private List<String> procParFlags = new List<string>();
         private const int ADR_OFFSET_WATCH = 100000000; 
 		private SortedList<int, WatchEntry> watchEntries = new SortedList<int, WatchEntry>();
@@ -412,7 +412,7 @@ namespace CYBERA
 					parCnt++;
 				}
 				Logger2.Debug(string.Format(StringTable.StringSlot2186(), adr2Idx.Count));
-				t2.Start();
+				t2.Restart();
 				pstate = UpdateState.CollectResponses;
 				break;
 
@@ -652,7 +652,7 @@ namespace CYBERA
 					Logger2.Debug(string.Format(StringTable.StringSlot2193(), txData.parAdr));
 					// Queued replies are dropped before sending, so a stale read answer cannot be
 					// matched against the write.
-					rxMsgDataQueue.Clear();
+					lock (lockRxQueue) { rxMsgDataQueue.Clear(); }
 					pd16Prot.SendWriteParaValue(port, adr, txData.mode, txData.parAdr, txData.parValue);
 					watchdogWriteReset();
 					break;
@@ -666,7 +666,7 @@ namespace CYBERA
 				t_read.Disable();
 				// Stale replies are dropped before the read, so the next response belongs to this
 				// request.
-				rxMsgDataQueue.Clear();
+				lock (lockRxQueue) { rxMsgDataQueue.Clear(); }
 				rdData.mode = cycList[cycListPos].parMode;
 				rdData.parAdr = (UInt16)cycList[cycListPos].parAdr;
 				pd16Prot.SendReadParaValue(port, adr, rdData.mode, rdData.parAdr, 300);
@@ -1570,7 +1570,7 @@ namespace CYBERA
 		{
             Logger2.Info(StringTable.StringSlot2174());
             dataRecorder = null;
-            rxMsgDataQueue.Clear();
+            lock (lockRxQueue) { rxMsgDataQueue.Clear(); }
 			visible = true;
 		}
 
@@ -1584,7 +1584,7 @@ namespace CYBERA
             {
                 frmParamExcelExport.ShowDialog();
             }
-            rxMsgDataQueue.Clear();
+            lock (lockRxQueue) { rxMsgDataQueue.Clear(); }
 			visible = true;
 		}
 
@@ -1593,7 +1593,7 @@ namespace CYBERA
 			visible = false;
 			Form_ParameterSetExport_PD16 frmParamSetExport = new Form_ParameterSetExport_PD16(windowKey, deviceName, pd16Prot, port, adr, ref param, paramCnt,akfFile);
 			frmParamSetExport.SaveParameterFile();
-			rxMsgDataQueue.Clear();
+			lock (lockRxQueue) { rxMsgDataQueue.Clear(); }
 			visible = true;
 		}
 
@@ -1607,12 +1607,12 @@ namespace CYBERA
 				visible = true;
 				break;
 			case DialogResult.OK:
-				// After a successful import, reinit makes the next tick reload everything. Being
-				// static, the flag is shared by all panels of this type.
+				// After a successful import, reinit makes the next tick reload everything. The
+				// flag belongs to this panel only.
 				reinit = true;
 				break;
 			}
-			rxMsgDataQueue.Clear();
+			lock (lockRxQueue) { rxMsgDataQueue.Clear(); }
 		}
 
 		private void LanguageChangedHandler(object sender, EventArgs e)
