@@ -438,6 +438,7 @@ namespace CYBERA
             cycList.Clear();
 
             //delete list box
+            lbGrpCtrl.SelectedIndexChanged -= new System.EventHandler(ParameterSelectionHndl);
             lbGrpCtrl.Items.Clear();
         }
 
@@ -665,7 +666,7 @@ namespace CYBERA
                 case ReadPhase.SendReadBlock:
                     Logger2.Debug(string.Format(StringTable.StringSlot2236(), globReq));
                     // Stale parameter messages are dropped so block replies start clean.
-                    devicePanelMsgQ.Clear();
+                    lock (rxPd32Lock) { devicePanelMsgQ.Clear(); }
                     pd32.SendReadParaBlock(comPort, busAdr, globReq);
                     loadTimeout.Set(1000);
 
@@ -807,7 +808,7 @@ namespace CYBERA
 
                                         // The queue is emptied before each send so a late reply to
                                         // an earlier request is not read as the answer.
-                                        devicePanelMsgQ.Clear();
+                                        lock (rxPd32Lock) { devicePanelMsgQ.Clear(); }
                                         pd32.SendWriteParaValue(comPort, busAdr, SET_pd32.parMod, SET_pd32.parAdr, SET_pd32.parValue);
 
                                         ParaGetStart();
@@ -878,7 +879,7 @@ namespace CYBERA
                     {
                         Logger2.Debug(string.Format(StringTable.StringSlot2242(), SET_pd32.parMod, SET_pd32.parAdr, SET_pd32.parValue));
 
-                        devicePanelMsgQ.Clear();
+                        lock (rxPd32Lock) { devicePanelMsgQ.Clear(); }
                         pd32.SendWriteParaValue(comPort, busAdr, SET_pd32.parMod, SET_pd32.parAdr, SET_pd32.parValue);
 
                         ParaGetStart();
@@ -889,7 +890,7 @@ namespace CYBERA
                     {
                         cyclicUpdateTimeout.Disable();
 
-                        devicePanelMsgQ.Clear();
+                        lock (rxPd32Lock) { devicePanelMsgQ.Clear(); }
 
                         REC_pd32.parMod = (ushort)cycList[currCycIdx].parMod;
                         REC_pd32.parAdr = (ushort)cycList[currCycIdx].parAdr;
@@ -2029,7 +2030,7 @@ namespace CYBERA
         {
             Logger2.Info(StringTable.StringSlot2174());
             frmScope = null;
-            devicePanelMsgQ.Clear();
+            lock (rxPd32Lock) { devicePanelMsgQ.Clear(); }
             cyclicPauseFuse = true;
         }
 
@@ -2045,7 +2046,7 @@ namespace CYBERA
             // is open.
             new Form_OperationUnit_PD32(comPort, busAdr, devName, null, PROTOCOL.PD16) { Owner = this }.Show();
             cyclicPauseFuse = true;
-            devicePanelMsgQ.Clear();
+            lock (rxPd32Lock) { devicePanelMsgQ.Clear(); }
         }
 
         private void NEWevtBtnRECR_Click(object sender, EventArgs e)
@@ -2055,7 +2056,7 @@ namespace CYBERA
             Form_SonixsRecorder nr = new Form_SonixsRecorder(comPort, busAdr, devName, null, PROTOCOL.PD16);
             nr.ShowDialog();
             cyclicPauseFuse = true;
-            devicePanelMsgQ.Clear();
+            lock (rxPd32Lock) { devicePanelMsgQ.Clear(); }
         }
 
         #endregion
@@ -2069,7 +2070,7 @@ namespace CYBERA
 
             Form_ParameterSetExport_PD32 newForm = new Form_ParameterSetExport_PD32(dlgState, devName, pd32, comPort, busAdr, ref parPD16, allParsCounterMax, devArchive);
             newForm.SaveParameterFile();
-            devicePanelMsgQ.Clear();
+            lock (rxPd32Lock) { devicePanelMsgQ.Clear(); }
             cyclicPauseFuse = true;
         }
 
@@ -2093,7 +2094,7 @@ namespace CYBERA
                     cyclicPauseFuse = true;
                     break;
             }
-            devicePanelMsgQ.Clear();
+            lock (rxPd32Lock) { devicePanelMsgQ.Clear(); }
         }
 
         private void NEWevtSEL_ABOUT_ChgLanguage(object sender, EventArgs e)
