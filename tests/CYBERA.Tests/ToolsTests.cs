@@ -170,6 +170,7 @@ namespace CYBERA.Tests
             Logger2.Debug("debug line 42");
             Logger2.Verbose("verbose line 43");
             Logger2.Info("info line 44");
+            Logger2.Info("info line 45; after a semicolon");
             return Directory.GetFiles(Settings.GetLogPath(), "*" + Settings.TALMERO_LOGFILE_EXT).Single();
         }
 
@@ -204,6 +205,8 @@ namespace CYBERA.Tests
                     Assert.True(TestEnvironment.RunUntil(() => text.Text.Contains("info line 44"), TestEnvironment.Patience));
                     Assert.Contains("debug line 42", text.Text);
                     Assert.Contains("verbose line 43", text.Text);
+                    // a ';' in a message keeps the rest of it and its line end
+                    Assert.Contains("info line 45; after a semicolon\n", text.Text);
                     Assert.Equal(file, Field<Label>(viewer, "label_FilePath").Text);
                 }
             }

@@ -215,11 +215,11 @@ namespace CYBERA
 
         /// <summary>
         /// Expects at least three ';'-separated fields; fewer throw IndexOutOfRange, which the
-        /// caller catches and shows as an error. Fields after the third are dropped.
+        /// caller catches and shows as an error. Text after the second ';' stays in the third field.
         /// </summary>
         private void Normal_RichTextBox(RichTextBox rtb, string str)
         {
-            string[] fff = str.Split(';');
+            string[] fff = str.Split(new char[] { ';' }, 3);
 
             // Collapsing the selection to the end makes SelectionColor apply to the text appended
             // next.
