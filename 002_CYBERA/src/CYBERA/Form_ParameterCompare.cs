@@ -283,7 +283,16 @@ namespace CYBERA
             {
                 case SlotIndex.One:
                     // data transformation and classification of def_file loaded
-                    xmlParamData = DecryptXmlFileToClass<XmlParamData>(filePath, SettingsFunction.Password);
+                    try
+                    {
+                        xmlParamData = DecryptXmlFileToClass<XmlParamData>(filePath, SettingsFunction.Password);
+                    }
+                    catch (Exception ex)
+                    {
+                        TalmeroMessageBox.Show(ex.Message, Customize.CaptionApplName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                        ResetParameterImportFile(side);
+                        return;
+                    }
 
                     // prepare tooltip for filter status line
                     toolTip = xmlParamData.ToolTip(Customize.ApplShortName, Settings.UserLevel >= UserLevel.Expert);
@@ -358,7 +367,7 @@ namespace CYBERA
 
                 case SlotIndex.Three:
                     mcgParameterFile = new ParameterFile3(filePath);
-                    if (mcgParameterFile.ParseSelectedFile(out err))
+                    if (mcgParameterFile.ParseSelectedFile(out err) && mcgParameterFile.paramInfos.ContainsKey(0) && mcgParameterFile.paramInfos.ContainsKey(1))
                     {
                         uint tReg = (mcgParameterFile.paramInfos[0].Digits * 1000000) + (mcgParameterFile.paramInfos[1].Digits * 100);
                         mcgReader = new McgFileReader(tReg);
@@ -400,6 +409,10 @@ namespace CYBERA
                         {
                             TalmeroMessageBox.Show(SettingsParameter.ParameterCompareErrMCGLoad + err, Customize.CaptionApplName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         }
+                    }
+                    else
+                    {
+                        TalmeroMessageBox.Show(SettingsParameter.ParameterCompareErrMCGLoad + err, Customize.CaptionApplName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     }
                     break;
             }
