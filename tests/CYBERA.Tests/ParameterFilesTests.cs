@@ -130,7 +130,10 @@ namespace CYBERA.Tests
                     panel.Close();
                 }
 
-                bool started = false;
+                string other = Path.Combine(dir, "other" + StringTable.StringSlot208());
+                new TalmeroMPS().Save(other, false, Set("Other", 20000, 1.5f));
+                bool started = false, refused = false;
+                bool? loadAfterRefusal = null;
                 int ticks = 0;
                 Form_ParameterFactoryImport form = null;
                 ui.AnswerFileDialog(file);
@@ -153,6 +156,23 @@ namespace CYBERA.Tests
                         // Its open dialog is answered by a later tick.
                         form.BeginInvoke(new Action(Field<Button>(form, "buttonClose").PerformClick));
                     }
+                    else if (!refused && Field<Button>(form, "buttonLoad").Enabled)
+                    {
+                        // a file for another device, chosen after the valid one, is refused
+                        refused = true;
+                        ui.AnswerFileDialog(other);
+                        form.BeginInvoke(new Action(Field<Button>(form, "buttonClose").PerformClick));
+                    }
+                    else if (refused && loadAfterRefusal == null)
+                    {
+                        if (ui.Messages.Count > 0 && ++ticks > 20)
+                        {
+                            loadAfterRefusal = Field<Button>(form, "buttonLoad").Enabled;
+                            ticks = 0;
+                            ui.AnswerFileDialog(file);
+                            form.BeginInvoke(new Action(Field<Button>(form, "buttonClose").PerformClick));
+                        }
+                    }
                     else if (Field<Button>(form, "buttonLoad").Enabled)
                     {
                         started = true;
@@ -165,7 +185,8 @@ namespace CYBERA.Tests
                 MenuItem(main, "Form_ParameterFactoryImport").PerformClick();
                 ui.OnTick.Clear();
                 Assert.True(started, string.Join(", ", ui.Messages));
-                Assert.Empty(ui.Messages);
+                Assert.False(loadAfterRefusal);
+                Assert.StartsWith(StringTable.StringSlot1425() + "|" + StringTable.StringSlot1428(), ui.Messages.Single());
 
                 Form_DevicePanel_Header header = OpenPanel(device.Port);
                 Assert.Equal("4711", ValueBox(header, "Device id").Text);

@@ -31,6 +31,7 @@ namespace CYBERA
 
         private string windowConfigName;
         private string deviceId;
+        private int deviceIdx;
         private string scannedDeviceType;
         private TalmeroProtocol talmeroProtocol;
         private string deviceCom;
@@ -203,6 +204,7 @@ namespace CYBERA
                 if (devices.devices[i].protocolType == PROTOCOL.TALMERO)
                 {
                     deviceId = devices.devices[i].name;
+                    deviceIdx = i;
                     deviceCom = devices.devices[i].com;
                     deviceAdr = devices.devices[i].adr;
                     comManager.ConnectPort(deviceCom, PROTOCOL.TALMERO, ParameterFactoryImportRxHandler, 0, Parity.None);
@@ -296,6 +298,9 @@ namespace CYBERA
         /// </summary>
         private void CheckFile()
         {
+            numberOfParameters = 0;
+            numberOfImportableParameter = 0;
+            updateSummary();
             if (xmlParams.device != deviceId)
             {
                 TalmeroMessageBox.Show(Localization.StringTable.StringSlot1428(), Localization.StringTable.StringSlot1425(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -360,7 +365,7 @@ namespace CYBERA
             switch (mode)
             {
                 case Mode.waitforrequest:
-                    labelDevice.Font = new Font(SystemFonts.DefaultFont, devices.devices[0].connected ? FontStyle.Bold : FontStyle.Strikeout);
+                    labelDevice.Font = new Font(SystemFonts.DefaultFont, devices.devices[deviceIdx].connected ? FontStyle.Bold : FontStyle.Strikeout);
                     buttonLoad.Enabled = CheckIfStartable();
                     break;
                 case Mode.startrequest:
@@ -492,7 +497,7 @@ namespace CYBERA
         {
             bool writeAllowed = true;
             int selectedCheckBoxCounter = 0;
-            if ((numberOfImportableParameter == 0) || (!devices.devices[0].connected))
+            if ((numberOfImportableParameter == 0) || (!devices.devices[deviceIdx].connected))
             {
                 writeAllowed = false;
             }
@@ -602,17 +607,18 @@ namespace CYBERA
                         xmlParams.parSet[cntParam].ValueString = TextBox_RS485_ID.Text;
                         break;
 
-                    case ParAddrDeviceId:
+                    case ParAddrDeviceId when GroupCheckBox_DeviceId.Checked:
                         lastDeviceId = Convert.ToUInt32(TextBox_DeviceId.Text);
                         xmlParams.parSet[cntParam].ValueU32 = lastDeviceId;
                         break;
 
-                    case ParAddrSerialNumber:
+                    case ParAddrSerialNumber when GroupCheckBox_SerialNumber.Checked:
                         xmlParams.parSet[cntParam].ValueU32 = Convert.ToUInt32(TextBox_SeriernNumber.Text);
                         break;
                 }
 
-                if (WriteCommand(xmlParams.parSet[cntParam]) == Localization.StringTable.StringSlot444())
+                string writeResult = WriteCommand(xmlParams.parSet[cntParam]);
+                if (writeResult == Localization.StringTable.StringSlot444())
                 {
                     ++RS485_Address_FAC_Counter;
                     App.Logger2.Debug(string.Format(Localization.StringTable.StringSlot1445(), RS485_Address_FAC_Counter));
@@ -621,7 +627,8 @@ namespace CYBERA
                 }
                 else
                 {
-                    returnMode = Mode.write;
+                    SetModeReadWriteInfo(writeResult, backColorError);
+                    returnMode = Mode.finish;
                 }
             }
             else // No more addresses to write
