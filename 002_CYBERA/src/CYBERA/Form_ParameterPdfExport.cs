@@ -137,11 +137,11 @@ namespace CYBERA
                         case DType.Hex32:
                             if (pce.rdwr == StringTable.StringSlot1494())
                             {
-                                // The hex digit count is derived from the maximum: log2(max+1)/4.
-                                // Example: MaxValueU32 = 0xFFFF gives log2(65536)/4 = 4, so values
-                                // print with four digits. A maximum that is not a power of two
-                                // minus one yields a fractional count inside the format string.
-                                double sizeInBits = Math.Log(value.MaxValueU32 + 1UL, 2) / 4;
+                                // The hex digit count is derived from the maximum: the number of
+                                // hex digits it needs. Example: MaxValueU32 = 0xFFFF gives 4, so
+                                // values print with four digits. Any maximum yields a whole count
+                                // inside the format string.
+                                int sizeInBits = Convert.ToString((long)value.MaxValueU32, 16).Length;
                                 pce.min = StringTable.StringSlot635() + value.MinValueU32.ToString(StringTable.StringSlot437() + sizeInBits);
                                 pce.max = StringTable.StringSlot635() + value.MaxValueU32.ToString(StringTable.StringSlot437() + sizeInBits);
                                 pce.defaultValue = StringTable.StringSlot635() + value.DefaultValueU32.ToString(StringTable.StringSlot437() + sizeInBits);
