@@ -169,6 +169,10 @@ namespace CYBERA
             // A fresh set is created on every load, so nothing from the previous file is mixed
             // into the new one.
             parameterSet = new GenParameterSet();
+            btnEditable.Enabled = false;
+            btnReset.Enabled = false;
+            btnInit.Enabled = false;
+            btnSave.Enabled = false;
 
             string ext = Path.GetExtension(filePath);
             // The extension comparison uses string equality, so it is case-sensitive. An unmatched
@@ -314,7 +318,7 @@ namespace CYBERA
             }
 
             // create new widgets
-            groupPanels = new System.Windows.Forms.TableLayoutPanel[groupCount];
+            groupPanels = new System.Windows.Forms.TableLayoutPanel[groupCount + 1];
 
             this.lbxParSetNodes.Items.Clear();
 
@@ -333,7 +337,7 @@ namespace CYBERA
                     if (rows[i].original.parData.DataType == DType.GroupHeadline)
                     {
                         // remove empty groups without any child visible in scroll bar
-                        if (added == 0)
+                        if (added == 0 && active)
                         {
                             this.RemoveGroup(ref grp);
                         }
@@ -565,7 +569,7 @@ namespace CYBERA
         private void ShowGroup(int grp)
         {
             // make page visible
-            for (int i = 0; i < groupCount; i++)
+            for (int i = 0; i < groupPanels.Length; i++)
             {
                 if (groupPanels[i] != null)
                     groupPanels[i].Visible = false;
