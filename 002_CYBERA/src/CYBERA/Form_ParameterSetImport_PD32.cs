@@ -593,8 +593,8 @@ namespace CYBERA
                     // Flag 0x100 in the file clears the default import for that parameter.
                     importList[var.Key].impDefaultImport = (var.Value.Flags & 0x100) == 0;
                     // A match in the file overrides ONLY_DEVICE. A parameter found only in the
-                    // file also ends as OK, because its UNDEFINED state is replaced here.
-                    importList[var.Key].parImpCompState = ParImpCompare.OK;
+                    // file is marked ONLY_IMPORT, so its UNDEFINED state does not become OK.
+                    importList[var.Key].parImpCompState = importList[var.Key].parImpCompState == ParImpCompare.UNDEFINED ? ParImpCompare.ONLY_IMPORT : ParImpCompare.OK;
                 }
             }
 
