@@ -104,7 +104,15 @@ namespace CYBERA
 				xmlParamData.parSet[i] = ps.parameter[i].parData;
 			}
 			xmlParamData.EnumStrings = ps.enumStrings;
-			WriteEncrypted<XmlParamData>(mpsName, xmlParamData, _encKey);
+			try
+			{
+				WriteEncrypted<XmlParamData>(mpsName, xmlParamData, _encKey);
+			}
+			catch (Exception ex)
+			{
+				TalmeroMessageBox.Show(StringTable.StringSlot1773() + ex.Message, StringTable.StringSlot1769(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				return;
+			}
 			if (Settings.CYBERA_DEV_String.Contains(StringTable.StringSlot1770()))
 			{
 				string path = Path.Combine(Path.GetDirectoryName(mpsName), Path.GetFileNameWithoutExtension(mpsName) + StringTable.StringSlot1771());
@@ -198,7 +206,15 @@ namespace CYBERA
 			_loadMode = mode;
 			_EStrings = EStrings;
 			BuildParamFile();
-			WriteEncrypted<XmlParamData>(fileName, paramFile, _encKey);
+			try
+			{
+				WriteEncrypted<XmlParamData>(fileName, paramFile, _encKey);
+			}
+			catch (Exception ex)
+			{
+				TalmeroMessageBox.Show(StringTable.StringSlot1773() + ex.Message, StringTable.StringSlot1530(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				return;
+			}
 			if (Settings.CYBERA_DEV_String.Contains(StringTable.StringSlot1770()))
 			{
 				dbgFile = fileName + StringTable.StringSlot1771();
@@ -276,6 +292,7 @@ namespace CYBERA
 			catch (Exception ex)
 			{
 				App.Logger2.Error(StringTable.StringSlot1773() + ex.Message);
+				throw;
 			}
 		}
 
