@@ -1545,10 +1545,11 @@ namespace CYBERA
             txBuf[len++] = measureType;
             // Settings are joined with ';' and terminated by EOS; the buffer of 102 bytes bounds
             // header plus text.
-            var para2Send = string.Join(";", settings) + FrameControl.EOS;
+            var para2Send = string.Join(";", settings);
             var btmp = UTF8StringToArray(para2Send);
             btmp.CopyTo(txBuf, len);
             len += btmp.Length;
+            txBuf[len++] = FrameControl.EOS;
             TalmeroComWrite(comPort, txBuf, len, REPLY_TIMEOUT_MS);
         }
 
@@ -1562,9 +1563,10 @@ namespace CYBERA
             txBuf[len++] = FTYPE.SWITCH_RELAY;      /* Frame Type          */
             txBuf[len++] = Convert.ToByte(newState);
             // The "Keypad" prefix is removed from the channel name before it is sent.
-            var btmp = UTF8StringToArray(channel.Replace("Keypad", "") + FrameControl.EOS);
+            var btmp = UTF8StringToArray(channel.Replace("Keypad", ""));
             btmp.CopyTo(txBuf, len);
             len += btmp.Length;
+            txBuf[len++] = FrameControl.EOS;
             TalmeroComWrite(comPort, txBuf, len, REPLY_TIMEOUT_MS);
         }
 
