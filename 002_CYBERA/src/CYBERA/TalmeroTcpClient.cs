@@ -100,7 +100,7 @@ namespace CYBERA
         public void Write(byte[] data, int len)
         {
             // The len argument is ignored; the whole array is queued and sent.
-            txQueue.Enqueue(data);
+            lock (txQueue) txQueue.Enqueue(data);
         }
 
         //------------------------------------------------------------------------------------------
@@ -109,12 +109,15 @@ namespace CYBERA
         {
             data = null;
             // Returns one queued chunk per call; chunks are not joined into messages.
-            if (rxQueue.Count > 0)
+            lock (rxQueue)
             {
-                data = rxQueue.Dequeue();
-                return true;
+                if (rxQueue.Count > 0)
+                {
+                    data = rxQueue.Dequeue();
+                    return true;
+                }
+                else return false;
             }
-            else return false;
         }
 
         //**********************************************************************************************
@@ -157,7 +160,7 @@ namespace CYBERA
                         { //get all the data, while the buffer was too small
                             byte[] tempData = new byte[bytes];
                             Array.Copy(rxData, 0, tempData, 0, bytes);
-                            rxQueue.Enqueue(tempData);
+                            lock (rxQueue) rxQueue.Enqueue(tempData);
                         }
                     }
                 }
@@ -183,12 +186,17 @@ namespace CYBERA
                     // ms of silence, and it goes out ahead of any later data in the queue.
                     if (ElapsedTime.ElapsedMilliseconds > timeoutInMs)
                     {
-                        txQueue.Enqueue(ekatRequest);
+                        lock (txQueue) txQueue.Enqueue(ekatRequest);
                     }
 
-                    if (txQueue.Count > 0)
+                    byte[] next = null;
+                    lock (txQueue)
                     {
-                        Write(txQueue.Dequeue());
+                        if (txQueue.Count > 0) next = txQueue.Dequeue();
+                    }
+                    if (next != null)
+                    {
+                        Write(next);
                         ElapsedTime.Restart();
                     }
                 }
