@@ -500,9 +500,9 @@ namespace CYBERA
         /// </summary>
         public void SetForeground(bool mode)
         {
-            // This throws NullReferenceException when no child form is shown, which is the case
-            // when the device reports neither parameters nor a bootloader.
-            fctForm.SetForeground(mode);
+            // Nothing is forwarded when no child form is shown, which is the case when the device
+            // reports neither parameters nor a bootloader.
+            fctForm?.SetForeground(mode);
         }
         
         #region Private Methods...
