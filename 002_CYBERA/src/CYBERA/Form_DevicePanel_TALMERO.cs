@@ -1860,7 +1860,7 @@ namespace CYBERA
 
             // Clear is called without q_LockThis, even though the port thread may enqueue at the
             // same time.
-            MsgDataQueue.Clear();
+            lock (q_LockThis) { MsgDataQueue.Clear(); }
             do_cyclicUpdate = true;
         }
 
@@ -1885,7 +1885,7 @@ namespace CYBERA
             {
                 fExp.SaveParameterFile();
             }
-            MsgDataQueue.Clear();
+            lock (q_LockThis) { MsgDataQueue.Clear(); }
             do_cyclicUpdate = true;
         }
 
@@ -1912,7 +1912,7 @@ namespace CYBERA
                     break;
             }
 
-            MsgDataQueue.Clear();
+            lock (q_LockThis) { MsgDataQueue.Clear(); }
         }
 
         private void Form_DevicePanel_TALMERO_FormClosing(object sender, FormClosingEventArgs e)
