@@ -2582,7 +2582,7 @@ namespace CYBERA
             /// </summary>
             public void EnqueueMessage(string comPort, MsgData rxMessage)
             {
-                m_dataQueue.Enqueue(rxMessage);
+                lock (m_dataQueue) m_dataQueue.Enqueue(rxMessage);
             }
 
             private MsgData Receive(string dummy)
@@ -2592,18 +2592,21 @@ namespace CYBERA
 
             private MsgData Dequeue()
             {
-                if (m_dataQueue.Count > 0)
+                lock (m_dataQueue)
                 {
-                    MsgData data = m_dataQueue.Dequeue();
-                    dequeuedCount++;
-                    return data;
+                    if (m_dataQueue.Count > 0)
+                    {
+                        MsgData data = m_dataQueue.Dequeue();
+                        dequeuedCount++;
+                        return data;
+                    }
                 }
                 return null;
             }
 
             private void ClearQueue()
             {
-                m_dataQueue.Clear();
+                lock (m_dataQueue) m_dataQueue.Clear();
             }
 
             private enum CommandStep
