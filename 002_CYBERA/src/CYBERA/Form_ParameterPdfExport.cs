@@ -141,10 +141,10 @@ namespace CYBERA
                                 // hex digits it needs. Example: MaxValueU32 = 0xFFFF gives 4, so
                                 // values print with four digits. Any maximum yields a whole count
                                 // inside the format string.
-                                int sizeInBits = Convert.ToString((long)value.MaxValueU32, 16).Length;
-                                pce.min = StringTable.StringSlot635() + value.MinValueU32.ToString(StringTable.StringSlot437() + sizeInBits);
-                                pce.max = StringTable.StringSlot635() + value.MaxValueU32.ToString(StringTable.StringSlot437() + sizeInBits);
-                                pce.defaultValue = StringTable.StringSlot635() + value.DefaultValueU32.ToString(StringTable.StringSlot437() + sizeInBits);
+                                int hexDigits = Convert.ToString((long)value.MaxValueU32, 16).Length;
+                                pce.min = StringTable.StringSlot635() + value.MinValueU32.ToString(StringTable.StringSlot437() + hexDigits);
+                                pce.max = StringTable.StringSlot635() + value.MaxValueU32.ToString(StringTable.StringSlot437() + hexDigits);
+                                pce.defaultValue = StringTable.StringSlot635() + value.DefaultValueU32.ToString(StringTable.StringSlot437() + hexDigits);
                             }
                             break;
                         case DType.Bin32:
