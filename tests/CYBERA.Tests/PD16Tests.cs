@@ -281,7 +281,7 @@ namespace CYBERA.Tests
         [Fact]
         public void TheDescriptionIsAlsoReadFromAnAkfFolder()
         {
-            File.Copy(TestEnvironment.RepoPath("002_CYBERA/AKF/1290007.akf"), Path.Combine(dir, "1290009.akf"));
+            File.Copy(TestEnvironment.RepoPath("CYBERA/AKF/1290007.akf"), Path.Combine(dir, "1290009.akf"));
             List<string> saved = Settings.AkfPathList();
             Settings.AkfPathList(new List<string> { dir });
             try
