@@ -75,7 +75,7 @@ namespace App
                     break;
                 else
                 {
-                    if (_macTable.Values[i] == 0x00UL)
+                    if (_macTable.Values[i] == FreeSlot)
                     {
                         _macTable[_macTable.Keys[i]] = pcbSN;
                         macs.Add(_macTable.Keys[i]);
@@ -105,7 +105,7 @@ namespace App
             {
                 if (_macTable.Values[i] == pcb.pcbSN && !macs.Contains(_macTable.Keys[i]))
                 {
-                    _macTable[_macTable.Keys[i]] = 0x00UL;
+                    _macTable[_macTable.Keys[i]] = FreeSlot;
                     message = message + StringTable.StringSlot1727() + FormatMac(_macTable.Keys[i]) + StringTable.StringSlot141();
                 }
                 else if (macs.Contains(_macTable.Keys[i]))
@@ -113,7 +113,7 @@ namespace App
                     _macTable[_macTable.Keys[i]] = pcb.pcbSN;
                     message = message + StringTable.StringSlot1728() + FormatMac(_macTable.Keys[i]) + StringTable.StringSlot141();
                 }
-                if (_macTable.Values[i] != 0x00UL)
+                if (_macTable.Values[i] != FreeSlot)
                 {
                     MacUsed used = new MacUsed();
                     used.macAdr = FormatMac(_macTable.Keys[i]);
@@ -283,7 +283,7 @@ namespace App
             {
                 for (ulong mac = ParseMac(area.begin); mac <= ParseMac(area.end); mac++)
                 {
-                    _macTable.Add(mac, 0x00UL);
+                    _macTable.Add(mac, FreeSlot);
 
                 }
             }
@@ -343,7 +343,6 @@ namespace App
                     using (StreamReader reader = new StreamReader(poolFile, System.Text.Encoding.UTF8, true))
                     {
                         XmlSerializer serializer = new XmlSerializer(typeof(MacAdrPool));
-                        _pool = new MacAdrPool();
                         _pool = (MacAdrPool)serializer.Deserialize(reader);
                     }
                 }
