@@ -100,7 +100,6 @@ namespace CYBERA
 			xmlParamData.parSet = new ParSet[ps.parameter.Length];
 			for (int i = 0; i < ps.parameter.Length; i++)
 			{
-				xmlParamData.parSet[i] = new ParSet();
 				xmlParamData.parSet[i] = ps.parameter[i].parData;
 			}
 			xmlParamData.EnumStrings = ps.enumStrings;
