@@ -1858,8 +1858,6 @@ namespace CYBERA
                 param_pdf_exp.ShowDialog();
             }
 
-            // Clear is called without q_LockThis, even though the port thread may enqueue at the
-            // same time.
             lock (q_LockThis) { MsgDataQueue.Clear(); }
             do_cyclicUpdate = true;
         }
