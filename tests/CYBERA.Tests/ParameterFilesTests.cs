@@ -134,12 +134,18 @@ namespace CYBERA.Tests
                 new TalmeroMPS().Save(other, false, Set("Other", 20000, 1.5f));
                 bool started = false, refused = false;
                 bool? loadAfterRefusal = null;
-                int ticks = 0;
+                int ticks = 0, waited = 0;
                 Form_ParameterFactoryImport form = null;
                 ui.AnswerFileDialog(file);
                 ui.OnTick.Add(() =>
                 {
                     form = form ?? Application.OpenForms.OfType<Form_ParameterFactoryImport>().FirstOrDefault();
+                    // a step that does not come, such as a refusal or the end of the import, closes it
+                    if ((form != null) && (++waited > TestEnvironment.Patience / 50))
+                    {
+                        form.Close();
+                        return;
+                    }
                     if ((form == null) || (Field<object>(form, "mode").ToString() == "undefined") || started)
                     {
                         if (started && Field<Label>(form, "labelStatus").Text == StringTable.StringSlot1436())
@@ -178,9 +184,6 @@ namespace CYBERA.Tests
                         started = true;
                         Field<Button>(form, "buttonLoad").PerformClick();
                     }
-                    // a file it refuses leaves Load disabled: closed after a minute
-                    else if (++ticks > 1200)
-                        form.Close();
                 });
                 MenuItem(main, "Form_ParameterFactoryImport").PerformClick();
                 ui.OnTick.Clear();
