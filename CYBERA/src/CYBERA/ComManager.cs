@@ -175,7 +175,7 @@ namespace CYBERA
                         break;
                     case PROTOCOL.RAW:
                         if (protocol == PROTOCOL.RAW)
-                            if (baudrate == comPorts[portName].serialPort.BaudRate) { bPortFound = true; }
+                            if (((baudrate == 0) ? 9600 : baudrate) == comPorts[portName].serialPort.BaudRate) { bPortFound = true; }
                         break;
                 }
 
@@ -199,7 +199,7 @@ namespace CYBERA
                         // NullReferenceException.
                         comPorts[portName].serialPort.Close();
                         comPorts[portName].serialPort.Dispose();
-                        comPorts.Remove(portName);
+                        lock (portLock) { comPorts.Remove(portName); }
                     }
                     else
                     {
@@ -237,7 +237,7 @@ namespace CYBERA
                             Logger2.Debug(StringTable.StringSlot344() + portName + StringTable.StringSlot349() + receiveHandler.Method.Name);
                             comPortEntry.rxHandlers.Add(receiveHandler);
                         }
-                        comPorts.Add(portName, comPortEntry);
+                        lock (portLock) { comPorts.Add(portName, comPortEntry); }
                         bRet = true;
                     }
                     else
@@ -327,7 +327,7 @@ namespace CYBERA
                                 // The given baudrate is stored, so 0 stays 0 here even when a
                                 // default was applied; GetBaudrate reads the port itself.
                                 comPortEntry.baudrate = baudrate;
-                                comPortEntry.protocolBaseType = protocol;
+                                comPortEntry.protocolBaseType = ((protocol == PROTOCOL.PD16_232) || (protocol == PROTOCOL.PD16_485)) ? PROTOCOL.PD16 : protocol;
                                 comPortEntry.protocolPD16Type = protocol;
                                 comPortEntry.txQueue = new Queue<TxQueueEntry>();
                                 comPortEntry.rxQueue = new Queue<Byte>();
@@ -338,13 +338,12 @@ namespace CYBERA
                                 {
                                     Logger2.Debug(StringTable.StringSlot344() + portName + StringTable.StringSlot349() + receiveHandler.Method.Name);
                                     comPortEntry.rxHandlers.Add(receiveHandler);
-                                    // The receive event is attached only when a handler is given
-                                    // at open. A port opened without one never receives through
-                                    // events, even if handlers join later.
-                                    comPortEntry.serialPort.DataReceived += new
-                                     SerialDataReceivedEventHandler(this.SerialDataReceived);
                                 }
-                                comPorts.Add(portName, comPortEntry);
+                                // The receive event is attached also when no handler is given at
+                                // open, for the handlers that join later.
+                                comPortEntry.serialPort.DataReceived += new
+                                 SerialDataReceivedEventHandler(this.SerialDataReceived);
+                                lock (portLock) { comPorts.Add(portName, comPortEntry); }
                                 bRet = true;
                             }
                             else
@@ -393,26 +392,29 @@ namespace CYBERA
         public void CloseAllPorts()
         {
             Logger2.Debug(StringTable.StringSlot355());
-            foreach (KeyValuePair<String, ComPortEntry> comPort in comPorts)
+            lock (portLock)
             {
-                // BLOCKED makes the transmit thread skip the port while it is being closed.
-                comPort.Value.portState = PORT_STATE.BLOCKED;
-                if ((comPort.Value.serialPort != null) && (comPort.Value.serialPort.IsOpen))
+                foreach (KeyValuePair<String, ComPortEntry> comPort in comPorts)
                 {
+                    // BLOCKED makes the transmit thread skip the port while it is being closed.
+                    comPort.Value.portState = PORT_STATE.BLOCKED;
+                    if ((comPort.Value.serialPort != null) && (comPort.Value.serialPort.IsOpen))
+                    {
 
-                    // Close runs on a separate thread and is joined right away, so the caller
-                    // still waits for it.
-                    Thread tempThread = new Thread(() => comPort.Value.serialPort.Close());
-                    tempThread.Start();
-                    tempThread.Join();
+                        // Close runs on a separate thread and is joined right away, so the caller
+                        // still waits for it.
+                        Thread tempThread = new Thread(() => comPort.Value.serialPort.Close());
+                        tempThread.Start();
+                        tempThread.Join();
+                    }
+                    if (comPort.Value.tcpClient != null)
+                    {
+                        comPort.Value.tcpClient.Close();
+                        talmeroTcpClient = null;
+                    }
                 }
-                if (comPort.Value.tcpClient != null)
-                {
-                    comPort.Value.tcpClient.Close();
-                    talmeroTcpClient = null;
-                }
+                comPorts.Clear();
             }
-            comPorts.Clear();
         }
         public void ClosePort(String portName)
         {
@@ -437,6 +439,11 @@ namespace CYBERA
                         }
                         catch { Logger2.Debug(StringTable.StringSlot358() + portName); }
                     }
+                }
+                if (comPorts[portName].tcpClient != null)
+                {
+                    comPorts[portName].tcpClient.Close();
+                    talmeroTcpClient = null;
                 }
                 comPorts.Remove(portName);
             }
@@ -668,11 +675,13 @@ namespace CYBERA
                         }
                     }
                 }
-                // TCP data is read by polling here, outside portLock, and only for the most
-                // recently connected TCP client.
-                if (talmeroTcpClient != null)
+                // TCP data is read by polling here, under portLock as the serial data, and only for
+                // the most recently connected TCP client, taken once, as another thread may
+                // release it.
+                TalmeroTcpClient tcpClient = talmeroTcpClient;
+                if (tcpClient != null)
                 {
-                    this.ReceiveTcp(talmeroTcpClient.Name());
+                    lock (portLock) { this.ReceiveTcp(tcpClient); }
                 }
                 // Mono never raises SerialPort.DataReceived, so the bytes waiting on a port that has
                 // receive handlers are read here.
@@ -736,10 +745,10 @@ namespace CYBERA
             }
         }
 
-        private void ReceiveTcp (String portName)
+        private void ReceiveTcp (TalmeroTcpClient tcpClient)
         {
-            byte[] rxData;
-            if (talmeroTcpClient.Receive(out rxData))
+            byte[] rxData; String portName = tcpClient.Name();
+            if (tcpClient.Receive(out rxData))
             {
                 if (comPorts.ContainsKey(portName))
                 {
@@ -774,8 +783,8 @@ namespace CYBERA
                         comPorts[portName].rxQueue.Enqueue((byte)port.ReadByte());
                         comPorts[portName].rxTime.Restart();
                     }
-                    //< possibly multiple frames received - handle all of them
-                    do { rxData = comPorts[portName].rxQueue.ToArray(); frameFound = this.DecodeRxData(portName, rxData); } while (frameFound);
+                    //< possibly multiple frames received - handle all of them, while no handler has released the port
+                    do { rxData = comPorts[portName].rxQueue.ToArray(); frameFound = this.DecodeRxData(portName, rxData); } while (frameFound && comPorts.ContainsKey(portName));
                 }
             }
         }
@@ -827,10 +836,10 @@ namespace CYBERA
                     // A decoded frame ends the wait for the reply, so the transmit thread may send
                     // the next queued command.
                     comPorts[portName].portState = PORT_STATE.FREE;
-                    // Handlers run in parallel on pool threads and this call returns only after
-                    // all of them have finished. Each handler must tolerate running at the same
-                    // time as the others and receives the same MsgData instance.
-                    Parallel.ForEach(comPorts[portName].rxHandlers, handler => handler?.Invoke(portName, msgData)); //< invoke all callbacks in parallel
+                    // Handlers run one after the other on this thread, which holds portLock, so a
+                    // handler that sends or releases the port on receipt takes the lock at once;
+                    // each receives the same MsgData instance.
+                    foreach (Action<string, MsgData> handler in comPorts[portName].rxHandlers.ToList()) { handler?.Invoke(portName, msgData); } //< invoke all callbacks
                 }
             }
             return frameFound;
