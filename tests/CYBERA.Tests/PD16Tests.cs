@@ -111,6 +111,46 @@ namespace CYBERA.Tests
                 Assert.True(TestEnvironment.RunUntil(() => (samples.Count >= 5) || (ui.Messages.Count > 0), TestEnvironment.Patience));
                 Assert.Empty(ui.Messages);
                 Assert.Equal(1500, samples[4].channels[0]);
+
+                // Started again with Speed also in the second channel: it is recorded there.
+                Find<Button>(rec, StringTable.StringSlot1060()).PerformClick();
+                Find<CheckBox>(rec, "chkBox_CH1").Checked = true;
+                Find<ComboBox>(rec, "comboBox_CH1").SelectedIndex = DataRecTests.ParameterIndex(rec, "Speed");
+                Find<Button>(rec, StringTable.StringSlot1060()).PerformClick();
+                Assert.True(TestEnvironment.RunUntil(() => (samples.Count >= 5) || (ui.Messages.Count > 0), TestEnvironment.Patience));
+                Assert.Empty(ui.Messages);
+                Assert.Equal(1500, samples[4].channels[1]);
+
+                // The device is gone: the read that gets no reply stops the recording with an error.
+                device.Dispose();
+                Assert.True(TestEnvironment.RunUntil(() => ui.Messages.Any(m => m.Contains(StringTable.StringSlot983())), TestEnvironment.Patience));
+                Assert.False(Field<SharedData>(rec, "sv").dataRecRun);
+                main.Close();
+            }
+        }
+
+        [Fact]
+        public void TheScopesTriggerOnTheFallingSlopeStartsWhenTheValueFallsThroughTheLevel()
+        {
+            using (StandIn device = StandIn.Serial("pd16.py", 24, "2"))
+            using (Form_Main main = new Form_Main(new string[0]))
+            {
+                Form panel = OpenPanel(main, device.Port);
+                Form_DataRec rec = DataRecTests.ClickScope(main);
+                Find<CheckBox>(rec, "chkBox_CH0").Checked = true;
+                Find<ComboBox>(rec, "comboBox_CH0").SelectedIndex = DataRecTests.ParameterIndex(rec, "Speed");
+                Find<ComboBox>(rec, StringTable.StringSlot1019()).SelectedIndex = DataRecTests.ParameterIndex(rec, "Speed");
+                Find<ComboBox>(rec, StringTable.StringSlot1017()).SelectedIndex = 1;     // falling
+                Find<TextBox>(rec, StringTable.StringSlot1023()).Text = "1000";
+                Find<Button>(rec, StringTable.StringSlot1058()).PerformClick();         // NORMAL
+                Find<Button>(rec, StringTable.StringSlot1060()).PerformClick();
+                Assert.True(TestEnvironment.RunUntil(() => Find<Button>(rec, StringTable.StringSlot1060()).Text == StringTable.StringSlot997(), TestEnvironment.Patience));   // armed
+                List<RecDataSample> samples = Field<List<RecDataSample>>(rec, "dataList");
+                Assert.False(samples.Exists(r => r.trigger));
+
+                EnterValue(panel, 10, "500");
+                Assert.True(TestEnvironment.RunUntil(() => samples.Exists(r => r.trigger), TestEnvironment.Patience));
+                Assert.Empty(ui.Messages);
                 main.Close();
             }
         }

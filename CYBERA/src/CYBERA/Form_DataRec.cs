@@ -152,6 +152,8 @@ namespace CYBERA
         private ComManager cm = ComManager.Instance;
 
         private readonly object queueLockObj = new object();
+        // Guards dataList, which the communication thread fills and the UI thread reads and clears.
+        private readonly object dataListLock = new object();
         private SharedData sv = new SharedData();
 
         private System.Diagnostics.Stopwatch swComTime = new System.Diagnostics.Stopwatch();
@@ -933,7 +935,9 @@ namespace CYBERA
 
             // The manual export writes the samples recorded up to the click in one pass and opens
             // and closes its own file: a copy of them, as the communication thread keeps adding.
-            foreach (RecDataSample rec in dataList.GetRange(0, dataList.Count))
+            List<RecDataSample> recorded;
+            lock (dataListLock) { recorded = dataList.GetRange(0, dataList.Count); }
+            foreach (RecDataSample rec in recorded)
             {
                 csvFileHandler.WriteSample(rec);
             }
@@ -1098,6 +1102,17 @@ namespace CYBERA
                                     }
                                 }
                                 break;
+                            case 65:
+                                if (swComTime.ElapsedMilliseconds > 500)
+                                {
+                                    // A reply that does not come stops recording with an error,
+                                    // as for PD32.
+                                    sv.errorMessage = StringTable.StringSlot983();
+                                    sv.waitFtypeResponse = PING_NONE;
+                                    sv.dataRecRun = false;
+                                    sv.newData = true;
+                                }
+                                break;
                         }
                         break;
                     // ============================= PROT = PD32 =============================
@@ -1247,7 +1262,7 @@ namespace CYBERA
                     chRecParams[(int)pdData.parAdr].parPD16_32.digits, scl));
                 // A reply is only plotted after a complete value has been assembled and scaled.
                 // Both the enum path and the scaled path pass through here.
-                UpdateDataRecording(chRecParams[(int)pdData.parAdr].channel, (int)pdData.parAdr, scl);
+                lock (dataListLock) { UpdateDataRecording(chRecParams[(int)pdData.parAdr].channel, (int)pdData.parAdr, scl); }
 
                 // Read successful - wait for new cyclic query
                 sv.waitFtypeResponse = PING_NONE;
@@ -1288,7 +1303,7 @@ namespace CYBERA
                     Logger2.Debug(string.Format(StringTable.StringSlot988(),
                         pollPD32DataRdRsp.parId, chRecParams[pollPD32DataRdRsp.parId].channel,
                         chRecParams[pollPD32DataRdRsp.parId].parPD16_32.digits, scl));
-                    UpdateDataRecording(chRecParams[pollPD32DataRdRsp.parId].channel, pollPD32DataRdRsp.parId, scl);
+                    lock (dataListLock) { UpdateDataRecording(chRecParams[pollPD32DataRdRsp.parId].channel, pollPD32DataRdRsp.parId, scl); }
                 }
 
                 // Read successful - wait for new cyclic query
@@ -1319,7 +1334,7 @@ namespace CYBERA
                     if (parId == scc.triggerChannel && sv.deviceTriggerState == TRIGGER_STATE.TRG_STATE_ARMED)
                     {// Trigger channel, check the edge against the trigger level
                         if ((scc.triggerEdge == 1 && scl >= scc.triggerLevel && scaleFactorChx[ch] < scc.triggerLevel) ||
-                            (scc.triggerEdge == 0 && scl <= scc.triggerLevel && scaleFactorChx[ch] > scc.triggerLevel))
+                            (scc.triggerEdge == -1 && scl <= scc.triggerLevel && scaleFactorChx[ch] > scc.triggerLevel))
                             sv.deviceTriggerState = TRIGGER_STATE.TRG_STATE_TRIGGERED;
                     }
                     scaleFactorChx[ch] = scl;
@@ -1507,7 +1522,7 @@ namespace CYBERA
                         default: sv.errorMessage = StringTable.StringSlot990(); break;
                     }
                 }
-                dataList.Add(recDataSample);
+                lock (dataListLock) { dataList.Add(recDataSample); }
             }
 
             // Only a poll that returns samples schedules a redraw and a CSV append. An empty poll
@@ -1703,7 +1718,7 @@ namespace CYBERA
                 if (prot != PROTOCOL.TALMERO)
                 {
                     // The polled protocols record the checked channels 0..3, keyed by parameter
-                    // id. Dictionary.Add throws if two channels select the same parameter.
+                    // id. A parameter selected in two channels is recorded in the last of them.
                     chRecParams.Clear();
                     for (int i = 0; i < 4; i++)
                     {
@@ -1712,7 +1727,7 @@ namespace CYBERA
                             String idxRead = CB_NAME + i.ToString();
                             ChParam val = chParams[((ComboBox)tplOptions.Controls.Find(idxRead, true)[0]).SelectedIndex];
                             val.channel = i;
-                            chRecParams.Add((int)val.parId, val);
+                            chRecParams[(int)val.parId] = val;
                         }
                     }
                 }
@@ -1752,7 +1767,8 @@ namespace CYBERA
                 // Unchecked channels send index 0.
                 scc.chParIndex[i] = (chSel[i].chk.Checked ? (ushort)chParams[(ushort)chSel[i].cb.SelectedIndex].parSet.ParIdx : (ushort)0);
             }
-            scc.triggerChannel = (UInt16)chParams[cbTriggerSource.SelectedIndex].parSet.ParIdx;
+            // The device takes the parameter index; the polled protocols compare the id they record under.
+            scc.triggerChannel = (UInt16)((prot == PROTOCOL.TALMERO) ? chParams[cbTriggerSource.SelectedIndex].parSet.ParIdx : chParams[cbTriggerSource.SelectedIndex].parId);
             scc.triggerEdge = Int16.Parse(cbTriggerSlope.SelectedValue.ToString());
             scc.preTriggerSamples = (UInt16)(chartPreTrgSampleCount);
             scc.postTriggerSamples = (UInt16)(chartPostTrgSampleCount);
@@ -1861,7 +1877,7 @@ namespace CYBERA
                         {
                             // Invoke can throw while the form is closing; that is swallowed so the
                             // loop can exit on the stop flag.
-                            this.Invoke(new MethodInvoker(ProcessChartUpdate));
+                            this.Invoke(new MethodInvoker(() => { lock (dataListLock) { ProcessChartUpdate(); } }));
                         }catch{ }
                     }
                     chartUpdate = 0;
@@ -1873,7 +1889,7 @@ namespace CYBERA
                 {
                     try
                     {
-                        this.Invoke(new MethodInvoker(ProcessCsvRecord));
+                        this.Invoke(new MethodInvoker(() => { lock (dataListLock) { ProcessCsvRecord(); } }));
                     }
                     catch{ }
                     csvRec = 0;
@@ -2044,7 +2060,7 @@ namespace CYBERA
         {
             // Clearing also rewinds the chart and CSV write positions and drops stored pages, so
             // indices into dataList stay valid.
-            dataList.Clear();
+            lock (dataListLock) { dataList.Clear(); }
             csvWrDatatable.Rows.Clear();
             chartWrStart = 0;
             csvWrPtr = 0;
