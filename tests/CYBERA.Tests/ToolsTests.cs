@@ -323,6 +323,22 @@ namespace CYBERA.Tests
                 "StringSlot1110 2 2" }, result);
 
             Assert.Equal(new[] { "Log Ausgabe", "StringSlot1110 0 1" }, FolderCheck(NewFolder("elfs-empty")));
+
+            // A folder that is not there is listed with its error, and the summary follows.
+            string[] missing = FolderCheck(Path.Combine(root, "missing"));
+            Assert.Equal(3, missing.Length);
+            Assert.Equal("StringSlot1110 0 1", missing[2]);
+
+            // A second click while the search runs starts no second search inside it.
+            using (Form_ElfSFileChecker form = new Form_ElfSFileChecker())
+            {
+                form.Show();
+                Field<TextBox>(form, "textBox_Path").Text = root;
+                Button search = Field<Button>(form, "button_Sarch");
+                form.BeginInvoke(new Action(search.PerformClick));
+                search.PerformClick();
+                Assert.Equal(result, Field<ListBox>(form, "listBox").Items.Cast<string>());
+            }
         }
 
         private const string Pool = @"<?xml version=""1.0"" encoding=""utf-8""?>

@@ -48,6 +48,8 @@ namespace CYBERA
 
         private void button_Sarch_Click(object sender, EventArgs e)
         {
+            // The button stays disabled while the search runs, so no second search starts inside it.
+            button_Sarch.Enabled = false;
             listBox.Items.Clear();
             // Counters are reset per search so the summary line reports only this run.
             dtaCnt = 0;
@@ -59,6 +61,7 @@ namespace CYBERA
             // Summary line: number of matching files found, then number of folders visited
             // including the root.
             add_message_box(string.Format(StringTable.StringSlot1110(), dtaCnt, dtaFldrCnt));
+            button_Sarch.Enabled = true;
         }
 
         private void add_message_box(string str)
@@ -73,12 +76,14 @@ namespace CYBERA
 
         private bool recursive_search(string path)
         {
-            // Lets the window repaint and handle input between folders; a click arriving here can
-            // start a nested search that resets the shared counters.
+            // Lets the window repaint and handle input between folders.
             Application.DoEvents();
             dtaFldrCnt++;
             // サブフォルダを分ける前にターゲットがあるか探す
-            string[] getDtaFilePath = Directory.GetFiles(path, fileKind);
+            string[] getDtaFilePath;
+            // A folder that is missing or may not be read is listed with its error and left out.
+            try { getDtaFilePath = Directory.GetFiles(path, fileKind); }
+            catch (Exception ex) { add_message_box(ex.Message); return false; }
             if (getDtaFilePath.Count() > 0)
             {
                 dtaCnt += getDtaFilePath.Count();
