@@ -205,6 +205,35 @@ namespace CYBERA.Tests
                 Assert.Contains(list.Items.Cast<string>(), s => s.Contains("1560001_01V.mcg") && s.Contains("SP00055"));
             }
         }
+
+        [Fact]
+        public void McgParametersAreFoundByNameAndTinyAndWideSignedValuesKeepTheirValue()
+        {
+            TestEnvironment.Init();
+            McgFileReader mcg = new McgFileReader(156000100);
+            Assert.True(mcg.Open(0, out _));
+            // A number below 0 looks the parameter up by name and gives back its id (module 1, address 1).
+            int gain = -1;
+            Assert.True(mcg.ParameterExists(ref gain, "Gain"));
+            Assert.Equal(1001, gain);
+
+            // 10 valid digits of a value of 1e-9 are 19 decimals; the rounding keeps 15.
+            McgFileReader.McgParSet temperature = mcg.GetParameter(2000);
+            temperature.factor = 1e-9;
+            temperature.validDigits = 10;
+            Assert.True(mcg.Digits2Value(2000, 1, out double value, out _));
+            Assert.Equal(1e-9, value, 15);
+
+            // A signed parameter whose range is wider than 16 bits is saved with its 32-bit digits.
+            temperature.minValue = -100000;
+            temperature.maxValue = 100000;
+            Parameter p = new Parameter();
+            p.parPD16_32.id = 2000;
+            p.parPD16_32.digits = 40000;
+            string file = Path.Combine(Path.GetTempPath(), "pd32wide.StringSlot209");
+            new App.ParameterFile3().SaveParameterFile(file, false, new GenParameterSet { parameter = new[] { p } }, mcg);
+            Assert.Contains("2\t0\t40000", File.ReadAllLines(file));
+        }
     
         [Fact]
         public void ScanListsTheDeviceAndItsPanelShowsWritesAndRereadsTheMcgParameters()

@@ -484,10 +484,11 @@ namespace App
 					{
 						if(Device.GetProperties(entry.Key, 16))
 						{
-							// For 16-bit parameters the digits are narrowed to Int16 and
+							// For signed 16-bit parameters (their range within Int16, as
+							// Digits2Value reads them) the digits are narrowed to Int16 and
 							// sign-extended back to UInt32. For example, 0xFFFF is written as
 							// 4294967295.
-							if(entry.Value.minValue >= -32768 || entry.Value.maxValue >= 32767)
+							if(entry.Value.minValue >= -32768 && entry.Value.maxValue <= 32767)
 							{
 								digits = (UInt32)(Int16)parameterSet.parameter[i].parPD16_32.digits;
 							}

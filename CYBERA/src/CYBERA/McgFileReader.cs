@@ -552,7 +552,7 @@ namespace CYBERA
                     {
                         if (string.Compare(par.Value.name, parStr, true) == 0)
                         {
-                            parNr = par.Value.parAdr;
+                            parNr = par.Key;
                             bRetVal = true;
                             break;
                         }
@@ -693,7 +693,7 @@ namespace CYBERA
                         }
                         else // (rDigit >= 0)
                         {
-                            value = Math.Round(value, rDigit, MidpointRounding.AwayFromZero);
+                            value = Math.Round(value, Math.Min(rDigit, 15), MidpointRounding.AwayFromZero);
                             valueString = value.ToString();
                         }
                     }
