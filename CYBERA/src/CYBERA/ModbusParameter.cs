@@ -51,9 +51,9 @@ namespace CYBERA
 
         //----------------------------------------------------------------------------------
 
-        public XmlParamData Copy()
+        public ModbusParameter Copy()
         {
-            return (XmlParamData)this.MemberwiseClone();
+            return (ModbusParameter)this.MemberwiseClone();
         }
     }
 
