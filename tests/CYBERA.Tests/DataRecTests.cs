@@ -80,6 +80,12 @@ namespace CYBERA.Tests
                 Assert.True(TestEnvironment.RunUntil(() => Ys(chart.Series[0]).Count == 51, TestEnvironment.Patience));
                 Assert.Equal(start + 50, PageStart(rec));
                 Assert.Equal(Enumerable.Range(start + 50, 51).Select(i => 40000 * Gain(time[i])), Ys(chart.Series[0]), new Near());
+
+                // A mode button clears the samples, and with them what Track could browse.
+                Assert.True(Field<CheckBox>(rec, "chkTrack").Enabled);
+                Click(rec, StringTable.StringSlot1058());
+                Assert.Empty(Samples(rec));
+                Assert.False(Field<CheckBox>(rec, "chkTrack").Enabled);
                 Assert.Empty(ui.Messages);
             }
         }

@@ -2269,6 +2269,7 @@ namespace CYBERA
                         gbTrack.Enabled = true;
                         return;
                     }
+                    gbTrack.Enabled = false;
                     break;
                 case SCREEN_RESET:                      // Clear Text Screen
                     lblPagePosition.Text = StringTable.StringSlot016();
