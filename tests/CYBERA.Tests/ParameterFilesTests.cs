@@ -215,11 +215,16 @@ namespace CYBERA.Tests
                 Assert.Equal("1.50", box.Text);
                 box.Text = "2.75";
                 Call(editor, "OnTextBoxKeyDown", box, new KeyEventArgs(Keys.Enter));
+                // A time is entered in seconds, the unit of its limits.
+                box = EditorBox(editor, "Run time");
+                box.Text = "3725";
+                Call(editor, "OnTextBoxKeyDown", box, new KeyEventArgs(Keys.Enter));
                 ui.AnswerFileDialog(saved);
                 Field<Button>(editor, "btnSave").PerformClick();
             }
             Assert.Empty(ui.UnansweredFiles);
             Assert.Equal(2.75f, ByName(Read(saved), "Gain").ValueF32);
+            Assert.Equal(3725u, ByName(Read(saved), "Run time").ValueU32);
             using (Form_ParameterSetEdit editor = new Form_ParameterSetEdit(saved))
             {
                 editor.Show();
@@ -244,8 +249,8 @@ namespace CYBERA.Tests
                 Dictionary<string, string> state = table.Rows.Cast<DataRow>().Where(r => (string)r[3] != "").ToDictionary(r => (string)r[1], r => (string)r[3]);
                 Assert.Equal(SettingsParameter.CompareStateDiffValue, state["Frequency"]);
                 Assert.Equal(SettingsParameter.CompareStateDiffValue, state["Gain"]);
-                Assert.Equal(new[] { "Offset", "Mode", "Enable", "RS485 id", "Serial number", "Device id" }, state.Where(s => s.Value == SettingsParameter.CompareStateOK).Select(s => s.Key));
-                Assert.Equal(8, state.Count);
+                Assert.Equal(new[] { "Offset", "Mode", "Enable", "RS485 id", "Serial number", "Device id", "Run time" }, state.Where(s => s.Value == SettingsParameter.CompareStateOK).Select(s => s.Key));
+                Assert.Equal(9, state.Count);
             }
         }
 
@@ -318,6 +323,7 @@ namespace CYBERA.Tests
                 new ParSet { DataType = DType.String, ParAddr = 32, Name = "RS485 id", ValueString = "1", ControlElement = CElement.TextBox },
                 new ParSet { DataType = DType.U32, ParAddr = 33, Name = "Serial number", MaxValueU32 = 9999, ControlElement = CElement.TextBox },
                 new ParSet { DataType = DType.U32, ParAddr = 48, Name = "Device id", MaxValueU32 = uint.MaxValue, ControlElement = CElement.TextBox },
+                new ParSet { DataType = DType.Time, ParAddr = 49, Name = "Run time", ValueU32 = 60, MaxValueU32 = 86400, ControlElement = CElement.TextBox },
             };
             set.parameter = p.Select((ps, i) => { ps.ParIdx = i; ps.AccessRights = ps.AccessRights == 0 ? (ushort)0xFFFF : ps.AccessRights; return new Parameter { parData = ps, paramType = ParamType.PT_TALMERO }; }).ToArray();
             return set;

@@ -1437,9 +1437,11 @@ namespace CYBERA
                     switch (rows[idx].edited.parData.DataType)
                     {
                         case DType.U32:
+                        case DType.Time:
                             try
                             {
-                                // The value is parsed with the invariant culture. A failed parse
+                                // The value is parsed with the invariant culture; a time is given
+                                // in seconds, the unit of its limits. A failed parse
                                 // leaves the stored value unchanged, and the redisplay then shows
                                 // the old value.
                                 if (uint.TryParse(newVal, NumberStyles.Any, CultureInfo.InvariantCulture, out uint value))
